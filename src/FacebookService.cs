@@ -65,6 +65,7 @@ internal sealed class FacebookService {
             string redirectUrl = "https://www.facebook.com/connect/login_success.html";
             fb_csharp_sdk_winforms.FacebookLoginDialog dialog = new fb_csharp_sdk_winforms.FacebookLoginDialog( appId, redirectUrl );
             dialog.ShowDialog();
+            HandleLoginResult( dialog.FacebookOAuthResult );
         } catch ( Exception ex ) {
             logger.Log( LogLevel.Error, ex );
         } finally {
@@ -95,10 +96,12 @@ internal sealed class FacebookService {
         }
         FacebookClient client = new FacebookClient( Periscope.Properties.Settings.Default.fbtoken );
         // The post completes asynchronously, and errors are only logged, never returned to the
-        // caller.
+        // caller. A post that succeeds is reported to the song handlers.
         client.PostCompleted += delegate( object sender, FacebookApiEventArgs ev ) {
             if ( ev.Error != null ) {
                 logger.Log( LogLevel.Error, ev.Error );
+            } else if ( songHandler != null ) {
+                songHandler( song );
             }
         };
         // Artist " Foo " and title "Bar" give "Now Playing: Foo - Bar", then a line break, then
