@@ -136,8 +136,15 @@ public sealed partial class TwitterSharer
 
     private void RequestAuthorization()
     {
-        requestToken = OAuthUtility.GetRequestToken(consumerKey, consumerSecret, "http://www.musicshare.example/Home/TwitterOAuth").Token;
-        Process.Start(OAuthUtility.BuildAuthorizationUri(requestToken).AbsoluteUri);
+        try
+        {
+            requestToken = OAuthUtility.GetRequestToken(consumerKey, consumerSecret, "http://www.musicshare.example/Home/TwitterOAuth").Token;
+            Process.Start(OAuthUtility.BuildAuthorizationUri(requestToken).AbsoluteUri);
+        }
+        catch (Exception ex)
+        {
+            logger.Log(LogLevel.Error, ex);
+        }
     }
 
     private void PostSong(object e)
