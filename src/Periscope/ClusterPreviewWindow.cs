@@ -34,7 +34,7 @@ internal sealed class ClusterPreviewWindow : Form
         // does.
         KeyPreview = true;
 
-        _preview = new LightweightPreviewControl(document, inlineDescendant: false)
+        _preview = new LightweightPreviewControl(document, safeOpenMode: false)
         {
             Dock = DockStyle.Fill
         };

@@ -46,7 +46,7 @@ namespace Periscope
             var browse = new Button { Text = "Browse...", Width = 82, Height = 27, Top = 8 };
             _loadButton = new Button { Text = "List Files", Width = 82, Height = 27, Top = 8 };
             var queryLabel = new Label { AutoSize = true, Left = 10, Top = 49, Text = "Keyword:" };
-            _query = new TextBox { Left = 68, Top = 44, PlaceholderText = "Filter the listed definitions..." };
+            _query = new TextBox { Left = 68, Top = 44 };
             _filterButton = new Button { Text = "Filter", Width = 82, Height = 27, Top = 42 };
             _subfolders = new CheckBox { AutoSize = true, Left = 68, Top = 78, Text = "Include subfolders", Checked = true };
             _names = new CheckBox { AutoSize = true, Left = 210, Top = 78, Text = "Name / Nickname", Checked = true };
@@ -102,8 +102,7 @@ namespace Periscope
                 Multiline = true,
                 ReadOnly = true,
                 ScrollBars = ScrollBars.Vertical,
-                BackColor = SystemColors.Window,
-                PlaceholderText = "Select a filtered result to see all matched fields."
+                BackColor = SystemColors.Window
             };
 
             browse.Click += (s, e) =>
@@ -168,7 +167,7 @@ namespace Periscope
             var files = EnumerateDefinitionFiles(folder, _subfolders.Checked);
             _allRows = files.Select(file =>
             {
-                var rel = Path.GetRelativePath(folder, file);
+                var rel = file.Substring(folder.Length).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
                 var relDir = Path.GetDirectoryName(rel) ?? "";
                 return new DefinitionSearchRow
                 {

@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Special;
 using Rhino.Geometry;
+using Point = System.Drawing.Point;
 
 namespace Periscope
 {

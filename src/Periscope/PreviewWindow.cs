@@ -57,9 +57,8 @@ namespace Periscope
             ShowInTaskbar = false;
             KeyPreview = true;
 
-            // Script editing is switched off here, so this window only ever shows definitions and
-            // never edits script source.
-            _preview = new LightweightPreviewControl(document, allowScriptEditor: false)
+            // Safe-open mode is off here: clicks select objects instead of marking them to disable.
+            _preview = new LightweightPreviewControl(document, safeOpenMode: false)
             {
                 Dock = DockStyle.Fill
             };
