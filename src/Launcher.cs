@@ -8,6 +8,7 @@ using DevExpress.LookAndFeel;
 using DevExpress.Skins;
 using DevExpress.UserSkins;
 using DevExpress.XtraSplashScreen;
+using Periscope;
 
 /// <summary>
 /// Starts a background service on its own message-loop thread, shows the splash image, runs the

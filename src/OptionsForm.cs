@@ -654,7 +654,7 @@ public sealed partial class OptionsForm : XtraForm
         this.labelPause.Name = "labelPause";
         this.labelPause.Size = new global::System.Drawing.Size(24, 13);
         this.labelPause.TabIndex = 4;
-        this.labelPause.Text = "Play";
+        this.labelPause.Text = "Mute";
         this.labelMute.Appearance.Font = new global::System.Drawing.Font("Tahoma", 8.25f, FontStyle.Bold);
         this.labelMute.Location = new global::System.Drawing.Point(14, 58);
         this.labelMute.Name = "labelMute";
@@ -666,7 +666,7 @@ public sealed partial class OptionsForm : XtraForm
         this.labelPlay.Name = "labelPlay";
         this.labelPlay.Size = new global::System.Drawing.Size(24, 13);
         this.labelPlay.TabIndex = 0;
-        this.labelPlay.Text = "Mute";
+        this.labelPlay.Text = "Play";
         this.keyCaptureBox.Location = new global::System.Drawing.Point(270, 30);
         this.keyCaptureBox.Name = "timerMouseWheel";
         this.keyCaptureBox.Padding = new global::System.Windows.Forms.Padding(0, 0, 20, 0);
@@ -959,14 +959,14 @@ public sealed partial class OptionsForm : XtraForm
             this.updatingCacheControls = false;
             this.checkboxEnable.EditValue = SongCache.IsEnabled();
             this.radioGroupDisplay.EditValue = (int)SongCache.GetCleanupPolicy();
-            this.textVolDown.Tag = MediaKey.Mute;
+            this.textVolDown.Tag = MediaKey.VolumeDown;
             this.textPause.Tag = MediaKey.Pause;
             this.textPlay.Tag = MediaKey.Play;
-            this.textSkip.Tag = MediaKey.Previous;
-            this.textPrevious.Tag = MediaKey.Shuffle;
-            this.textMute.Tag = MediaKey.Skip;
-            this.textVolUp.Tag = MediaKey.VolumeDown;
-            this.textShuffle.Tag = MediaKey.VolumeUp;
+            this.textSkip.Tag = MediaKey.Skip;
+            this.textPrevious.Tag = MediaKey.Previous;
+            this.textMute.Tag = MediaKey.Mute;
+            this.textVolUp.Tag = MediaKey.VolumeUp;
+            this.textShuffle.Tag = MediaKey.Shuffle;
             EventHandlers.AddHotkeyHandler(new EventHandlers.HotkeyHandler(this.OnHotkeyPressed));
         }
         catch (Exception ex)

@@ -1,5 +1,6 @@
 using System;
 using DevExpress.XtraEditors;
+using Periscope;
 
 public sealed class ShareControl : XtraUserControl {
     System.ComponentModel.IContainer components;

@@ -293,7 +293,7 @@ namespace Periscope {
                 var pauseButton = new ThumbnailToolBarButton((Icon) IconResources.aqd(), @"Pause");
                 var nextButton = new ThumbnailToolBarButton((Icon) IconResources.aqc(), @"Next");
                 previousButton.Click += PreviousThumbnailClick;
-                playButton.Click += PauseThumbnailClick;
+                playButton.Click += PlayClick;
                 pauseButton.Click += PauseThumbnailClick;
                 nextButton.Click += NextThumbnailClick;
                 taskbar.ThumbnailToolBars.AddButtons(Handle, previousButton, playButton, pauseButton, nextButton);
