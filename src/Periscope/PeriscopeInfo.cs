@@ -85,7 +85,8 @@ namespace Periscope
                     }
                     finally
                     {
-                        DestroyIcon(handle);
+                        // Mono has no user32 DestroyIcon; there the handle stays with the cached icon.
+                        try { DestroyIcon(handle); } catch (EntryPointNotFoundException) { } catch (DllNotFoundException) { }
                     }
                 }
 
