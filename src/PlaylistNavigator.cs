@@ -10,6 +10,7 @@ using DevExpress.XtraEditors;
 using DevExpress.XtraNavBar;
 using DevExpress.XtraNavBar.ViewInfo;
 using NLog;
+using Periscope;
 
 public sealed class PlaylistNavigator : XtraUserControl
 {
@@ -150,7 +151,7 @@ public sealed class PlaylistNavigator : XtraUserControl
 
                 NavBarItemLink currNavBarItemLink = gNetwork.AddItem();
                 currNavBarItemLink.Item.Caption = playlistWithSongs.name;
-                currNavBarItemLink.Item.Hint = string.Format("Id: {0}, By {1}", currPlaylist.aoq(), currPlaylist.la());
+                currNavBarItemLink.Item.Hint = string.Format("Id: {0}, By {1}", currPlaylist.ky(), currPlaylist.la());
                 currNavBarItemLink.Item.Tag = playlistWithSongs.id;
                 currNavBarItemLink.Item.LinkClicked += new NavBarLinkEventHandler(NavBar_NetworkPlaylist_LinkClicked);
                 // Clears the network group's selection, so the newly added link is not shown as
@@ -187,8 +188,7 @@ public sealed class PlaylistNavigator : XtraUserControl
     {
         NavBarItemLink foundLink = null;
         // The lookup checks local links first and then network links. On a match it clicks the
-        // link, which raises the change event, and then marks it selected in the local group even
-        // when it came from gNetwork.
+        // link, which raises the change event, and then marks it selected in its own group.
         foundLink = nbiLocalPlaylist.ItemLinks.Cast<NavBarItemLink>().Where(i => (string)i.Item.Tag == id).FirstOrDefault();
         if (foundLink == null)
             foundLink = gNetwork.ItemLinks.Cast<NavBarItemLink>().Where(i => (string)i.Item.Tag == id).FirstOrDefault();
@@ -196,7 +196,7 @@ public sealed class PlaylistNavigator : XtraUserControl
             return;
 
         foundLink.PerformClick();
-        nbiLocalPlaylist.SelectedLink = foundLink;
+        foundLink.Group.SelectedLink = foundLink;
     }
 
     private void NavPlaylists_LinkClick(NavBarItem navBarItem)
@@ -526,12 +526,12 @@ public sealed class PlaylistNavigator : XtraUserControl
     {
         try
         {
-            // Sign-in is decided by PlaybackBar.IsMuted(). When it is false, the main form is
-            // asked via vb() and the method returns false so the caller stops.
+            // Sign-in is decided by PlaybackBar.IsMuted(). When it is false, the main form shows
+            // the link notice and the method returns false so the caller stops.
             if (!PlaybackBar.IsMuted())
             {
                 MainForm main = this.ParentForm as MainForm;
-                main.vb();
+                main.ShowLinkNotice();
                 return false;
             }
             return true;

@@ -372,31 +372,13 @@ namespace Periscope {
 
         private void OnSearch(string text, SearchPanel.SearchMode mode) {
             try {
-                // With no download list loaded, searches produce no message at all.
+                // With no download list loaded, searches do nothing.
                 if (DownloadStore.jr() == null) {
                     return;
                 }
-                // Blank text or a mode not listed below leaves the message empty, and the empty
-                // message is still passed to the view.
-                string message = string.Empty;
-                if (!string.IsNullOrWhiteSpace(text)) {
-                    switch (mode) {
-                        case SearchPanel.SearchMode.Saved:
-                            message = string.Format("Playlist {0} saved successfully!", text);
-                            break;
-                        case SearchPanel.SearchMode.Error:
-                            message = string.Format("Error saving playlist {0}", text);
-                            break;
-                        case SearchPanel.SearchMode.NotFound:
-                            message = string.Format("Playlist {0} not found", text);
-                            break;
-                        case SearchPanel.SearchMode.Canceled:
-                            message = string.Format("Playlist {0} canceled!", text);
-                            break;
-                    }
-                }
-                libraryView.ahh(message);
-                libraryView.ahi();
+                // Blank text clears the view's filter; otherwise the view shows the songs whose
+                // field for the search type holds the text.
+                libraryView.ahh(text, mode);
             }
             catch (Exception e) {
                 logger.Log(LogLevel.Error, e);

@@ -1,0 +1,389 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Linq;
+using System.Windows.Forms;
+using DevExpress.Data;
+using DevExpress.XtraEditors;
+using DevExpress.XtraGrid;
+using DevExpress.XtraGrid.Columns;
+using DevExpress.XtraGrid.Views.Base;
+using DevExpress.XtraGrid.Views.Grid;
+using NLog;
+using Periscope.Properties;
+
+namespace Periscope
+{
+    /// <summary>
+    /// The main window's library: the playlist navigator beside the song grid (joined to
+    /// SongGridController for the order column and drag and drop), and a bar with the playing
+    /// song's cover, a message, the play mode, volume, mute and remote mode.
+    /// </summary>
+    public sealed class LibraryView : XtraUserControl
+    {
+        public delegate void dp(Song song);
+        public delegate void dq(int volume);
+        public delegate void dr(bool mute);
+        public delegate void ds(int offset);
+        public delegate void dt(bool remote);
+
+        // Previous within these first seconds of a song goes to the song before; later it starts
+        // the song again.
+        internal const double RestartSeconds = 3;
+
+        private readonly Logger logger = LogManager.GetLogger("LibraryView");
+        private readonly Random random = new Random();
+        private readonly SplitContainer split = new SplitContainer {Dock = DockStyle.Fill, FixedPanel = FixedPanel.Panel1};
+        private readonly PlaylistNavigator navigator = new PlaylistNavigator {Dock = DockStyle.Fill};
+        private readonly GridControl grid = new GridControl {Dock = DockStyle.Fill};
+        private readonly GridView view = new GridView();
+        private readonly GridColumn orderColumn;
+        private readonly GridColumn availableColumn;
+        private readonly SongGridController controller;
+        private readonly PictureBox cover = new PictureBox {Dock = DockStyle.Left, Width = 48, SizeMode = PictureBoxSizeMode.Zoom};
+        private readonly Label message = new Label {Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleLeft};
+        private readonly ProgressBar loading = new ProgressBar {Dock = DockStyle.Right, Width = 100, Style = ProgressBarStyle.Marquee, Visible = false};
+        private readonly Label mode = new Label {AutoSize = true, Margin = new Padding(3, 8, 9, 3)};
+        private readonly TrackBar volume = new TrackBar {Maximum = 1000, TickFrequency = 100, SmallChange = 50, LargeChange = 100, Width = 120};
+        private readonly CheckBox mute = new CheckBox {Text = "Mute", AutoSize = true, Margin = new Padding(3, 6, 3, 3)};
+        private readonly CheckBox remote = new CheckBox {Text = "Remote", AutoSize = true, Margin = new Padding(3, 6, 3, 3)};
+        private Dictionary<string, decimal> orderValues = new Dictionary<string, decimal>();
+        private BindingSource source;
+        private Image coverImage;
+        private int coverAlpha = 255;
+        private bool showingVolume;
+        private string filterText = string.Empty;
+        private SearchPanel.SearchMode filterMode;
+        private dp playRequested;
+        private dq volumeRequested;
+        private dr muteRequested;
+        private ds offsetRequested;
+        private dt remoteRequested;
+
+        public LibraryView()
+        {
+            grid.MainView = view;
+            orderColumn = AddColumn(StringTable.ako(-1274267684), "order", UnboundColumnType.Decimal);
+            AddColumn("Title", "title", UnboundColumnType.Bound);
+            AddColumn("Artist", "artist", UnboundColumnType.Bound);
+            AddColumn("Album", "album", UnboundColumnType.Bound);
+            AddColumn("Genre", "genre", UnboundColumnType.Bound);
+            AddColumn("Camelot", "camelot", UnboundColumnType.Bound);
+            AddColumn("Duration", "duration", UnboundColumnType.Bound);
+            availableColumn = AddColumn(StringTable.ako(-1274267692), "available", UnboundColumnType.Boolean);
+            view.OptionsSelection.MultiSelect = true;
+            view.SortInfo.Add(orderColumn, ColumnSortOrder.Ascending);
+            view.CustomRowFilter += OnCustomRowFilter;
+            grid.DoubleClick += OnGridDoubleClick;
+            controller = new SongGridController(grid, orderColumn, ref orderValues, null);
+
+            var tools = new FlowLayoutPanel {Dock = DockStyle.Right, AutoSize = true, WrapContents = false};
+            tools.Controls.AddRange(new Control[] {mode, volume, mute, remote});
+            var bar = new Panel {Dock = DockStyle.Top, Height = 52, Padding = new Padding(2)};
+            bar.Controls.AddRange(new Control[] {message, loading, cover, tools});
+            split.Panel1.Controls.Add(navigator);
+            split.Panel2.Controls.Add(grid);
+            split.Panel2.Controls.Add(bar);
+            Controls.Add(split);
+
+            volume.Scroll += (sender, e) => { if (!showingVolume && volumeRequested != null) volumeRequested(volume.Value); };
+            mute.CheckedChanged += (sender, e) => { if (muteRequested != null) muteRequested(mute.Checked); };
+            remote.CheckedChanged += (sender, e) => { if (remoteRequested != null) remoteRequested(remote.Checked); };
+            AppEvents.gr(new AppEvents.PlayerEventHandler(OnCover));
+        }
+
+        private GridColumn AddColumn(string caption, string field, UnboundColumnType unbound)
+        {
+            var column = new GridColumn {Caption = caption, FieldName = field, UnboundType = unbound, Visible = true};
+            view.Columns.Add(column);
+            return column;
+        }
+
+        public PlaylistNavigator aqr()
+        {
+            return navigator;
+        }
+
+        public void ahg(dp handler) { playRequested += handler; }
+        public void ahg(dq handler) { volumeRequested += handler; }
+        public void ahg(dr handler) { muteRequested += handler; }
+        public void ahg(ds handler) { offsetRequested += handler; }
+        public void ahg(dt handler) { remoteRequested += handler; }
+
+        /// <summary>
+        /// Binds the grid to the BindingSource whose list the other calls change.
+        /// </summary>
+        public void ahg(BindingSource bindingSource)
+        {
+            source = bindingSource;
+            source.ListChanged += OnListChanged;
+            grid.DataSource = source;
+            ShowCount();
+        }
+
+        /// <summary>
+        /// Shows a plain song list (the library) in list order.
+        /// </summary>
+        public void ahg(List<Song> songs)
+        {
+            var values = new Dictionary<string, decimal>();
+            foreach (Song song in songs)
+                if (!values.ContainsKey(song.id))
+                    values[song.id] = values.Count + 1;
+            Show(songs, values);
+        }
+
+        /// <summary>
+        /// Shows the playlist held in SharedState.
+        /// </summary>
+        public void ahj()
+        {
+            Show(SharedState.fw().aos(), SharedState.fw().OrderValues);
+        }
+
+        private void Show(object list, Dictionary<string, decimal> values)
+        {
+            orderValues = values;
+            controller.SetRowValues(ref orderValues);
+            source.DataSource = list;
+            ShowCount();
+        }
+
+        /// <summary>
+        /// New songs in the shown list get the next order value.
+        /// </summary>
+        private void OnListChanged(object sender, ListChangedEventArgs e)
+        {
+            var song = e.ListChangedType == ListChangedType.ItemAdded ? source[e.NewIndex] as Song : null;
+            if (song != null && !orderValues.ContainsKey(song.id))
+                orderValues[song.id] = orderValues.Count == 0 ? 1 : orderValues.Values.Max() + 1;
+        }
+
+        /// <summary>
+        /// Selects the song's row, when the song is shown.
+        /// </summary>
+        public void ahh(Song song)
+        {
+            int index = source.IndexOf(song);
+            int row = index < 0 ? -1 : view.GetRowHandle(index);
+            if (row < 0)
+                return;
+            view.ClearSelection();
+            view.FocusedRowHandle = row;
+            view.SelectRow(row);
+        }
+
+        /// <summary>
+        /// Shows the loading marker while the library downloads.
+        /// </summary>
+        public void ahg(bool isLoading)
+        {
+            loading.Visible = isLoading;
+            message.Text = isLoading ? "Loading the library..." : message.Text;
+        }
+
+        /// <summary>
+        /// Busy: the navigator and grid take no input.
+        /// </summary>
+        public void ahh(bool busy)
+        {
+            split.Enabled = !busy;
+            Cursor = busy ? Cursors.WaitCursor : Cursors.Default;
+            if (!busy)
+                ShowCount();
+        }
+
+        /// <summary>
+        /// Licensed: the song cache runs, so its availability column is shown.
+        /// </summary>
+        public void ahi(bool licensed)
+        {
+            availableColumn.Visible = licensed;
+        }
+
+        public void ahg(PlaybackModes.PlaybackMode playbackMode)
+        {
+            mode.Text = playbackMode.ToString();
+        }
+
+        /// <summary>
+        /// Shows the volume (0 to 1000) without asking for a change.
+        /// </summary>
+        public void ahg(int level)
+        {
+            showingVolume = true;
+            volume.Value = Math.Max(0, Math.Min(1000, level));
+            showingVolume = false;
+        }
+
+        /// <summary>
+        /// Turns mute over, as the mute box does.
+        /// </summary>
+        public void ahh()
+        {
+            mute.Checked = !mute.Checked;
+        }
+
+        /// <summary>
+        /// The cover's opacity, 0 (clear) to 255.
+        /// </summary>
+        public void ahi(int alpha)
+        {
+            coverAlpha = alpha;
+            ShowCover();
+        }
+
+        /// <summary>
+        /// Filters the grid: blank text shows every song, otherwise the songs whose field for the
+        /// search type holds the text.
+        /// </summary>
+        public void ahh(string text, SearchPanel.SearchMode searchMode)
+        {
+            filterText = (text ?? string.Empty).Trim();
+            filterMode = searchMode;
+            view.RefreshData();
+            ShowCount();
+        }
+
+        internal static bool Matches(Song song, string text, SearchPanel.SearchMode searchMode)
+        {
+            if (text.Length == 0)
+                return true;
+            string field;
+            switch (searchMode)
+            {
+                case SearchPanel.SearchMode.Genre:
+                    field = song.genre;
+                    break;
+                case SearchPanel.SearchMode.Artist:
+                    field = song.artist;
+                    break;
+                case SearchPanel.SearchMode.Camelot:
+                    return string.Equals(song.camelot, text, StringComparison.OrdinalIgnoreCase);
+                default:
+                    field = song.title;
+                    break;
+            }
+            return field != null && field.IndexOf(text, StringComparison.CurrentCultureIgnoreCase) >= 0;
+        }
+
+        private void OnCustomRowFilter(object sender, RowFilterEventArgs e)
+        {
+            var song = source[e.ListSourceRow] as Song;
+            if (song == null || filterText.Length == 0)
+                return;
+            e.Visible = Matches(song, filterText, filterMode);
+            e.Handled = true;
+        }
+
+        /// <summary>
+        /// Chooses the song after or before this one among the rows as shown; false when there is
+        /// none (the end of the list). The chosen song's row is selected.
+        /// </summary>
+        public bool ahg(Song song, bool shuffle, PlaybackBar.TrackDirection direction, double seconds, out Song nextSong)
+        {
+            var rows = new List<Song>();
+            for (int row = 0; row < view.DataRowCount; row++)
+                rows.Add(view.GetRow(row) as Song);
+            nextSong = Choose(rows, song, shuffle, direction, seconds, random);
+            if (nextSong == null)
+                return false;
+            ahh(nextSong);
+            return true;
+        }
+
+        /// <summary>
+        /// Shuffle picks any other row at random. Otherwise Next takes the row below (the first
+        /// row when the song is not shown, none after the last) and Previous the row above (the
+        /// first row at the top), or the same song once it has played RestartSeconds.
+        /// </summary>
+        internal static Song Choose(List<Song> rows, Song song, bool shuffle, PlaybackBar.TrackDirection direction, double seconds, Random random)
+        {
+            if (rows.Count == 0)
+                return null;
+            int index = song == null ? -1 : rows.IndexOf(song);
+            if (direction == PlaybackBar.TrackDirection.Prev && index >= 0 && seconds > RestartSeconds)
+                return song;
+            if (shuffle)
+            {
+                if (rows.Count == 1)
+                    return rows[0];
+                int pick = random.Next(rows.Count - (index >= 0 ? 1 : 0));
+                return rows[index >= 0 && pick >= index ? pick + 1 : pick];
+            }
+            if (direction == PlaybackBar.TrackDirection.Next)
+                return index + 1 < rows.Count ? rows[index + 1] : null;
+            return rows[Math.Max(0, index - 1)];
+        }
+
+        private void OnGridDoubleClick(object sender, EventArgs e)
+        {
+            var hit = view.CalcHitInfo(grid.PointToClient(MousePosition));
+            var song = hit.InRow ? view.GetRow(hit.RowHandle) as Song : null;
+            if (song == null)
+                return;
+            if (offsetRequested != null)
+                offsetRequested(0);
+            if (playRequested != null)
+                playRequested(song);
+        }
+
+        private void OnCover(Song song, Image image)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new AppEvents.PlayerEventHandler(OnCover), song, image);
+                return;
+            }
+            coverImage = image;
+            ShowCover();
+        }
+
+        private void ShowCover()
+        {
+            if (coverImage == null)
+                return;
+            var faded = new Bitmap(coverImage.Width, coverImage.Height);
+            using (var graphics = Graphics.FromImage(faded))
+            using (var attributes = new ImageAttributes())
+            {
+                attributes.SetColorMatrix(new ColorMatrix {Matrix33 = Math.Max(0, Math.Min(255, coverAlpha)) / 255f});
+                graphics.DrawImage(coverImage, new Rectangle(Point.Empty, faded.Size), 0, 0, faded.Width, faded.Height, GraphicsUnit.Pixel, attributes);
+            }
+            Image old = cover.Image;
+            cover.Image = faded;
+            if (old != null)
+                old.Dispose();
+        }
+
+        private void ShowCount()
+        {
+            if (source != null && !loading.Visible)
+                message.Text = string.Format("{0} of {1} songs", view.DataRowCount, source.Count);
+        }
+
+        /// <summary>
+        /// Keeps the view's state (the navigator's width) for the next start.
+        /// </summary>
+        public void ahk()
+        {
+            Settings.Default.navigatorWidth = split.SplitterDistance;
+            Settings.Default.Save();
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            split.SplitterDistance = Math.Max(split.Panel1MinSize, Math.Min(split.Width - split.Panel2MinSize - split.SplitterWidth, Settings.Default.navigatorWidth));
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                AppEvents.gs(new AppEvents.PlayerEventHandler(OnCover));
+            base.Dispose(disposing);
+        }
+    }
+}
