@@ -39,11 +39,16 @@ namespace Periscope {
             }
 
             /// <summary>
-            /// Asks the music server: GET {Server}version, answered by the latest version as text
-            /// (or as the text of one XML element), e.g. 1.1.0.0.
+            /// Asks the music server (Settings.Server, http:// when it names no scheme): GET
+            /// {server}/version, answered by the latest version as text (or as the text of one XML
+            /// element), e.g. 1.2.0.0.
             /// </summary>
             private static Version GetLatestVersion() {
-                var request = (HttpWebRequest) WebRequest.Create(new Uri(new Uri(Settings.Default.Server), "version"));
+                string server = Settings.Default.Server.Trim().TrimEnd('/');
+                if (!server.Contains("://")) {
+                    server = "http://" + server;
+                }
+                WebRequest request = WebRequest.Create(server + "/version");
                 request.Timeout = Settings.Default.timeout*1000;
                 using (WebResponse response = request.GetResponse())
                 using (var reader = new StreamReader(response.GetResponseStream())) {

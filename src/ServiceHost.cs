@@ -5,7 +5,7 @@ using System.Threading;
 
 /// <summary>
 /// The keyboard hook. Under X11 (how the program runs here, on Mono) it reads the key state of the
-/// whole display with XQueryKeymap every 20 ms on a thread of its own and reports each known key
+/// whole display with XQueryKeymap every 10 ms on a thread of its own and reports each known key
 /// that goes down (akt handler) or up (akv handler), whichever window has the focus. Without an X
 /// display (libX11 missing or no DISPLAY) it raises nothing.
 /// </summary>
@@ -104,7 +104,7 @@ internal sealed class ServiceHost
             byte[] swap = previous;
             previous = current;
             current = swap;
-            Thread.Sleep(20);
+            Thread.Sleep(10);
         }
     }
 
