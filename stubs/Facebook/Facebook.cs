@@ -38,8 +38,6 @@ namespace Facebook
 
     public class FacebookClient
     {
-        private static readonly object fileLock = new object();
-
         public FacebookClient(string accessToken)
         {
             AccessToken = accessToken;
@@ -73,10 +71,12 @@ namespace Facebook
                     }
                     string text = string.Format("[{0:yyyy-MM-dd HH:mm:ss}] Facebook {1}{2}", DateTime.Now, path, Environment.NewLine);
                     foreach (var pair in values) text += pair.Key + ": " + pair.Value + Environment.NewLine;
-                    lock (fileLock)
+                    Directory.CreateDirectory(Path.GetDirectoryName(PostsFile));
+                    for (int attempt = 0; ; attempt++)
                     {
-                        Directory.CreateDirectory(Path.GetDirectoryName(PostsFile));
-                        File.AppendAllText(PostsFile, text + Environment.NewLine);
+                        // The Twitter stand-in may be appending to the same file at this moment.
+                        try { File.AppendAllText(PostsFile, text + Environment.NewLine); break; }
+                        catch (IOException) when (attempt < 40) { Thread.Sleep(25); }
                     }
                 }
                 catch (Exception ex)

@@ -98,8 +98,6 @@ namespace Twitterizer
 
     public class TwitterStatus
     {
-        private static readonly object fileLock = new object();
-
         public string Text { get; set; }
 
         public DateTime CreatedDate { get; set; }
@@ -111,10 +109,12 @@ namespace Twitterizer
             if (string.IsNullOrEmpty(text))
                 return new TwitterResponse<TwitterStatus> { Result = RequestResult.BadRequest };
             TwitterStatus status = new TwitterStatus { Text = text, CreatedDate = DateTime.Now };
-            lock (fileLock)
+            Directory.CreateDirectory(OAuthUtility.DataFolder);
+            for (int attempt = 0; ; attempt++)
             {
-                Directory.CreateDirectory(OAuthUtility.DataFolder);
-                File.AppendAllText(Path.Combine(OAuthUtility.DataFolder, "posts.txt"), string.Format("[{0:yyyy-MM-dd HH:mm:ss}] Twitter status{1}{2}{1}{1}", status.CreatedDate, Environment.NewLine, text));
+                // The Facebook stand-in may be appending to the same file at this moment.
+                try { File.AppendAllText(Path.Combine(OAuthUtility.DataFolder, "posts.txt"), string.Format("[{0:yyyy-MM-dd HH:mm:ss}] Twitter status{1}{2}{1}{1}", status.CreatedDate, Environment.NewLine, text)); break; }
+                catch (IOException) when (attempt < 40) { System.Threading.Thread.Sleep(25); }
             }
             return new TwitterResponse<TwitterStatus> { Result = RequestResult.Success, ResponseObject = status };
         }
