@@ -184,7 +184,7 @@ namespace Grasshopper.Kernel
     /// <summary>A component: a box with input params on its left edge and output params on its right edge.</summary>
     public class GH_Component : GH_ActiveObject, IGH_Component
     {
-        public GH_Component() : this("Component") { }
+        public GH_Component() : this(null) { }
         protected GH_Component(string name) : base(name, 120, 40) { }
 
         public GH_ComponentParamServer Params { get; } = new GH_ComponentParamServer();
