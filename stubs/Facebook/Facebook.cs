@@ -104,10 +104,10 @@ namespace fb_csharp_sdk_winforms
             FormBorderStyle = FormBorderStyle.FixedDialog;
             StartPosition = FormStartPosition.CenterParent;
             MinimizeBox = MaximizeBox = false;
-            ClientSize = new Size(380, 120);
-            Label label = new Label { Text = string.Format("Allow application {0} to post to your feed?\r\nReturn address: {1}", appId, redirectUrl), Location = new Point(12, 12), Size = new Size(356, 60) };
-            Button allow = new Button { Text = "Allow", Location = new Point(212, 82), DialogResult = DialogResult.OK };
-            Button cancel = new Button { Text = "Cancel", Location = new Point(293, 82), DialogResult = DialogResult.Cancel };
+            ClientSize = new Size(480, 110);
+            Label label = new Label { Text = string.Format("Allow application {0} to post to your feed?\r\nReturn address: {1}", appId, redirectUrl), Location = new Point(12, 12), Size = new Size(456, 50) };
+            Button allow = new Button { Text = "Allow", Location = new Point(312, 72), DialogResult = DialogResult.OK };
+            Button cancel = new Button { Text = "Cancel", Location = new Point(393, 72), DialogResult = DialogResult.Cancel };
             allow.Click += delegate
             {
                 byte[] token = new byte[32];
