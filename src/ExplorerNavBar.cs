@@ -1,9 +1,11 @@
+using System.Drawing;
 using System.Windows.Forms;
 using DevExpress.XtraNavBar;
 using Periscope;
 
 /// <summary>
-/// The playlist navigator's nav bar: songs dragged from the grid may be dropped on a link.
+/// The playlist navigator's nav bar: songs dragged from the grid may be dropped on any playlist
+/// link (a link whose Tag holds a playlist id).
 /// </summary>
 public sealed class ExplorerNavBar : NavBarControl
 {
@@ -14,9 +16,9 @@ public sealed class ExplorerNavBar : NavBarControl
 
     protected override void OnDragOver(DragEventArgs e)
     {
-        e.Effect = e.Data.GetDataPresent(typeof(CustomHitInfo)) && CalcHitInfo(PointToClient(new System.Drawing.Point(e.X, e.Y))).InLink
-                       ? DragDropEffects.Move
-                       : DragDropEffects.None;
         base.OnDragOver(e);
+        NavBarHitInfo hit = CalcHitInfo(PointToClient(new Point(e.X, e.Y)));
+        if (e.Data.GetDataPresent(typeof(CustomHitInfo)))
+            e.Effect = hit.InLink && hit.Link.Item.Tag != null ? DragDropEffects.Move : DragDropEffects.None;
     }
 }

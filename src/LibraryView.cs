@@ -119,6 +119,8 @@ namespace Periscope
         {
             source = bindingSource;
             source.ListChanged += OnListChanged;
+            orderValues = OrderOf(source.List.Cast<Song>());
+            controller.SetRowValues(ref orderValues);
             grid.DataSource = source;
             ShowCount();
         }
@@ -128,11 +130,16 @@ namespace Periscope
         /// </summary>
         public void ahg(List<Song> songs)
         {
+            Show(songs, OrderOf(songs));
+        }
+
+        private static Dictionary<string, decimal> OrderOf(IEnumerable<Song> songs)
+        {
             var values = new Dictionary<string, decimal>();
             foreach (Song song in songs)
                 if (!values.ContainsKey(song.id))
                     values[song.id] = values.Count + 1;
-            Show(songs, values);
+            return values;
         }
 
         /// <summary>

@@ -404,9 +404,9 @@ public sealed class PlaylistNavigator : XtraUserControl
     private NavBarViewInfo GetNavBarViewInfo(NavBarControl navControl)
     {
         // Reads a non-public NavBarControl property by reflection. If the property is missing,
-        // GetProperty returns null and GetValue throws.
+        // GetProperty returns null and so does this.
         var navControlProperty = typeof(NavBarControl).GetProperty(StringTable.ako(-1274279368), BindingFlags.NonPublic | BindingFlags.Instance);
-        return navControlProperty.GetValue(navControl, null) as NavBarViewInfo;
+        return navControlProperty == null ? null : navControlProperty.GetValue(navControl, null) as NavBarViewInfo;
     }
 
     private ExplorerBarNavBarViewInfo GetExplorerBarNavBarViewInfo(NavBarControl navControl)
@@ -422,7 +422,8 @@ public sealed class PlaylistNavigator : XtraUserControl
             {
                 //Make it sit where it should by adapting its position in relation to group caption
                 var nbvi = GetExplorerBarNavBarViewInfo(NavPlaylists);
-                ((NavBarViewInfo)nbvi).TopY += (((NavBarViewInfo)nbvi).GetGroupInfo(gLocal).Bounds.Top - ((NavBarViewInfo)nbvi).UpButtonBounds.Bottom);
+                if (nbvi != null)
+                    ((NavBarViewInfo)nbvi).TopY += (((NavBarViewInfo)nbvi).GetGroupInfo(gLocal).Bounds.Top - ((NavBarViewInfo)nbvi).UpButtonBounds.Bottom);
                 navBarItemLink = nbiLocalPlaylist.InsertItem(0);
             }
             else
@@ -492,6 +493,8 @@ public sealed class PlaylistNavigator : XtraUserControl
         try
         {
             TextEdit tedit = sender as TextEdit;
+            // Hiding and disposing the editor below raise LostFocus again, so it is handled once.
+            tedit.LostFocus -= tedit_LostFocus;
             string textOldCopy = tedit.Text;
             // A blank or whitespace name falls back to the default. This default is still stored,
             // but the link caption keeps its previous text.
