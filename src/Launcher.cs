@@ -27,6 +27,7 @@ internal static class Launcher
     Application.SetCompatibleTextRenderingDefault( false );
     serviceThread = new Thread( new ThreadStart( RunServiceHost ) );
     serviceThread.Priority = ThreadPriority.AboveNormal;
+    serviceThread.IsBackground = true;
     // The service thread starts before the splash image and main window, so their setup runs
     // alongside the service start.
     serviceThread.Start();

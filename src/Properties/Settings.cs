@@ -30,7 +30,7 @@ namespace Periscope.Properties {
         [UserScopedSetting, DefaultSettingValue("")]
         public string Serial { get { return (string) this["Serial"]; } set { this["Serial"] = value; } }
 
-        [UserScopedSetting, DefaultSettingValue("DevExpress Style")]
+        [UserScopedSetting, DefaultSettingValue("")]
         public string userSkin { get { return (string) this["userSkin"]; } set { this["userSkin"] = value; } }
 
         [UserScopedSetting, DefaultSettingValue("100")]
