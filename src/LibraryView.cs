@@ -50,6 +50,7 @@ namespace Periscope
         private readonly CheckBox mute = new CheckBox {Text = "Mute", AutoSize = true, Margin = new Padding(3, 6, 3, 3)};
         private readonly CheckBox remote = new CheckBox {Text = "Remote", AutoSize = true, Margin = new Padding(3, 6, 3, 3)};
         private Dictionary<string, decimal> orderValues = new Dictionary<string, decimal>();
+        private object shownList;
         private BindingSource source;
         private Image coverImage;
         private int coverAlpha = 255;
@@ -119,8 +120,7 @@ namespace Periscope
         {
             source = bindingSource;
             source.ListChanged += OnListChanged;
-            orderValues = OrderOf(source.List.Cast<Song>());
-            controller.SetRowValues(ref orderValues);
+            UseOrder(source.DataSource, OrderOf(source.List.Cast<Song>()));
             grid.DataSource = source;
             ShowCount();
         }
@@ -152,17 +152,26 @@ namespace Periscope
 
         private void Show(object list, Dictionary<string, decimal> values)
         {
-            orderValues = values;
-            controller.SetRowValues(ref orderValues);
+            UseOrder(list, values);
             source.DataSource = list;
             ShowCount();
         }
 
+        private void UseOrder(object list, Dictionary<string, decimal> values)
+        {
+            shownList = list;
+            orderValues = values;
+            controller.SetRowValues(ref orderValues);
+        }
+
         /// <summary>
-        /// New songs in the shown list get the next order value.
+        /// A list put in the BindingSource by others (a new download) gets its own order values,
+        /// and new songs in the shown list get the next order value.
         /// </summary>
         private void OnListChanged(object sender, ListChangedEventArgs e)
         {
+            if (e.ListChangedType == ListChangedType.Reset && source.DataSource != shownList)
+                UseOrder(source.DataSource, OrderOf(source.List.Cast<Song>()));
             var song = e.ListChangedType == ListChangedType.ItemAdded ? source[e.NewIndex] as Song : null;
             if (song != null && !orderValues.ContainsKey(song.id))
                 orderValues[song.id] = orderValues.Count == 0 ? 1 : orderValues.Values.Max() + 1;

@@ -96,6 +96,7 @@ public sealed class LibraryTests : IDisposable
         foreach (PlaylistWithSongs playlist in received)
         {
             var stored = new AlbumSelection(AlbumSelection.PlaylistKind.Share, playlist.id);
+            stored.kz(playlist.name);
             foreach (Song song in playlist.entry)
                 stored.ky(song);
             PlaylistStore.wu(playlist.id, stored);
@@ -109,15 +110,20 @@ public sealed class LibraryTests : IDisposable
 
         PlaylistStore.wu(others.aor(), own, false);
         Assert.True(AuthClient.hj("000001", "Renamed"));
-        Assert.True(AuthClient.hk("Fresh", own.aor().Take(1).ToList()));
+        AppEvents.gr("Fresh", own.aot().Take(1).ToList()).Wait();
+        AppEvents.gs("000002", others.aot());
         received.Clear();
         AppEvents.gu();
         Assert.Equal(new[] {"4", "10", "7", "1", "3", "9"}, received[0].entry.Select(song => song.id));
         Assert.Equal(new[] {"Renamed", "Anna's Quiet Hours", "Fresh"}, received.Select(playlist => playlist.name));
 
+        AlbumSelection copy = PlaylistStore.wu(AlbumSelection.PlaylistKind.Local).Single();
+        Assert.Equal("Anna's Quiet Hours", copy.kz());
+        Assert.Equal(new[] {"1", "3", "9"}, copy.aot().Select(song => song.id));
         Assert.True(PlaylistStore.apr(own));
         Assert.Null(PlaylistStore.wu("000001"));
         PlaylistStore.apw(AlbumSelection.PlaylistKind.Share);
+        PlaylistStore.apw(AlbumSelection.PlaylistKind.Local);
     }
 
     [Fact]
