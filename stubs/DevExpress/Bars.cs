@@ -194,8 +194,9 @@ namespace DevExpress.XtraBars.Alerter
             Rectangle area = Screen.PrimaryScreen.WorkingArea;
             form.Location = new Point(area.Right - form.Width - 8, area.Bottom - (form.Height + 8) * (open.Count + 1));
             var timer = new Timer { Interval = AutoFormDelay };
-            timer.Tick += (s, e) => form.Close();
-            form.FormClosed += (s, e) => { timer.Dispose(); open.Remove(form); };
+            // Disposed rather than closed: Mono ignores Close on a form while a modal dialog has disabled it.
+            timer.Tick += (s, e) => form.Dispose();
+            form.Disposed += (s, e) => { timer.Dispose(); open.Remove(form); };
             open.Add(form);
             form.Show(owner);
             timer.Start();

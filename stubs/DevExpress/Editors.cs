@@ -46,25 +46,46 @@ namespace DevExpress.XtraEditors
         public string ToolTip { get { return toolTip; } set { toolTip = value; ToolTipController.SetToolTip(this, value); } }
     }
 
+    /// <summary>
+    /// A button drawn here in full, so its text shows even on buttons as low as the designer made them (Mono's own
+    /// drawing drops the text of buttons under about 22 px); a checked CheckButton is drawn pressed.
+    /// </summary>
     public class SimpleButton : Button
     {
         string toolTip;
         BorderStyles buttonStyle;
-        ImageLocation imageLocation;
+        bool pressed;
         public SimpleButton() { Appearance = new AppearanceObject(this); }
         public AppearanceObject Appearance { get; private set; }
         public bool AllowFocus { get { return GetStyle(ControlStyles.Selectable); } set { SetStyle(ControlStyles.Selectable, value); } }
         public string ToolTip { get { return toolTip; } set { toolTip = value; ToolTipController.SetToolTip(this, value); } }
         public BorderStyles ButtonStyle { get { return buttonStyle; } set { buttonStyle = value; FlatStyle = value == BorderStyles.UltraFlat ? FlatStyle.Flat : FlatStyle.Standard; } }
-        public ImageLocation ImageLocation
+        public ImageLocation ImageLocation { get; set; }
+
+        protected override void OnMouseDown(MouseEventArgs e) { base.OnMouseDown(e); pressed = e.Button == MouseButtons.Left; Invalidate(); }
+        protected override void OnMouseUp(MouseEventArgs e) { base.OnMouseUp(e); pressed = false; Invalidate(); }
+
+        protected override void OnPaint(PaintEventArgs e)
         {
-            get { return imageLocation; }
-            set
+            Graphics g = e.Graphics;
+            Rectangle r = ClientRectangle;
+            bool down = pressed || (this as CheckButton)?.Checked == true;
+            g.Clear(down && !pressed ? SystemColors.ControlLight : BackColor);
+            if (FlatStyle == FlatStyle.Flat) ControlPaint.DrawBorder(g, r, SystemColors.ControlDark, ButtonBorderStyle.Solid);
+            else ControlPaint.DrawBorder3D(g, r, down ? Border3DStyle.Sunken : Border3DStyle.Raised);
+            Image image = Image ?? (ImageList != null && ImageIndex >= 0 && ImageIndex < ImageList.Images.Count ? ImageList.Images[ImageIndex] : null);
+            Rectangle textBounds = Rectangle.Inflate(r, -2, -2);
+            if (image != null)
             {
-                imageLocation = value;
-                ImageAlign = value == ImageLocation.TopCenter ? ContentAlignment.TopCenter : ContentAlignment.MiddleCenter;
-                TextImageRelation = value == ImageLocation.TopCenter ? TextImageRelation.ImageAboveText : TextImageRelation.Overlay;
+                bool top = ImageLocation == ImageLocation.TopCenter;
+                int x = (r.Width - image.Width) / 2, y = top ? 4 : (r.Height - image.Height) / 2;
+                if (Enabled) g.DrawImage(image, x, y, image.Width, image.Height);
+                else ControlPaint.DrawImageDisabled(g, image, x, y, BackColor);
+                if (top) textBounds = Rectangle.FromLTRB(textBounds.Left, y + image.Height, textBounds.Right, textBounds.Bottom);
             }
+            TextRenderer.DrawText(g, Text, Font, textBounds, Enabled ? ForeColor : SystemColors.GrayText,
+                TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoClipping | TextFormatFlags.SingleLine);
+            if (Focused && ShowFocusCues) ControlPaint.DrawFocusRectangle(g, Rectangle.Inflate(r, -3, -3));
         }
     }
 
@@ -81,7 +102,7 @@ namespace DevExpress.XtraEditors
             {
                 if (isChecked == value) return;
                 isChecked = value;
-                BackColor = value ? SystemColors.ControlDark : SystemColors.Control;
+                Invalidate();
                 if (value && GroupIndex != -1 && Parent != null)
                     foreach (Control c in Parent.Controls)
                         if (c != this && c is CheckButton other && other.GroupIndex == GroupIndex) other.Checked = false;
@@ -214,7 +235,7 @@ namespace DevExpress.XtraEditors
                 if (!eb.Visible) continue;
                 string glyph = !string.IsNullOrEmpty(eb.Caption) ? eb.Caption
                     : eb.Kind == ButtonPredefines.Combo ? "v" : eb.Kind == ButtonPredefines.Up ? "^" : eb.Kind == ButtonPredefines.Right ? ">" : "...";
-                var b = new Button { Text = glyph, Width = 18, Dock = eb.IsLeft ? DockStyle.Left : DockStyle.Right, TabStop = false, Enabled = eb.Enabled };
+                var b = new SimpleButton { Text = glyph, Width = 18, Dock = eb.IsLeft ? DockStyle.Left : DockStyle.Right, AllowFocus = false, Enabled = eb.Enabled };
                 b.Click += (s, e) => OnButtonPressed(eb);
                 if (!string.IsNullOrEmpty(eb.ToolTip)) ToolTipController.SetToolTip(b, eb.ToolTip);
                 Controls.Add(b);
@@ -260,6 +281,7 @@ namespace DevExpress.XtraEditors
                 dropDown.Closed += (s, e) => OnPopupClosed();
             }
             panel.Visible = true;
+            panel.Font = Font;
             Size min = Properties.PopupFormMinSize;
             host.Size = new Size(Math.Max(panel.Width, min.Width), Math.Max(panel.Height, min.Height));
             dropDown.Show(this, new Point(0, Height));
@@ -414,20 +436,31 @@ namespace DevExpress.XtraEditors
         public void EndInit() { }
     }
 
-    /// <summary>A link showing Properties.Caption (or the address) that opens EditValue when clicked.</summary>
-    public class HyperLinkEdit : LinkLabel
+    /// <summary>Underlined link text showing Properties.Caption (or the address) that opens EditValue when clicked.</summary>
+    public class HyperLinkEdit : Label
     {
         object editValue;
-        public HyperLinkEdit() { AutoSize = false; Properties = new RepositoryItemHyperLinkEdit { Owner = this }; }
+        public HyperLinkEdit()
+        {
+            ForeColor = SystemColors.HotTrack;
+            Cursor = Cursors.Hand;
+            Font = new Font(Font, FontStyle.Underline);
+            Properties = new RepositoryItemHyperLinkEdit { Owner = this };
+        }
         public RepositoryItemHyperLinkEdit Properties { get; private set; }
         public object EditValue
         {
             get { return editValue; }
             set { editValue = value; if (string.IsNullOrEmpty(Properties.Caption)) Text = value?.ToString(); }
         }
-        protected override void OnLinkClicked(LinkLabelLinkClickedEventArgs e)
+        protected override void OnFontChanged(EventArgs e)
         {
-            base.OnLinkClicked(e);
+            if (!Font.Underline) Font = new Font(Font, Font.Style | FontStyle.Underline);
+            base.OnFontChanged(e);
+        }
+        protected override void OnClick(EventArgs e)
+        {
+            base.OnClick(e);
             // No browser may be installed here; the link then simply does not open.
             try { Process.Start(editValue?.ToString()); }
             catch (Exception) { }

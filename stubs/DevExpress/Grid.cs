@@ -413,10 +413,17 @@ namespace DevExpress.XtraGrid.Views.Grid
                 if (GridControl.CurrentCell != null && GridControl.CurrentCell.RowIndex < order.Length) focused = order[GridControl.CurrentCell.RowIndex];
             }
             properties = list == null ? null : ListBindingHelper.GetListItemProperties(list);
-            IEnumerable<int> rows = Enumerable.Range(0, count).Where(Shown).ToArray();
+            int[] shown = Enumerable.Range(0, count).Where(Shown).ToArray();
+            IEnumerable<int> rows = shown;
             if (SortInfo.Columns.Count > 0)
             {
-                var keys = SortInfo.Columns.Select(c => rows.Select(i => GetListValue(i, c)).ToArray()).ToArray();
+                // keys[k][i]: the value of sort column k in list row i.
+                var keys = SortInfo.Columns.Select(c =>
+                {
+                    var values = new object[count];
+                    foreach (int i in shown) values[i] = GetListValue(i, c);
+                    return values;
+                }).ToArray();
                 rows = rows.OrderBy(i => i, Comparer<int>.Create((a, b) =>
                 {
                     for (int k = 0; k < keys.Length; k++)

@@ -37,9 +37,10 @@ namespace DevExpress.XtraSplashScreen
             splashImage.Refresh();
         }
 
+        // Windows are disposed rather than closed: Mono ignores Close on a form while a modal dialog has disabled it.
         public static void HideImage()
         {
-            splashImage?.Close();
+            splashImage?.Dispose();
             splashImage = null;
         }
 
@@ -63,7 +64,7 @@ namespace DevExpress.XtraSplashScreen
 
         public void CloseWaitForm()
         {
-            waitForm?.Close();
+            waitForm?.Dispose();
             waitForm = null;
         }
     }
