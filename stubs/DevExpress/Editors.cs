@@ -73,7 +73,7 @@ namespace DevExpress.XtraEditors
             g.Clear(down && !pressed ? SystemColors.ControlLight : BackColor);
             if (FlatStyle == FlatStyle.Flat) ControlPaint.DrawBorder(g, r, SystemColors.ControlDark, ButtonBorderStyle.Solid);
             else ControlPaint.DrawBorder3D(g, r, down ? Border3DStyle.Sunken : Border3DStyle.Raised);
-            Image image = Image ?? (ImageList != null && ImageIndex >= 0 && ImageIndex < ImageList.Images.Count ? ImageList.Images[ImageIndex] : null);
+            Image image = ImageList == null ? Image : ImageIndex >= 0 && ImageIndex < ImageList.Images.Count ? ImageList.Images[ImageIndex] : null;
             Rectangle textBounds = Rectangle.Inflate(r, -2, -2);
             if (image != null)
             {
@@ -282,6 +282,7 @@ namespace DevExpress.XtraEditors
             }
             panel.Visible = true;
             panel.Font = Font;
+            panel.Location = Point.Empty;
             Size min = Properties.PopupFormMinSize;
             host.Size = new Size(Math.Max(panel.Width, min.Width), Math.Max(panel.Height, min.Height));
             dropDown.Show(this, new Point(0, Height));
@@ -385,7 +386,7 @@ namespace DevExpress.XtraEditors
     {
         int oldValue;
         bool reverting;
-        public TrackBarControl() { Properties = new RepositoryItemTrackBar { Owner = this }; }
+        public TrackBarControl() { Properties = new RepositoryItemTrackBar { Owner = this }; ValueChanged += OnValueChanged; }
         public RepositoryItemTrackBar Properties { get; private set; }
         public event EventHandler EditValueChanged;
         public event ChangingEventHandler EditValueChanging;
@@ -401,7 +402,8 @@ namespace DevExpress.XtraEditors
                 Value = v;
             }
         }
-        protected override void OnValueChanged(EventArgs e)
+        // Mono raises ValueChanged without calling OnValueChanged, so the event itself is followed.
+        void OnValueChanged(object sender, EventArgs e)
         {
             if (reverting) return;
             var args = new ChangingEventArgs(oldValue, Value);
@@ -414,7 +416,6 @@ namespace DevExpress.XtraEditors
                 return;
             }
             oldValue = Value;
-            base.OnValueChanged(e);
             EditValueChanged?.Invoke(this, e);
         }
     }

@@ -279,15 +279,24 @@ namespace DevExpress.XtraGrid.Views.Grid
         public int FocusedRowHandle
         {
             get { Ensure(); return GridControl.CurrentCell == null ? GridControl.InvalidRowHandle : GridControl.CurrentCell.RowIndex; }
-            set { Ensure(); if (value >= 0 && value < GridControl.RowCount) GridControl.CurrentCell = GridControl.Rows[value].Cells[0]; }
+            set
+            {
+                Ensure();
+                if (value < 0 || value >= GridControl.RowCount) return;
+                GridControl.CurrentCell = GridControl.Rows[value].Cells[0];
+                RaiseSelectionChanged();
+            }
         }
 
-        public void ClearSelection() { GridControl.ClearSelection(); }
+        // Mono's grid does not report selection set from code, so these report it themselves.
+        public void ClearSelection() { GridControl.ClearSelection(); RaiseSelectionChanged(); }
 
         public void SelectRow(int rowHandle)
         {
             Ensure();
-            if (rowHandle >= 0 && rowHandle < GridControl.RowCount) GridControl.Rows[rowHandle].Selected = true;
+            if (rowHandle < 0 || rowHandle >= GridControl.RowCount) return;
+            GridControl.Rows[rowHandle].Selected = true;
+            RaiseSelectionChanged();
         }
 
         public void ClearSorting()
