@@ -294,7 +294,7 @@ namespace DevExpress.XtraEditors
         {
             Closed?.Invoke(this, new ClosedEventArgs());
             if (QueryDisplayText == null) return;
-            var args = new QueryDisplayTextEventArgs(EditValue, Text);
+            var args = new QueryDisplayTextEventArgs(Text);
             QueryDisplayText(this, args);
             Text = args.DisplayText;
         }
@@ -406,7 +406,7 @@ namespace DevExpress.XtraEditors
         void OnValueChanged(object sender, EventArgs e)
         {
             if (reverting) return;
-            var args = new ChangingEventArgs(oldValue, Value);
+            var args = new ChangingEventArgs(Value);
             EditValueChanging?.Invoke(this, args);
             if (args.Cancel)
             {

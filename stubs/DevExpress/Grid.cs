@@ -19,7 +19,7 @@ namespace DevExpress.XtraGrid
     /// <summary>The grid on screen: a DataGridView in virtual mode whose rows and cells come from <see cref="MainView"/>.</summary>
     public class GridControl : DataGridView
     {
-        public const int InvalidRowHandle = int.MinValue;
+        internal const int InvalidRowHandle = int.MinValue;
         GridView mainView;
         object dataSource;
         bool headerClickHandled;
@@ -35,6 +35,8 @@ namespace DevExpress.XtraGrid
             SelectionMode = DataGridViewSelectionMode.FullRowSelect;
             MultiSelect = false;
             AllowDrop = true;
+            AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill;
+            BackgroundColor = SystemColors.Window;
         }
 
         public GridView MainView
@@ -90,11 +92,11 @@ namespace DevExpress.XtraGrid
             mainView.EndSort();
         }
 
-        /// <summary>Makes one DataGridView column for each visible view column, in VisibleIndex order.</summary>
+        /// <summary>Makes one DataGridView column for each visible view column.</summary>
         internal void BuildColumns()
         {
             Columns.Clear();
-            foreach (GridColumn c in mainView.Columns.Where(c => c.Visible).OrderBy(c => c.VisibleIndex))
+            foreach (GridColumn c in mainView.Columns.Where(c => c.Visible))
             {
                 Type type = mainView.GetColumnType(c);
                 DataGridViewColumn column = type == typeof(bool) ? new DataGridViewCheckBoxColumn()
@@ -103,7 +105,6 @@ namespace DevExpress.XtraGrid
                 column.Name = c.FieldName;
                 column.Tag = c;
                 column.SortMode = DataGridViewColumnSortMode.Programmatic;
-                if (c.Width > 0) column.Width = c.Width;
                 Columns.Add(column);
             }
             ShowSortGlyphs();
@@ -128,29 +129,14 @@ namespace DevExpress.XtraGrid.Columns
     {
         string caption, fieldName;
         bool visible;
-        int visibleIndex = -1;
         internal ColumnSortOrder sortOrder;
         public GridView View { get; internal set; }
-        public string Name { get; set; }
         /// <summary>Bound columns read the field FieldName; the others ask the view's CustomUnboundColumnData.</summary>
         public UnboundColumnType UnboundType { get; set; }
-        public int Width { get; set; }
         public string Caption { get { return caption; } set { caption = value; View?.ColumnsChanged(); } }
         public string FieldName { get { return fieldName; } set { fieldName = value; View?.ColumnsChanged(); } }
         public bool Visible { get { return visible; } set { visible = value; View?.ColumnsChanged(); } }
-        /// <summary>A value of 0 or more shows the column at that place; -1 hides it.</summary>
-        public int VisibleIndex { get { return visibleIndex; } set { visibleIndex = value; visible = value >= 0; View?.ColumnsChanged(); } }
-        public ColumnSortOrder SortOrder
-        {
-            get { return sortOrder; }
-            set
-            {
-                sortOrder = value;
-                if (View == null) return;
-                if (value == ColumnSortOrder.None) View.SortInfo.Remove(this);
-                else View.SortInfo.Add(this, value);
-            }
-        }
+        public ColumnSortOrder SortOrder { get { return sortOrder; } }
     }
 
     public class GridColumnCollection : Collection<GridColumn>
@@ -162,7 +148,6 @@ namespace DevExpress.XtraGrid.Columns
         {
             base.InsertItem(index, column);
             column.View = view;
-            if (column.sortOrder != ColumnSortOrder.None) view.SortInfo.Add(column, column.sortOrder);
             view.ColumnsChanged();
         }
     }
@@ -172,31 +157,24 @@ namespace DevExpress.XtraGrid.Views.Base
 {
     public class CustomColumnDataEventArgs : EventArgs
     {
-        internal CustomColumnDataEventArgs(GridColumn column, int listSourceRowIndex, object row, bool isGetData, object value)
+        internal CustomColumnDataEventArgs(GridColumn column, object row, bool isGetData, object value)
         {
-            Column = column; ListSourceRowIndex = listSourceRowIndex; Row = row; IsGetData = isGetData; Value = value;
+            Column = column; Row = row; IsGetData = isGetData; Value = value;
         }
         public GridColumn Column { get; private set; }
-        public int ListSourceRowIndex { get; private set; }
         public object Row { get; private set; }
         public bool IsGetData { get; private set; }
-        public bool IsSetData { get { return !IsGetData; } }
         public object Value { get; set; }
     }
     public delegate void CustomColumnDataEventHandler(object sender, CustomColumnDataEventArgs e);
 
+    /// <summary>A cell's text while it is worked out (SongGridController has a handler for it that nothing joins).</summary>
     public class CustomColumnDisplayTextEventArgs : EventArgs
     {
-        internal CustomColumnDisplayTextEventArgs(GridColumn column, int rowHandle, object value, string displayText)
-        {
-            Column = column; RowHandle = rowHandle; Value = value; DisplayText = displayText;
-        }
         public GridColumn Column { get; private set; }
         public int RowHandle { get; private set; }
-        public object Value { get; private set; }
         public string DisplayText { get; set; }
     }
-    public delegate void CustomColumnDisplayTextEventHandler(object sender, CustomColumnDisplayTextEventArgs e);
 
     public class RowFilterEventArgs : EventArgs
     {
@@ -229,7 +207,6 @@ namespace DevExpress.XtraGrid.Views.Grid
             column.sortOrder = order;
             view.SortChanged();
         }
-        internal void Remove(GridColumn column) { Columns.Remove(column); view.SortChanged(); }
     }
 
     /// <summary>
@@ -257,7 +234,6 @@ namespace DevExpress.XtraGrid.Views.Grid
         public GridOptionsSelection OptionsSelection { get; private set; }
         public ReadOnlyCollection<GridColumn> SortedColumns { get { return SortInfo.Columns.AsReadOnly(); } }
         public event CustomColumnDataEventHandler CustomUnboundColumnData;
-        public event CustomColumnDisplayTextEventHandler CustomColumnDisplayText;
         /// <summary>Raised for each list row when the rows are rebuilt; a handled row shows only when Visible.</summary>
         public event RowFilterEventHandler CustomRowFilter;
         public event SelectionChangedEventHandler SelectionChanged;
@@ -315,7 +291,6 @@ namespace DevExpress.XtraGrid.Views.Grid
             {
                 case DataGridViewHitTestType.ColumnHeader: hit.HitTest = GridHitTest.ColumnButton; hit.Column = column; break;
                 case DataGridViewHitTestType.Cell: hit.HitTest = GridHitTest.RowCell; hit.Column = column; hit.RowHandle = test.RowIndex; break;
-                case DataGridViewHitTestType.RowHeader: hit.HitTest = GridHitTest.RowIndicator; hit.RowHandle = test.RowIndex; break;
                 case DataGridViewHitTestType.None: hit.HitTest = GridControl.ClientRectangle.Contains(point) ? GridHitTest.EmptyRow : GridHitTest.None; break;
             }
             return hit;
@@ -346,7 +321,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             int index = order[rowHandle];
             PropertyDescriptor pd = Property(column);
             if (pd != null) pd.SetValue(list[index], value);
-            else CustomUnboundColumnData?.Invoke(this, new CustomColumnDataEventArgs(column, index, list[index], false, value));
+            else CustomUnboundColumnData?.Invoke(this, new CustomColumnDataEventArgs(column, list[index], false, value));
             GridControl?.InvalidateRow(rowHandle);
         }
 
@@ -359,9 +334,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         string DisplayText(int rowHandle, GridColumn column)
         {
             object value = rowHandle >= 0 && rowHandle < order.Length ? GetListValue(order[rowHandle], column) : null;
-            var args = new CustomColumnDisplayTextEventArgs(column, rowHandle, value, value == null ? string.Empty : value.ToString());
-            CustomColumnDisplayText?.Invoke(this, args);
-            return args.DisplayText;
+            return value == null ? string.Empty : value.ToString();
         }
 
         /// <summary>Handles of the selected rows, in screen order.</summary>
@@ -451,8 +424,9 @@ namespace DevExpress.XtraGrid.Views.Grid
             GridControl.RowCount = 0;
             if (GridControl.Columns.Count > 0) GridControl.RowCount = order.Length;
             GridControl.ClearSelection();
-            if (focused >= 0 && focused < count && handles[focused] >= 0) GridControl.CurrentCell = GridControl.Rows[handles[focused]].Cells[0];
-            foreach (int index in selected) if (index < count && handles[index] >= 0) GridControl.Rows[handles[index]].Selected = true;
+            Func<int, bool> onScreen = index => index >= 0 && index < count && handles[index] >= 0 && handles[index] < GridControl.RowCount;
+            if (onScreen(focused)) GridControl.CurrentCell = GridControl.Rows[handles[focused]].Cells[0];
+            foreach (int index in selected) if (onScreen(index)) GridControl.Rows[handles[index]].Selected = true;
             restoring = false;
             GridControl.ShowSortGlyphs();
             GridControl.Invalidate();
@@ -476,7 +450,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         {
             PropertyDescriptor pd = Property(column);
             if (pd != null) return pd.GetValue(list[index]);
-            var args = new CustomColumnDataEventArgs(column, index, list[index], true, null);
+            var args = new CustomColumnDataEventArgs(column, list[index], true, null);
             CustomUnboundColumnData?.Invoke(this, args);
             return args.Value;
         }
@@ -496,7 +470,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 
         internal void RaiseSelectionChanged()
         {
-            if (!restoring) SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(CollectionChangeAction.Refresh, GridControl.InvalidRowHandle));
+            if (!restoring) SelectionChanged?.Invoke(this, new SelectionChangedEventArgs());
         }
 
         internal void RaiseMouseDown(MouseEventArgs e) { MouseDown?.Invoke(this, e); }
@@ -506,7 +480,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 
 namespace DevExpress.XtraGrid.Views.Grid.ViewInfo
 {
-    public enum GridHitTest { None, ColumnButton, RowCell, RowIndicator, EmptyRow }
+    public enum GridHitTest { None, ColumnButton, RowCell, EmptyRow }
 
     public class GridHitInfo
     {

@@ -15,11 +15,7 @@ namespace DevExpress.XtraNavBar
     [Flags] public enum NavBarDragDrop { Default = 0, AllowOuterDrop = 1 }
     public enum NavBarHitTest { None, GroupCaption, Link }
 
-    public class NavBarLinkEventArgs : EventArgs
-    {
-        public NavBarLinkEventArgs(NavBarItemLink link) { Link = link; }
-        public NavBarItemLink Link { get; private set; }
-    }
+    public class NavBarLinkEventArgs : EventArgs { }
     public delegate void NavBarLinkEventHandler(object sender, NavBarLinkEventArgs e);
 
     /// <summary>A command shown as a link in one or more groups.</summary>
@@ -37,7 +33,7 @@ namespace DevExpress.XtraNavBar
         public string Caption { get { return caption; } set { caption = value; Repaint(); } }
         public bool Enabled { get { return enabled; } set { enabled = value; Repaint(); } }
         void Repaint() { foreach (NavBarItemLink l in Links) l.NavBar?.Invalidate(); }
-        internal void RaiseLinkClicked(NavBarItemLink link) { LinkClicked?.Invoke(this, new NavBarLinkEventArgs(link)); }
+        internal void RaiseLinkClicked() { LinkClicked?.Invoke(this, new NavBarLinkEventArgs()); }
     }
 
     public class NavBarItemLink
@@ -47,7 +43,7 @@ namespace DevExpress.XtraNavBar
         public NavBarGroup Group { get; internal set; }
         public NavBarControl NavBar { get { return Group?.NavBar; } }
         public string Caption { get { return Item.Caption; } }
-        public void PerformClick() { Item.RaiseLinkClicked(this); }
+        public void PerformClick() { Item.RaiseLinkClicked(); }
     }
 
     public class NavBarItemLinkCollection : Collection<NavBarItemLink>
@@ -324,13 +320,13 @@ namespace DevExpress.XtraNavBar.ViewInfo
     public class NavGroupInfoArgs
     {
         public Rectangle Bounds { get; internal set; }
-        public Rectangle CaptionBounds { get; internal set; }
+        internal Rectangle CaptionBounds { get; set; }
     }
 
     public class NavLinkInfoArgs
     {
-        public Rectangle Bounds { get; internal set; }
-        public Rectangle ImageBounds { get; internal set; }
+        internal Rectangle Bounds { get; set; }
+        internal Rectangle ImageBounds { get; set; }
         public Rectangle CaptionRectangle { get; internal set; }
     }
 

@@ -17,8 +17,7 @@ namespace DevExpress.XtraEditors.Controls
 
     public class ChangingEventArgs : CancelEventArgs
     {
-        public ChangingEventArgs(object oldValue, object newValue) { OldValue = oldValue; NewValue = newValue; }
-        public object OldValue { get; private set; }
+        public ChangingEventArgs(object newValue) { NewValue = newValue; }
         public object NewValue { get; private set; }
     }
     public delegate void ChangingEventHandler(object sender, ChangingEventArgs e);
@@ -35,8 +34,7 @@ namespace DevExpress.XtraEditors.Controls
 
     public class QueryDisplayTextEventArgs : EventArgs
     {
-        public QueryDisplayTextEventArgs(object editValue, string displayText) { EditValue = editValue; DisplayText = displayText; }
-        public object EditValue { get; private set; }
+        public QueryDisplayTextEventArgs(string displayText) { DisplayText = displayText; }
         public string DisplayText { get; set; }
     }
     public delegate void QueryDisplayTextEventHandler(object sender, QueryDisplayTextEventArgs e);

@@ -8,7 +8,7 @@ using System.Windows.Forms;
 namespace DevExpress.Utils
 {
     public enum HorzAlignment { Default, Near, Center, Far }
-    public enum WordWrap { Default, Wrap, NoWrap }
+    public enum WordWrap { Default, Wrap }
 
     public class TextOptions
     {
@@ -59,8 +59,7 @@ namespace DevExpress.Utils
 
     public class KeyShortcut
     {
-        public KeyShortcut(Keys key) { Key = key; }
-        public Keys Key { get; private set; }
+        public KeyShortcut(Keys key) { }
     }
 
     /// <summary>Mouse arguments a handler can mark handled so the control skips its own handling.</summary>
@@ -118,12 +117,7 @@ namespace DevExpress.Data
     public enum ColumnSortOrder { None, Ascending, Descending }
     public enum UnboundColumnType { Bound, Decimal, Boolean }
 
-    public class SelectionChangedEventArgs : EventArgs
-    {
-        public SelectionChangedEventArgs(CollectionChangeAction action, int controllerRow) { Action = action; ControllerRow = controllerRow; }
-        public CollectionChangeAction Action { get; private set; }
-        public int ControllerRow { get; private set; }
-    }
+    public class SelectionChangedEventArgs : EventArgs { }
     public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
 }
 
