@@ -1,0 +1,228 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Periscope;
+using Periscope.Properties;
+using Xunit;
+using VKeys = ServiceHost.VKeys;
+
+/// <summary>
+/// The music client's start (M1), Help jobs (M12), exit (M13) and the hot-key registry.
+/// </summary>
+public sealed class StartTests
+{
+    private const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+
+    private static object Call(object target, string name, params object[] args)
+    {
+        return target.GetType().GetMethod(name, Any).Invoke(target, args);
+    }
+
+    private static object Get(object target, string name)
+    {
+        FieldInfo field = target.GetType().GetField(name, Any);
+        return field != null ? field.GetValue(target) : target.GetType().GetProperty(name, Any).GetValue(target);
+    }
+
+    /// <summary>
+    /// Answers the next modal message box captioned "Periscope" on this thread with the given
+    /// button.
+    /// </summary>
+    private static void Answer(DialogResult result)
+    {
+        var timer = new Timer { Interval = 100 };
+        timer.Tick += (sender, e) =>
+        {
+            foreach (Form form in Application.OpenForms)
+            {
+                if (form.Modal && form.Text == "Periscope")
+                {
+                    timer.Dispose();
+                    form.DialogResult = result;
+                    return;
+                }
+            }
+        };
+        timer.Start();
+    }
+
+    /// <summary>
+    /// Undoes what a test's main window left behind in the program's shared services (the one
+    /// window of a real run keeps them until the program ends): its handlers, and the shut-down
+    /// flag of its exit.
+    /// </summary>
+    private static void Unhook(MainForm form)
+    {
+        foreach (object owner in new object[] {typeof(AppEvents), typeof(AuthClient), typeof(EventHandlers), TwitterSharer.GetInstance(), FacebookService.GetInstance()})
+        {
+            object target = owner is Type ? null : owner;
+            foreach (FieldInfo field in (owner as Type ?? owner.GetType()).GetFields(Any))
+            {
+                var handlers = field.IsStatic == (target == null) ? field.GetValue(target) as Delegate : null;
+                if (handlers != null)
+                {
+                    foreach (Delegate handler in handlers.GetInvocationList())
+                    {
+                        if (handler.Target == form)
+                        {
+                            handlers = Delegate.Remove(handlers, handler);
+                        }
+                    }
+                    field.SetValue(target, handlers);
+                }
+            }
+        }
+        typeof(AppEvents).GetField("shutDown", Any).SetValue(null, false);
+    }
+
+    [Fact]
+    public void StartBuildsTheMainWindowUnlicensedAndTitlesIt()
+    {
+        using (var form = new MainForm())
+        {
+            try
+            {
+                Call(form, "MainFormLoad", form, EventArgs.Empty);
+                Assert.Equal("Periscope v1.0 - Facebook OFF", form.Text);
+                Assert.False((bool) Get(form, "isLicensed"));
+                Assert.False((bool) Get(Get(form, "deactivateItem"), "Enabled"));
+                Assert.False(SongCache.IsEnabled());
+            }
+            finally
+            {
+                Unhook(form);
+            }
+        }
+    }
+
+    [Fact]
+    public void RegistrationRefusesTheSerialAndShowsTheError()
+    {
+        using (var form = new RegistrationForm())
+        {
+            form.Show();
+            ((Control) Get(form, "serialEdit")).Text = "1234567890";
+            Call(form, "OnOkClick", form, EventArgs.Empty);
+            Assert.True(((Control) Get(form, "errorLabel")).Visible);
+            Assert.True(form.Visible);
+            Assert.Equal(DialogResult.Cancel, form.DialogResult);
+        }
+    }
+
+    [Theory]
+    [InlineData("9.1.0.0", true, "Version 9.1.0.0 is available. You have version 1.0.0.0.")]
+    [InlineData("1.0.0.0", true, "No update: version 1.0.0.0 is the latest.")]
+    [InlineData("1.0.0.0", false, null)]
+    public void UpdateCheckAsksTheServerAndReports(string latest, bool manual, string report)
+    {
+        var socket = new TcpListener(IPAddress.Loopback, 0);
+        socket.Start();
+        int port = ((IPEndPoint) socket.LocalEndpoint).Port;
+        socket.Stop();
+        var listener = new HttpListener();
+        listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
+        listener.Start();
+        string path = null;
+        Task serve = Task.Run(() =>
+        {
+            HttpListenerContext context = listener.GetContext();
+            path = context.Request.Url.AbsolutePath;
+            byte[] body = System.Text.Encoding.UTF8.GetBytes(latest);
+            context.Response.OutputStream.Write(body, 0, body.Length);
+            context.Response.Close();
+        });
+        string server = Settings.Default.Server;
+        try
+        {
+            Settings.Default.Server = string.Format("127.0.0.1:{0}", port);
+            object job = Activator.CreateInstance(typeof(MainForm).GetNestedType("PostJob", Any));
+            job.GetType().GetField("showOnComplete").SetValue(job, manual);
+            Assert.Equal(report, Call(job, "GetReport"));
+            serve.Wait();
+            Assert.Equal("/version", path);
+        }
+        finally
+        {
+            Settings.Default.Server = server;
+            listener.Close();
+        }
+    }
+
+    [Fact]
+    public void ExitAsksNoKeepsTheWindowYesSavesTheSettings()
+    {
+        using (var form = new MainForm())
+        {
+            try
+            {
+                Call(form, "MainFormLoad", form, EventArgs.Empty);
+                KeyCaptureBox.iz(PlayMode.Locked);
+                Settings.Default.playPauseLock = false;
+                var closing = new FormClosingEventArgs(CloseReason.UserClosing, false);
+                Answer(DialogResult.No);
+                Call(form, "MainFormClosing", form, closing);
+                Assert.True(closing.Cancel);
+                Assert.False(Settings.Default.playPauseLock);
+
+                closing = new FormClosingEventArgs(CloseReason.UserClosing, false);
+                Answer(DialogResult.Yes);
+                Call(form, "MainFormClosing", form, closing);
+                Assert.False(closing.Cancel);
+                Settings.Default.Reload();
+                Assert.True(Settings.Default.playPauseLock);
+            }
+            finally
+            {
+                Unhook(form);
+            }
+        }
+        KeyCaptureBox.iz(PlayMode.Unlocked);
+        Settings.Default.playPauseLock = false;
+        Settings.Default.Save();
+    }
+
+    [Fact]
+    public void HotKeysRaiseTheirActionOnceAndAShortcutIsOwnedByOneActionUntilCleared()
+    {
+        var raised = new List<MediaKey>();
+        var offered = new List<string>();
+        EventHandlers.HotkeyHandler recorder = (text, keys) => offered.Add(text);
+        EventHandlers.im(new EventHandlers.am(raised.Add));
+        EventHandlers.AddHotkeyHandler(recorder);
+        MediaKey owner;
+        try
+        {
+            EventHandlers.SetShortcut(MediaKey.Skip, new[] {VKeys.P, VKeys.Control});
+            Assert.True(EventHandlers.IsShortcutInUse(new[] {VKeys.Control, VKeys.P}, out owner));
+            Assert.Equal(MediaKey.Skip, owner);
+            Assert.Equal("Control + P", Settings.Default.SkipShortcut);
+
+            // The modifier alone offers nothing; a held key is not pressed again.
+            EventHandlers.io(VKeys.Control);
+            EventHandlers.io(VKeys.P);
+            EventHandlers.io(VKeys.P);
+            EventHandlers.im(VKeys.P);
+            EventHandlers.im(VKeys.Control);
+            Assert.Equal(MediaKey.Skip, Assert.Single(raised));
+            Assert.Equal("Control + P", Assert.Single(offered));
+
+            EventHandlers.ClearShortcut(MediaKey.Skip);
+            Assert.False(EventHandlers.IsShortcutInUse(new[] {VKeys.Control, VKeys.P}, out owner));
+            EventHandlers.io(VKeys.Control);
+            EventHandlers.io(VKeys.P);
+            EventHandlers.im(VKeys.P);
+            EventHandlers.im(VKeys.Control);
+            Assert.Single(raised);
+        }
+        finally
+        {
+            EventHandlers.RemoveHotkeyHandler(recorder);
+            typeof(EventHandlers).GetField("mediaKeyHandlers", Any).SetValue(null, null);
+            EventHandlers.ClearShortcut(MediaKey.Skip);
+        }
+    }
+}
