@@ -226,6 +226,9 @@ namespace DevExpress.XtraEditors
         public new RepositoryItemButtonEdit Properties { get { return (RepositoryItemButtonEdit)base.Properties; } }
         public event ButtonPressedEventHandler ButtonClick;
 
+        /// <summary>Auto-scaling moves the editor but keeps its designed size, so a wider font does not push its buttons out of its parent.</summary>
+        protected override void ScaleControl(SizeF factor, BoundsSpecified specified) { base.ScaleControl(factor, specified & BoundsSpecified.Location); }
+
         internal void RebuildButtons()
         {
             for (int i = Controls.Count - 1; i >= 0; i--)
@@ -249,7 +252,7 @@ namespace DevExpress.XtraEditors
         }
     }
 
-    /// <summary>A button edit whose Combo button (or ShowPopup) drops down Properties.PopupControl below it.</summary>
+    /// <summary>A button edit whose Combo button (or ShowPopup) drops down Properties.PopupControl below it; that button raises no ButtonClick.</summary>
     public class PopupContainerEdit : ButtonEdit
     {
         ToolStripDropDown dropDown;
@@ -262,8 +265,8 @@ namespace DevExpress.XtraEditors
 
         internal override void OnButtonPressed(EditorButton button)
         {
-            base.OnButtonPressed(button);
             if (button.Kind == ButtonPredefines.Combo) ShowPopup();
+            else base.OnButtonPressed(button);
         }
 
         public void ShowPopup()
