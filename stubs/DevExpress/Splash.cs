@@ -52,7 +52,6 @@ namespace DevExpress.XtraSplashScreen
             waitForm = (Form)Activator.CreateInstance(waitFormType);
             waitForm.StartPosition = FormStartPosition.CenterScreen;
             waitForm.ShowInTaskbar = false;
-            waitForm.TopMost = true;
             if (parentForm != null)
             {
                 waitForm.StartPosition = FormStartPosition.Manual;
