@@ -17,6 +17,15 @@ public sealed class StartTests
 {
     private const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 
+    /// <summary>
+    /// The saved settings outlive a run and may name a test server that is gone: each window here
+    /// starts with no server, so its background login raises no error box.
+    /// </summary>
+    public StartTests()
+    {
+        Settings.Default.Server = string.Empty;
+    }
+
     private static object Call(object target, string name, params object[] args)
     {
         return target.GetType().GetMethod(name, Any).Invoke(target, args);
