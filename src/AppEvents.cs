@@ -83,11 +83,13 @@ public static class AppEvents
             try
             {
                 foreach (Song song in AuthClient.GetSongs() ?? new List<Song>())
-                    Raise(downloaded, song);
+                    if (downloaded != null && !shutDown)
+                        downloaded(song);
             }
             finally
             {
-                Raise(loaded);
+                if (loaded != null && !shutDown)
+                    loaded();
             }
         });
     }
@@ -99,8 +101,8 @@ public static class AppEvents
     {
         return Run(() =>
         {
-            if (AuthClient.Scrobble(song))
-                Raise(scrobbled, song);
+            if (AuthClient.Scrobble(song) && scrobbled != null && !shutDown)
+                scrobbled(song);
         });
     }
 
@@ -114,7 +116,12 @@ public static class AppEvents
     /// </summary>
     public static Task gr(Song song)
     {
-        return Run(() => Raise(playing, song, LibraryService.Cover(song)));
+        return Run(() =>
+        {
+            Image cover = LibraryService.Cover(song);
+            if (playing != null && !shutDown)
+                playing(song, cover);
+        });
     }
 
     /// <summary>
@@ -132,7 +139,8 @@ public static class AppEvents
     public static void gu()
     {
         foreach (PlaylistWithSongs playlist in AuthClient.GetPlaylists() ?? new List<PlaylistWithSongs>())
-            Raise(refreshed, playlist);
+            if (refreshed != null && !shutDown)
+                refreshed(playlist);
     }
 
     /// <summary>
@@ -143,8 +151,8 @@ public static class AppEvents
         return Run(() =>
         {
             Starred list = AuthClient.GetStarred();
-            if (list != null)
-                Raise(starred, list);
+            if (list != null && starred != null && !shutDown)
+                starred(list);
         });
     }
 
@@ -187,11 +195,5 @@ public static class AppEvents
                 logger.Log(LogLevel.Error, ex);
             }
         });
-    }
-
-    private static void Raise(Delegate handler, params object[] arguments)
-    {
-        if (handler != null && !shutDown)
-            handler.DynamicInvoke(arguments);
     }
 }

@@ -136,7 +136,7 @@ public static class AuthClient
 
     internal static bool Scrobble(Song song)
     {
-        return Call(null, "scrobble", "id", song.id, "submission", "true") != null;
+        return Call(null, "scrobble", "id", song.id) != null;
     }
 
     /// <summary>
@@ -165,7 +165,7 @@ public static class AuthClient
         return new[] {name, value}.Concat(songs.SelectMany(song => new[] {"songId", song.id})).ToArray();
     }
 
-    private static string Url(string call, params string[] arguments)
+    internal static string Url(string call, params string[] arguments)
     {
         string server = Settings.Default.Server.Trim().TrimEnd('/');
         if (!server.Contains("://"))
@@ -177,7 +177,7 @@ public static class AuthClient
         return url.ToString();
     }
 
-    private static WebResponse Request(string url)
+    internal static WebResponse Request(string url)
     {
         WebRequest request = WebRequest.Create(url);
         request.Timeout = Settings.Default.timeout * 1000;

@@ -67,10 +67,7 @@ public static class DownloadStore
     /// </summary>
     public static void jr(Song song)
     {
-        if (anx().DataSource == songs)
-            anx().Add(song);
-        else
-            songs.Add(song);
+        anx().Add(song);
         ids.Add(song.id);
     }
 

@@ -6,6 +6,7 @@ using System.Drawing.Imaging;
 using System.Linq;
 using System.Windows.Forms;
 using DevExpress.Data;
+using DevExpress.Utils;
 using DevExpress.XtraEditors;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
@@ -35,20 +36,28 @@ namespace Periscope
 
         private readonly Logger logger = LogManager.GetLogger("LibraryView");
         private readonly Random random = new Random();
-        private readonly SplitContainer split = new SplitContainer {Dock = DockStyle.Fill, FixedPanel = FixedPanel.Panel1};
-        private readonly PlaylistNavigator navigator = new PlaylistNavigator {Dock = DockStyle.Fill};
-        private readonly GridControl grid = new GridControl {Dock = DockStyle.Fill};
-        private readonly GridView view = new GridView();
-        private readonly GridColumn orderColumn;
-        private readonly GridColumn availableColumn;
         private readonly SongGridController controller;
-        private readonly PictureBox cover = new PictureBox {Dock = DockStyle.Left, Width = 48, SizeMode = PictureBoxSizeMode.Zoom};
-        private readonly Label message = new Label {Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleLeft};
-        private readonly ProgressBar loading = new ProgressBar {Dock = DockStyle.Right, Width = 100, Style = ProgressBarStyle.Marquee, Visible = false};
-        private readonly Label mode = new Label {AutoSize = true, Margin = new Padding(3, 8, 9, 3)};
-        private readonly TrackBar volume = new TrackBar {Maximum = 1000, TickFrequency = 100, SmallChange = 50, LargeChange = 100, Width = 120};
-        private readonly CheckBox mute = new CheckBox {Text = "Mute", AutoSize = true, Margin = new Padding(3, 6, 3, 3)};
-        private readonly CheckBox remote = new CheckBox {Text = "Remote", AutoSize = true, Margin = new Padding(3, 6, 3, 3)};
+        private SplitContainer split;
+        private PlaylistNavigator navigator;
+        private GridControl grid;
+        private GridView view;
+        private GridColumn orderColumn;
+        private GridColumn titleColumn;
+        private GridColumn artistColumn;
+        private GridColumn albumColumn;
+        private GridColumn genreColumn;
+        private GridColumn camelotColumn;
+        private GridColumn durationColumn;
+        private GridColumn availableColumn;
+        private Panel bar;
+        private PictureBox cover;
+        private LabelControl message;
+        private ProgressBarControl loading;
+        private FlowLayoutPanel tools;
+        private LabelControl mode;
+        private TrackBarControl volume;
+        private CheckEdit mute;
+        private CheckEdit remote;
         private Dictionary<string, decimal> orderValues = new Dictionary<string, decimal>();
         private object shownList;
         private BindingSource source;
@@ -65,41 +74,9 @@ namespace Periscope
 
         public LibraryView()
         {
-            grid.MainView = view;
-            orderColumn = AddColumn(StringTable.ako(-1274267684), "order", UnboundColumnType.Decimal);
-            AddColumn("Title", "title", UnboundColumnType.Bound);
-            AddColumn("Artist", "artist", UnboundColumnType.Bound);
-            AddColumn("Album", "album", UnboundColumnType.Bound);
-            AddColumn("Genre", "genre", UnboundColumnType.Bound);
-            AddColumn("Camelot", "camelot", UnboundColumnType.Bound);
-            AddColumn("Duration", "duration", UnboundColumnType.Bound);
-            availableColumn = AddColumn(StringTable.ako(-1274267692), "available", UnboundColumnType.Boolean);
-            view.OptionsSelection.MultiSelect = true;
-            view.SortInfo.Add(orderColumn, ColumnSortOrder.Ascending);
-            view.CustomRowFilter += OnCustomRowFilter;
-            grid.DoubleClick += OnGridDoubleClick;
+            InitializeComponent();
             controller = new SongGridController(grid, orderColumn, ref orderValues, null);
-
-            var tools = new FlowLayoutPanel {Dock = DockStyle.Right, AutoSize = true, WrapContents = false};
-            tools.Controls.AddRange(new Control[] {mode, volume, mute, remote});
-            var bar = new Panel {Dock = DockStyle.Top, Height = 52, Padding = new Padding(2)};
-            bar.Controls.AddRange(new Control[] {message, loading, cover, tools});
-            split.Panel1.Controls.Add(navigator);
-            split.Panel2.Controls.Add(grid);
-            split.Panel2.Controls.Add(bar);
-            Controls.Add(split);
-
-            volume.Scroll += (sender, e) => { if (!showingVolume && volumeRequested != null) volumeRequested(volume.Value); };
-            mute.CheckedChanged += (sender, e) => { if (muteRequested != null) muteRequested(mute.Checked); };
-            remote.CheckedChanged += (sender, e) => { if (remoteRequested != null) remoteRequested(remote.Checked); };
             AppEvents.gr(new AppEvents.PlayerEventHandler(OnCover));
-        }
-
-        private GridColumn AddColumn(string caption, string field, UnboundColumnType unbound)
-        {
-            var column = new GridColumn {Caption = caption, FieldName = field, UnboundType = unbound, Visible = true};
-            view.Columns.Add(column);
-            return column;
         }
 
         public PlaylistNavigator aqr()
@@ -263,7 +240,7 @@ namespace Periscope
             ShowCount();
         }
 
-        internal static bool Matches(Song song, string text, SearchPanel.SearchMode searchMode)
+        private static bool Matches(Song song, string text, SearchPanel.SearchMode searchMode)
         {
             if (text.Length == 0)
                 return true;
@@ -315,7 +292,7 @@ namespace Periscope
         /// row when the song is not shown, none after the last) and Previous the row above (the
         /// first row at the top), or the same song once it has played RestartSeconds.
         /// </summary>
-        internal static Song Choose(List<Song> rows, Song song, bool shuffle, PlaybackBar.TrackDirection direction, double seconds, Random random)
+        private static Song Choose(List<Song> rows, Song song, bool shuffle, PlaybackBar.TrackDirection direction, double seconds, Random random)
         {
             if (rows.Count == 0)
                 return null;
@@ -345,6 +322,10 @@ namespace Periscope
             if (playRequested != null)
                 playRequested(song);
         }
+
+        private void OnVolumeChanged(object sender, EventArgs e) { if (!showingVolume && volumeRequested != null) volumeRequested(volume.Value); }
+        private void OnMuteChanged(object sender, EventArgs e) { if (muteRequested != null) muteRequested(mute.Checked); }
+        private void OnRemoteChanged(object sender, EventArgs e) { if (remoteRequested != null) remoteRequested(remote.Checked); }
 
         private void OnCover(Song song, Image image)
         {
@@ -400,6 +381,124 @@ namespace Periscope
             if (disposing)
                 AppEvents.gs(new AppEvents.PlayerEventHandler(OnCover));
             base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            split = new SplitContainer();
+            navigator = new PlaylistNavigator();
+            grid = new GridControl();
+            view = new GridView();
+            orderColumn = new GridColumn();
+            titleColumn = new GridColumn();
+            artistColumn = new GridColumn();
+            albumColumn = new GridColumn();
+            genreColumn = new GridColumn();
+            camelotColumn = new GridColumn();
+            durationColumn = new GridColumn();
+            availableColumn = new GridColumn();
+            bar = new Panel();
+            cover = new PictureBox();
+            message = new LabelControl();
+            loading = new ProgressBarControl();
+            tools = new FlowLayoutPanel();
+            mode = new LabelControl();
+            volume = new TrackBarControl();
+            mute = new CheckEdit();
+            remote = new CheckEdit();
+            SuspendLayout();
+            split.Dock = DockStyle.Fill;
+            split.FixedPanel = FixedPanel.Panel1;
+            split.Name = "split";
+            split.Panel1.Controls.Add(navigator);
+            split.Panel2.Controls.Add(grid);
+            split.Panel2.Controls.Add(bar);
+            navigator.Dock = DockStyle.Fill;
+            navigator.Name = "navigator";
+            grid.Dock = DockStyle.Fill;
+            grid.MainView = view;
+            grid.Name = "grid";
+            grid.DoubleClick += new EventHandler(OnGridDoubleClick);
+            view.Columns.AddRange(new GridColumn[] {orderColumn, titleColumn, artistColumn, albumColumn, genreColumn, camelotColumn, durationColumn, availableColumn});
+            view.OptionsSelection.MultiSelect = true;
+            view.SortInfo.Add(orderColumn, ColumnSortOrder.Ascending);
+            view.CustomRowFilter += new RowFilterEventHandler(OnCustomRowFilter);
+            orderColumn.Caption = StringTable.ako(-1274267684);
+            orderColumn.FieldName = "order";
+            orderColumn.UnboundType = UnboundColumnType.Decimal;
+            orderColumn.Visible = true;
+            titleColumn.Caption = "Title";
+            titleColumn.FieldName = "title";
+            titleColumn.Visible = true;
+            artistColumn.Caption = "Artist";
+            artistColumn.FieldName = "artist";
+            artistColumn.Visible = true;
+            albumColumn.Caption = "Album";
+            albumColumn.FieldName = "album";
+            albumColumn.Visible = true;
+            genreColumn.Caption = "Genre";
+            genreColumn.FieldName = "genre";
+            genreColumn.Visible = true;
+            camelotColumn.Caption = "Camelot";
+            camelotColumn.FieldName = "camelot";
+            camelotColumn.Visible = true;
+            durationColumn.Caption = "Duration";
+            durationColumn.FieldName = "duration";
+            durationColumn.Visible = true;
+            availableColumn.Caption = StringTable.ako(-1274267692);
+            availableColumn.FieldName = "available";
+            availableColumn.UnboundType = UnboundColumnType.Boolean;
+            availableColumn.Visible = true;
+            bar.Controls.Add(message);
+            bar.Controls.Add(loading);
+            bar.Controls.Add(cover);
+            bar.Controls.Add(tools);
+            bar.Dock = DockStyle.Top;
+            bar.Name = "bar";
+            bar.Padding = new Padding(2);
+            bar.Size = new Size(600, 52);
+            cover.Dock = DockStyle.Left;
+            cover.Name = "cover";
+            cover.Size = new Size(48, 48);
+            cover.SizeMode = PictureBoxSizeMode.Zoom;
+            message.Appearance.TextOptions.HAlignment = HorzAlignment.Near;
+            message.AutoSizeMode = LabelAutoSizeMode.None;
+            message.Dock = DockStyle.Fill;
+            message.Name = "message";
+            loading.Dock = DockStyle.Right;
+            loading.Name = "loading";
+            loading.Size = new Size(100, 48);
+            loading.Style = ProgressBarStyle.Marquee;
+            loading.Visible = false;
+            tools.AutoSize = true;
+            tools.Controls.Add(mode);
+            tools.Controls.Add(volume);
+            tools.Controls.Add(mute);
+            tools.Controls.Add(remote);
+            tools.Dock = DockStyle.Right;
+            tools.Name = "tools";
+            tools.WrapContents = false;
+            mode.Margin = new Padding(3, 8, 9, 3);
+            mode.Name = "mode";
+            volume.Name = "volume";
+            volume.Properties.LargeChange = 100;
+            volume.Properties.Maximum = 1000;
+            volume.Properties.SmallChange = 50;
+            volume.Properties.TickFrequency = 100;
+            volume.Size = new Size(120, 45);
+            volume.EditValueChanged += new EventHandler(OnVolumeChanged);
+            mute.AutoSize = true;
+            mute.Margin = new Padding(3, 6, 3, 3);
+            mute.Name = "mute";
+            mute.Properties.Caption = "Mute";
+            mute.CheckedChanged += new EventHandler(OnMuteChanged);
+            remote.AutoSize = true;
+            remote.Margin = new Padding(3, 6, 3, 3);
+            remote.Name = "remote";
+            remote.Properties.Caption = "Remote";
+            remote.CheckedChanged += new EventHandler(OnRemoteChanged);
+            Controls.Add(split);
+            ResumeLayout(false);
         }
     }
 }

@@ -2,10 +2,8 @@ using System;
 using System.IO;
 using System.Net;
 using System.Reflection;
-using System.Xml.Linq;
 using DevExpress.XtraEditors;
 using NLog;
-using Periscope.Properties;
 
 namespace Periscope {
     public sealed partial class MainForm {
@@ -39,24 +37,13 @@ namespace Periscope {
             }
 
             /// <summary>
-            /// Asks the music server (Settings.Server, http:// when it names no scheme): GET
-            /// {server}/version, answered by the latest version as text (or as the text of one XML
-            /// element), e.g. 1.2.0.0.
+            /// Asks the music server, as AuthClient calls it: GET {server}/version, answered by the
+            /// latest version as text, e.g. 1.2.0.0.
             /// </summary>
             private static Version GetLatestVersion() {
-                string server = Settings.Default.Server.Trim().TrimEnd('/');
-                if (!server.Contains("://")) {
-                    server = "http://" + server;
-                }
-                WebRequest request = WebRequest.Create(server + "/version");
-                request.Timeout = Settings.Default.timeout*1000;
-                using (WebResponse response = request.GetResponse())
+                using (WebResponse response = AuthClient.Request(AuthClient.Url("version")))
                 using (var reader = new StreamReader(response.GetResponseStream())) {
-                    string text = reader.ReadToEnd().Trim();
-                    if (text.StartsWith("<")) {
-                        text = XElement.Parse(text).Value.Trim();
-                    }
-                    return Version.Parse(text);
+                    return Version.Parse(reader.ReadToEnd().Trim());
                 }
             }
         }

@@ -87,12 +87,12 @@ public sealed class SharePanel : XtraUserControl
 
     public bool IsFacebookSelected()
     {
-        return checkButton1.Checked;
+        return checkButton3.Checked;
     }
 
     public bool IsPlainSelected()
     {
-        return checkButton3.Checked;
+        return checkButton1.Checked;
     }
 
     public bool IsTwitterSelected()
@@ -113,10 +113,6 @@ public sealed class SharePanel : XtraUserControl
             switch (button.Name)
             {
                 case "checkButton3":
-                    if (button.Checked)
-                    {
-                        PromptConnect(Periscope.Properties.Settings.Default.fbtoken, "Facebook");
-                    }
                     UiChange(button.Checked, checkButton3Underline);
                     break;
                 case "checkButton2":
@@ -127,6 +123,10 @@ public sealed class SharePanel : XtraUserControl
                     UiChange(button.Checked, checkButton2Underline);
                     break;
                 case "checkButton1":
+                    if (button.Checked)
+                    {
+                        PromptConnect(Periscope.Properties.Settings.Default.fbtoken, "Facebook");
+                    }
                     UiChange(button.Checked, checkButton1Underline);
                     break;
             }

@@ -537,9 +537,9 @@ internal static partial class SongCache
             char[] digits = e.ToString().ToCharArray();
             StringBuilder builder = new StringBuilder();
             builder.Append(digits[0]);
-            builder.Append(Path.DirectorySeparatorChar);
+            builder.Append('\\');
             builder.Append(digits[1]);
-            builder.Append(Path.DirectorySeparatorChar);
+            builder.Append('\\');
             builder.Append(new string(digits));
             builder.Append(".mp3");
             path = Path.Combine(AppPaths.ht(), builder.ToString());

@@ -86,7 +86,13 @@ namespace Periscope
                     finally
                     {
                         // Mono has no user32 DestroyIcon; there the handle stays with the cached icon.
-                        try { DestroyIcon(handle); } catch (EntryPointNotFoundException) { } catch (DllNotFoundException) { }
+                        try
+                        {
+                            DestroyIcon(handle);
+                        }
+                        catch
+                        {
+                        }
                     }
                 }
 

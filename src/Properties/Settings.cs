@@ -5,7 +5,7 @@ namespace Periscope.Properties {
     /// The user's saved settings. Server is the music server's address (http://127.0.0.1:port/ for
     /// the stand-in); the update check asks the same server.
     /// </summary>
-    internal sealed partial class Settings : ApplicationSettingsBase {
+    internal sealed class Settings : ApplicationSettingsBase {
         private static readonly Settings defaultInstance = (Settings) Synchronized(new Settings());
 
         public static Settings Default {
@@ -23,6 +23,9 @@ namespace Periscope.Properties {
 
         [UserScopedSetting, DefaultSettingValue("")]
         public string User { get { return (string) this["User"]; } set { this["User"] = value; } }
+
+        [UserScopedSetting, DefaultSettingValue("")]
+        public string Password { get { return (string) this["Password"]; } set { this["Password"] = value; } }
 
         [UserScopedSetting, DefaultSettingValue("")]
         public string Email { get { return (string) this["Email"]; } set { this["Email"] = value; } }
@@ -110,5 +113,11 @@ namespace Periscope.Properties {
 
         [UserScopedSetting, DefaultSettingValue("")]
         public string searchCriteria { get { return (string) this["searchCriteria"]; } set { this["searchCriteria"] = value; } }
+
+        /// <summary>
+        /// The width of the library view's playlist navigator.
+        /// </summary>
+        [UserScopedSetting, DefaultSettingValue("208")]
+        public int navigatorWidth { get { return (int) this["navigatorWidth"]; } set { this["navigatorWidth"] = value; } }
     }
 }

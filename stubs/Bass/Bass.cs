@@ -29,11 +29,8 @@ namespace Un4seen.Bass
 
     public static class BassNet
     {
-        public static string Email { get; private set; }
-
         public static void Registration(string email, string key)
         {
-            Email = email;
         }
     }
 
@@ -139,7 +136,6 @@ namespace Un4seen.Bass
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                 lock (sync) request.Timeout = request.ReadWriteTimeout = config[BASSConfig.BASS_CONFIG_NET_TIMEOUT];
-                if (offset > 0) request.AddRange(offset);
                 response = (HttpWebResponse)request.GetResponse();
             }
             catch (Exception)
@@ -194,8 +190,7 @@ namespace Un4seen.Bass
             {
                 Channel channel;
                 if (!channels.TryGetValue(handle, out channel)) return Fail(BASSError.BASS_ERROR_HANDLE, false);
-                if (restart) channel.PlayedMs = 0;
-                else if (channel.Playing) channel.PlayedMs = PlayedMs(channel);
+                if (channel.Playing) channel.PlayedMs = PlayedMs(channel);
                 channel.StartedAt = deviceClock.Elapsed.TotalMilliseconds;
                 channel.Playing = true;
                 return Ok(true);
@@ -288,12 +283,10 @@ namespace Un4seen.Bass
 
     public static class Utils
     {
-        /// <summary>Formats seconds as m:ss, or h:mm:ss when the format asks for hours ("HH").</summary>
+        /// <summary>Formats seconds as m:ss.</summary>
         public static string FixTimespan(double seconds, string format)
         {
             TimeSpan span = TimeSpan.FromSeconds(Math.Max(0.0, Math.Floor(seconds)));
-            if (format != null && format.Contains("HH"))
-                return string.Format("{0}:{1:00}:{2:00}", (int)span.TotalHours, span.Minutes, span.Seconds);
             return string.Format("{0}:{1:00}", (int)span.TotalMinutes, span.Seconds);
         }
     }

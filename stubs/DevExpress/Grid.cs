@@ -23,6 +23,7 @@ namespace DevExpress.XtraGrid
         GridView mainView;
         object dataSource;
         bool headerClickHandled;
+        MouseEventArgs heldPress;
 
         public GridControl()
         {
@@ -64,19 +65,34 @@ namespace DevExpress.XtraGrid
             mainView?.RaiseSelectionChanged();
         }
 
-        /// <summary>The view sees the press first; when it marks it handled the grid skips its own handling.</summary>
+        /// <summary>
+        /// The view sees the press first; when it marks it handled the grid skips its own handling.
+        /// A plain press on a row of a multi-row selection keeps the selection, so a drag carries
+        /// it; released without a drag, it selects that row alone.
+        /// </summary>
         protected override void OnMouseDown(MouseEventArgs e)
         {
             var args = new DXMouseEventArgs(e.Button, e.Clicks, e.X, e.Y, e.Delta);
             mainView?.RaiseMouseDown(args);
             headerClickHandled = args.Handled;
-            if (!args.Handled) base.OnMouseDown(e);
+            int row = HitTest(e.X, e.Y).RowIndex;
+            heldPress = !args.Handled && e.Button == MouseButtons.Left && ModifierKeys == Keys.None && SelectedRows.Count > 1 && row >= 0 && Rows[row].Selected ? e : null;
+            if (!args.Handled && heldPress == null) base.OnMouseDown(e);
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
         {
+            if (heldPress != null && (Math.Abs(e.X - heldPress.X) * 2 > SystemInformation.DragSize.Width || Math.Abs(e.Y - heldPress.Y) * 2 > SystemInformation.DragSize.Height))
+                heldPress = null;
             mainView?.RaiseMouseMove(e);
             base.OnMouseMove(e);
+        }
+
+        protected override void OnMouseUp(MouseEventArgs e)
+        {
+            if (heldPress != null) base.OnMouseDown(heldPress);
+            heldPress = null;
+            base.OnMouseUp(e);
         }
 
         /// <summary>A header click sorts by that column alone, flipping the direction when it is already the sort.</summary>

@@ -177,9 +177,6 @@ namespace DevExpress.XtraNavBar
         public int LinkInterval { get; set; } = 2;
         public bool StoreDefaultPaintStyleName { get; set; }
 
-        /// <summary>The layout of groups and links (read by callers through reflection).</summary>
-        internal NavBarViewInfo ViewInfo { get { viewInfo.Calc(); return viewInfo; } }
-
         public void BeginInit() { }
         public void EndInit() { Changed(); }
         public void BeginUpdate() { updating++; }

@@ -114,12 +114,14 @@ namespace DevExpress.XtraEditors.Repository
     public class RepositoryItemTextEdit : RepositoryItem
     {
         int maxLength;
+        bool useSystemPasswordChar;
         internal override Control AppearanceTarget { get { return (Owner as TextEdit)?.Box ?? Owner; } }
         public DevExpress.XtraEditors.Mask.MaskProperties Mask { get; } = new DevExpress.XtraEditors.Mask.MaskProperties();
         public string NullValuePrompt { get; set; }
         public bool NullValuePromptShowForEmptyValue { get; set; }
         public string NullText { get; set; }
         public int MaxLength { get { return maxLength; } set { maxLength = value; if (Owner is TextEdit t) t.Box.MaxLength = value; } }
+        public bool UseSystemPasswordChar { get { return useSystemPasswordChar; } set { useSystemPasswordChar = value; if (Owner is TextEdit t) t.Box.UseSystemPasswordChar = value; } }
     }
 
     public class RepositoryItemMemoEdit : RepositoryItemTextEdit

@@ -86,7 +86,7 @@ namespace DevExpress.Utils
         public Images Images { get; private set; }
         public void InsertImage(Image image, string name, Type resourceType, int index)
         {
-            Images.Insert(index, image, name);
+            Images.Insert(index, image);
         }
         public void BeginInit() { }
         public void EndInit() { }
@@ -95,10 +95,9 @@ namespace DevExpress.Utils
     public class Images
     {
         readonly List<Image> images = new List<Image>();
-        readonly List<string> keys = new List<string>();
         public Image this[int index] { get { return images[index]; } }
-        internal void Insert(int index, Image image, string key) { images.Insert(index, image); keys.Insert(index, key); }
-        public void SetKeyName(int index, string name) { keys[index] = name; }
+        internal void Insert(int index, Image image) { images.Insert(index, image); }
+        public void SetKeyName(int index, string name) { }
     }
 
     /// <summary>Tool tips of the controls it serves; editors show theirs through <see cref="Shared"/>.</summary>

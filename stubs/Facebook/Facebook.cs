@@ -52,7 +52,7 @@ namespace Facebook
             get { return Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Periscope"), "posts.txt"); }
         }
 
-        /// <summary>Posts the parameters (an object or dictionary of named values) to the path on a worker thread, then raises PostCompleted.</summary>
+        /// <summary>Posts the parameters (a dictionary of named values) to the path on a worker thread, then raises PostCompleted.</summary>
         public void PostAsync(string path, object parameters)
         {
             ThreadPool.QueueUserWorkItem(state =>
@@ -62,13 +62,7 @@ namespace Facebook
                 {
                     if (string.IsNullOrEmpty(AccessToken))
                         throw new InvalidOperationException("An active access token must be used.");
-                    IDictionary<string, object> values = parameters as IDictionary<string, object>;
-                    if (values == null)
-                    {
-                        values = new Dictionary<string, object>();
-                        if (parameters != null)
-                            foreach (var property in parameters.GetType().GetProperties()) values[property.Name] = property.GetValue(parameters, null);
-                    }
+                    IDictionary<string, object> values = (IDictionary<string, object>)parameters;
                     string text = string.Format("[{0:yyyy-MM-dd HH:mm:ss}] Facebook {1}{2}", DateTime.Now, path, Environment.NewLine);
                     foreach (var pair in values) text += pair.Key + ": " + pair.Value + Environment.NewLine;
                     Directory.CreateDirectory(Path.GetDirectoryName(PostsFile));

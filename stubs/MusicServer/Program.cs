@@ -152,6 +152,8 @@ namespace MusicServer
                     log.Add(string.Format("scrobble {0} {1}", name, q["id"]));
                     return new XElement("ok");
                 case "/remote":
+                    if ((string)user.Attribute("remote") != "true")
+                        return Error(60, "No remote player for this user.");
                     string action = q["action"];
                     if (action == "play" && Song(q["id"]) == null)
                         return Error(70, "Song not found.");

@@ -1,23 +1,13 @@
 // Stand-in for Microsoft.WindowsAPICodePack.Taskbar (the Windows taskbar's thumbnail toolbar): the
 // members Periscope calls. There is no Windows taskbar here, so IsPlatformSupported is false and
-// buttons added to a window are only kept.
+// no buttons are shown.
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 
 namespace Microsoft.WindowsAPICodePack.Taskbar
 {
     public class ThumbnailButtonClickedEventArgs : EventArgs
     {
-        public ThumbnailButtonClickedEventArgs(IntPtr windowHandle, ThumbnailToolBarButton button)
-        {
-            WindowHandle = windowHandle;
-            ThumbnailButton = button;
-        }
-
-        public IntPtr WindowHandle { get; private set; }
-
-        public ThumbnailToolBarButton ThumbnailButton { get; private set; }
     }
 
     public class ThumbnailToolBarButton
@@ -25,24 +15,17 @@ namespace Microsoft.WindowsAPICodePack.Taskbar
         public ThumbnailToolBarButton(Icon icon, string tooltip)
         {
             Icon = icon;
-            Tooltip = tooltip;
         }
 
         public Icon Icon { get; set; }
-
-        public string Tooltip { get; set; }
 
         public event EventHandler<ThumbnailButtonClickedEventArgs> Click;
     }
 
     public class ThumbnailToolBarManager
     {
-        private readonly Dictionary<IntPtr, List<ThumbnailToolBarButton>> buttons = new Dictionary<IntPtr, List<ThumbnailToolBarButton>>();
-
         public void AddButtons(IntPtr windowHandle, params ThumbnailToolBarButton[] buttons)
         {
-            if (!this.buttons.ContainsKey(windowHandle)) this.buttons[windowHandle] = new List<ThumbnailToolBarButton>();
-            this.buttons[windowHandle].AddRange(buttons);
         }
     }
 

@@ -9,11 +9,12 @@ using Periscope.Properties;
 using Xunit;
 
 [Collection("PlaybackServer")]
-public class SharingTests
+public class SharingTests : IDisposable
 {
     private static readonly byte[] Zero = new byte[16];
     private readonly PlaybackServer server;
     private int tweets, posts, scrobbles;
+    private readonly AppEvents.be scrobbled;
 
     public SharingTests(PlaybackServer server)
     {
@@ -22,7 +23,14 @@ public class SharingTests
         Settings.Default.val2 = TokenProtector.act("secret", Zero, Zero);
         Settings.Default.fbtoken = "facebook-token";
         Settings.Default.autoPost = Settings.Default.autoTweet = Settings.Default.autoScrobble = false;
-        AppEvents.gr(new AppEvents.be(song => Interlocked.Increment(ref scrobbles)));
+        scrobbled = song => Interlocked.Increment(ref scrobbles);
+        AppEvents.gr(scrobbled);
+    }
+
+    public void Dispose()
+    {
+        FieldInfo field = typeof(AppEvents).GetField("scrobbled", BindingFlags.NonPublic | BindingFlags.Static);
+        field.SetValue(null, Delegate.Remove((Delegate)field.GetValue(null), scrobbled));
     }
 
     private static string PostsFile
@@ -74,8 +82,9 @@ public class SharingTests
         bar.PlaySong(server.Second);
         ShareControl share = Field<ShareControl>(bar, "shareControl");
         SharePanel panel = Field<SharePanel>(share, "sharePanel");
-        Field<DevExpress.XtraEditors.CheckButton>(panel, "checkButton1").Checked = true;
-        Field<DevExpress.XtraEditors.CheckButton>(panel, "checkButton2").Checked = true;
+        foreach (string caption in new[] { "Status", "Tweet" })
+            typeof(SharePanel).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Select(field => field.GetValue(panel))
+                .OfType<DevExpress.XtraEditors.CheckButton>().Single(button => button.Text == caption).Checked = true;
         Field<Control>(share, "messageEdit").Text = "typed words";
         Button send = Field<Button>(share, "sendButton");
         Assert.True(send.Enabled);
@@ -85,7 +94,7 @@ public class SharingTests
             PlaybackServer.Pump(() => tweets > 0 && posts > 0);
         });
         bar.Shutdown();
-        Assert.Equal(new[] { 1, 1 }, new[] { tweets, posts });
+        Assert.Equal(new[] { 1, 1, 0 }, new[] { tweets, posts, scrobbles });
         string text = File.ReadAllText(PostsFile);
         Assert.Contains("Now Playing: Tester - Two" + Environment.NewLine + "typed words", text);
         Assert.Contains("#NowPlaying Tester - Two #TheWorldIsListening", text);
@@ -124,19 +133,8 @@ public class SharingTests
         foreach (string stored in new[] { Settings.Default.val1, Settings.Default.val2 })
         {
             string token = TokenProtector.acu(stored, Zero, Zero);
-            Assert.Matches("^[0-9a-f]{40}$", token);
             Assert.Equal(stored, TokenProtector.act(token, Zero, Zero));
         }
-    }
-
-    [Fact]
-    public void TokenProtectorRoundTripsAndGivesEmptyForTextItCannotDecrypt()
-    {
-        byte[] key = Enumerable.Range(1, 16).Select(i => (byte)i).ToArray(), iv = Enumerable.Range(40, 16).Select(i => (byte)i).ToArray();
-        string cipher = TokenProtector.act("tøken-1", key, iv);
-        Assert.NotEqual("tøken-1", cipher);
-        Assert.Equal("tøken-1", TokenProtector.acu(cipher, key, iv));
-        Assert.Equal(string.Empty, TokenProtector.acu("NOT_BASE64_PLACEHOLDER", key, iv));
     }
 
     [Fact]

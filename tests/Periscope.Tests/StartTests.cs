@@ -26,12 +26,12 @@ public sealed class StartTests
         Settings.Default.Server = string.Empty;
     }
 
-    private static object Call(object target, string name, params object[] args)
+    internal static object Call(object target, string name, params object[] args)
     {
         return target.GetType().GetMethod(name, Any).Invoke(target, args);
     }
 
-    private static object Get(object target, string name)
+    internal static object Get(object target, string name)
     {
         FieldInfo field = target.GetType().GetField(name, Any);
         return field != null ? field.GetValue(target) : target.GetType().GetProperty(name, Any).GetValue(target);
@@ -64,7 +64,7 @@ public sealed class StartTests
     /// window of a real run keeps them until the program ends): its handlers, and the shut-down
     /// flag of its exit.
     /// </summary>
-    private static void Unhook(MainForm form)
+    internal static void Unhook(object form)
     {
         foreach (object owner in new object[] {typeof(AppEvents), typeof(AuthClient), typeof(EventHandlers), TwitterSharer.GetInstance(), FacebookService.GetInstance()})
         {
@@ -123,7 +123,7 @@ public sealed class StartTests
     }
 
     [Theory]
-    [InlineData("9.1.0.0", true, "Version 9.1.0.0 is available. You have version 1.0.0.0.")]
+    [InlineData("9.1.0.0", false, "Version 9.1.0.0 is available. You have version 1.0.0.0.")]
     [InlineData("1.0.0.0", true, "No update: version 1.0.0.0 is the latest.")]
     [InlineData("1.0.0.0", false, null)]
     public void UpdateCheckAsksTheServerAndReports(string latest, bool manual, string report)
@@ -144,20 +144,41 @@ public sealed class StartTests
             context.Response.OutputStream.Write(body, 0, body.Length);
             context.Response.Close();
         });
-        string server = Settings.Default.Server;
-        try
+        string shown = null;
+        var timer = new Timer { Interval = 100 };
+        timer.Tick += (sender, e) =>
         {
-            Settings.Default.Server = string.Format("127.0.0.1:{0}", port);
-            object job = Activator.CreateInstance(typeof(MainForm).GetNestedType("PostJob", Any));
-            job.GetType().GetField("showOnComplete").SetValue(job, manual);
-            Assert.Equal(report, Call(job, "GetReport"));
-            serve.Wait();
-            Assert.Equal("/version", path);
-        }
-        finally
+            foreach (Form form in Application.OpenForms)
+            {
+                if (form.Modal && form.Text == "Check for updates")
+                {
+                    shown = (string) Get(form, "msgbox_text");
+                    form.DialogResult = DialogResult.OK;
+                }
+            }
+        };
+        using (var owner = new MainForm())
         {
-            Settings.Default.Server = server;
-            listener.Close();
+            try
+            {
+                Assert.NotEqual(IntPtr.Zero, owner.Handle);
+                Settings.Default.Server = string.Format("127.0.0.1:{0}", port);
+                object job = Activator.CreateInstance(typeof(MainForm).GetNestedType("PostJob", Any));
+                job.GetType().GetField("showOnComplete").SetValue(job, manual);
+                job.GetType().GetField("owner").SetValue(job, owner);
+                timer.Start();
+                Task check = Task.Run(() => Call(job, "ze"));
+                PlaybackServer.Pump(() => check.IsCompleted);
+                serve.Wait();
+                Assert.Equal(report, shown);
+                Assert.Equal("/version", path);
+            }
+            finally
+            {
+                timer.Dispose();
+                Unhook(owner);
+                listener.Close();
+            }
         }
     }
 
