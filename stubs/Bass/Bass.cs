@@ -25,7 +25,7 @@ namespace Un4seen.Bass
 
     public enum BASSActive { BASS_ACTIVE_STOPPED, BASS_ACTIVE_PLAYING, BASS_ACTIVE_STALLED, BASS_ACTIVE_PAUSED }
 
-    public enum BASSError { BASS_OK, BASS_ERROR_FILEOPEN, BASS_ERROR_HANDLE, BASS_ERROR_INIT, BASS_ERROR_ILLPARAM }
+    public enum BASSError { BASS_OK, BASS_ERROR_FILEOPEN, BASS_ERROR_HANDLE, BASS_ERROR_INIT }
 
     public static class BassNet
     {
@@ -82,7 +82,6 @@ namespace Un4seen.Bass
         public static bool BASS_SetVolume(float value)
         {
             if (!initialized) return Fail(BASSError.BASS_ERROR_INIT, false);
-            if (value < 0f || value > 1f) return Fail(BASSError.BASS_ERROR_ILLPARAM, false);
             volume = value;
             return Ok(true);
         }
@@ -124,8 +123,7 @@ namespace Un4seen.Bass
             {
                 return Fail(BASSError.BASS_ERROR_FILEOPEN, 0);
             }
-            long available = Math.Max(0L, stream.Length - offset);
-            return Add(new Channel { File = stream, Length = length > 0 ? Math.Min(length, available) : available, Complete = true });
+            return Add(new Channel { File = stream, Length = stream.Length, Complete = true });
         }
 
         public static int BASS_StreamCreateURL(string url, int offset, BASSFlag flags, DOWNLOADPROC proc, IntPtr user)
@@ -190,7 +188,6 @@ namespace Un4seen.Bass
             {
                 Channel channel;
                 if (!channels.TryGetValue(handle, out channel)) return Fail(BASSError.BASS_ERROR_HANDLE, false);
-                if (channel.Playing) channel.PlayedMs = PlayedMs(channel);
                 channel.StartedAt = deviceClock.Elapsed.TotalMilliseconds;
                 channel.Playing = true;
                 return Ok(true);
@@ -292,7 +289,7 @@ namespace Un4seen.Bass
     }
 
     /// <summary>A timer whose Tick runs on the UI thread that created it.</summary>
-    public sealed class BASSTimer : IDisposable
+    public sealed class BASSTimer
     {
         private readonly System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
 
@@ -312,11 +309,6 @@ namespace Un4seen.Bass
         public void Stop()
         {
             timer.Stop();
-        }
-
-        public void Dispose()
-        {
-            timer.Dispose();
         }
     }
 }

@@ -11,11 +11,7 @@ namespace DevExpress.XtraBars
     public enum BarItemVisibility { Always, Never }
     public enum BarDockStyle { None, Top }
 
-    public class ItemClickEventArgs : EventArgs
-    {
-        public ItemClickEventArgs(BarItem item) { Item = item; }
-        public BarItem Item { get; private set; }
-    }
+    public class ItemClickEventArgs : EventArgs { }
     public delegate void ItemClickEventHandler(object sender, ItemClickEventArgs e);
 
     public class LinkPersistInfo
@@ -38,18 +34,17 @@ namespace DevExpress.XtraBars
         public int Id { get; set; }
         public string Name { get; set; }
         public event ItemClickEventHandler ItemClick;
-        public string Caption { get { return caption; } set { caption = value; entries.ForEach(e => e.Text = value); } }
+        public string Caption { set { caption = value; entries.ForEach(e => e.Text = value); } }
         public bool Enabled { get { return enabled; } set { enabled = value; entries.ForEach(e => e.Enabled = value); } }
         public BarItemVisibility Visibility
         {
-            get { return visibility; }
             set { visibility = value; entries.ForEach(e => e.Visible = value == BarItemVisibility.Always); }
         }
 
         internal virtual ToolStripMenuItem CreateEntry()
         {
             var entry = new ToolStripMenuItem(caption) { Enabled = enabled, Visible = visibility == BarItemVisibility.Always };
-            entry.Click += (s, e) => ItemClick?.Invoke(this, new ItemClickEventArgs(this));
+            entry.Click += (s, e) => ItemClick?.Invoke(this, new ItemClickEventArgs());
             entries.Add(entry);
             return entry;
         }
@@ -108,7 +103,6 @@ namespace DevExpress.XtraBars
     /// <summary>Shows its top-docked bars as a menu strip inside the top dock control when initialisation ends.</summary>
     public class BarManager : Component, ISupportInitialize
     {
-        public BarManager() { }
         public BarManager(IContainer container) { container?.Add(this); }
         public List<Bar> Bars { get; } = new List<Bar>();
         public List<BarDockControl> DockControls { get; } = new List<BarDockControl>();
@@ -140,7 +134,6 @@ namespace DevExpress.XtraBars
     public class PopupMenu : Component, ISupportInitialize
     {
         ContextMenuStrip menu;
-        public PopupMenu() { }
         public PopupMenu(IContainer container) { container?.Add(this); }
         public LinksInfo LinksPersistInfo { get; } = new LinksInfo();
         public BarManager Manager { get; set; }
@@ -166,14 +159,13 @@ namespace DevExpress.XtraBars
 
 namespace DevExpress.XtraBars.Alerter
 {
-    public enum AlertFormDisplaySpeed { Moderate, Slow }
-    public enum AlertFormShowingEffect { FadeIn, SlideHorizontal }
+    public enum AlertFormDisplaySpeed { Slow }
+    public enum AlertFormShowingEffect { SlideHorizontal }
 
     /// <summary>Shows small windows with a caption, text and image at the bottom right of the screen that close after AutoFormDelay ms.</summary>
     public class AlertControl : Component
     {
         static readonly List<Form> open = new List<Form>();
-        public AlertControl() { }
         public AlertControl(IContainer container) { container?.Add(this); }
         public int AutoFormDelay { get; set; } = 7000;
         public bool AutoHeight { get; set; }

@@ -12,7 +12,7 @@ using DevExpress.XtraEditors.Repository;
 
 namespace DevExpress.XtraEditors
 {
-    public enum ImageLocation { Default, MiddleCenter, TopCenter }
+    public enum ImageLocation { MiddleCenter, TopCenter }
     public enum LabelAutoSizeMode { Default, None, Vertical }
 
     public static class XtraMessageBox
@@ -36,14 +36,12 @@ namespace DevExpress.XtraEditors
 
     public class LabelControl : Label
     {
-        string toolTip;
-        LabelAutoSizeMode autoSizeMode;
         public LabelControl() { AutoSize = true; Appearance = new AppearanceObject(this); }
         public AppearanceObject Appearance { get; private set; }
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel();
         /// <summary>Default grows with the text; None and Vertical keep the designed width and wrap.</summary>
-        public LabelAutoSizeMode AutoSizeMode { get { return autoSizeMode; } set { autoSizeMode = value; AutoSize = value == LabelAutoSizeMode.Default; } }
-        public string ToolTip { get { return toolTip; } set { toolTip = value; ToolTipController.SetToolTip(this, value); } }
+        public LabelAutoSizeMode AutoSizeMode { set { AutoSize = value == LabelAutoSizeMode.Default; } }
+        public string ToolTip { set { ToolTipController.SetToolTip(this, value); } }
     }
 
     /// <summary>
@@ -52,14 +50,12 @@ namespace DevExpress.XtraEditors
     /// </summary>
     public class SimpleButton : Button
     {
-        string toolTip;
-        BorderStyles buttonStyle;
         bool pressed;
         public SimpleButton() { Appearance = new AppearanceObject(this); }
         public AppearanceObject Appearance { get; private set; }
-        public bool AllowFocus { get { return GetStyle(ControlStyles.Selectable); } set { SetStyle(ControlStyles.Selectable, value); } }
-        public string ToolTip { get { return toolTip; } set { toolTip = value; ToolTipController.SetToolTip(this, value); } }
-        public BorderStyles ButtonStyle { get { return buttonStyle; } set { buttonStyle = value; FlatStyle = value == BorderStyles.UltraFlat ? FlatStyle.Flat : FlatStyle.Standard; } }
+        public bool AllowFocus { set { SetStyle(ControlStyles.Selectable, value); } }
+        public string ToolTip { set { ToolTipController.SetToolTip(this, value); } }
+        public BorderStyles ButtonStyle { set { FlatStyle = value == BorderStyles.UltraFlat ? FlatStyle.Flat : FlatStyle.Standard; } }
         public ImageLocation ImageLocation { get; set; }
 
         protected override void OnMouseDown(MouseEventArgs e) { base.OnMouseDown(e); pressed = e.Button == MouseButtons.Left; Invalidate(); }
@@ -118,14 +114,12 @@ namespace DevExpress.XtraEditors
 
     public class PanelControl : Panel, ISupportInitialize
     {
-        BorderStyles borderStyle;
         public PanelControl() { base.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle; Appearance = new AppearanceObject(this); }
         public AppearanceObject Appearance { get; private set; }
         public UserLookAndFeel LookAndFeel { get; } = new UserLookAndFeel();
         public new BorderStyles BorderStyle
         {
-            get { return borderStyle; }
-            set { borderStyle = value; base.BorderStyle = value == BorderStyles.NoBorder ? System.Windows.Forms.BorderStyle.None : System.Windows.Forms.BorderStyle.FixedSingle; }
+            set { base.BorderStyle = value == BorderStyles.NoBorder ? System.Windows.Forms.BorderStyle.None : System.Windows.Forms.BorderStyle.FixedSingle; }
         }
         public void BeginInit() { }
         public void EndInit() { }
@@ -147,7 +141,6 @@ namespace DevExpress.XtraEditors
         internal readonly TextBox Box = new TextBox { Dock = DockStyle.Fill };
         readonly RepositoryItemTextEdit properties;
         Timer buffer;
-        string errorText;
 
         public TextEdit()
         {
@@ -174,8 +167,8 @@ namespace DevExpress.XtraEditors
         public bool IsEditorActive { get { return Box.Focused; } }
         public new bool Focus() { return Box.Focus(); }
         public void SelectAll() { Box.SelectAll(); }
-        public ErrorIconAlignment ErrorIconAlignment { get { return Errors.GetIconAlignment(this); } set { Errors.SetIconAlignment(this, value); } }
-        public string ErrorText { get { return errorText; } set { errorText = value; Errors.SetError(this, value ?? string.Empty); } }
+        public ErrorIconAlignment ErrorIconAlignment { set { Errors.SetIconAlignment(this, value); } }
+        public string ErrorText { set { Errors.SetError(this, value ?? string.Empty); } }
 
         /// <summary>Buffered firing raises EditValueChanged once the text has rested for EditValueChangedDelay ms.</summary>
         void OnBoxTextChanged()
@@ -429,7 +422,6 @@ namespace DevExpress.XtraEditors
         public RepositoryItemProgressBar Properties { get; private set; }
         public object EditValue
         {
-            get { return Value; }
             set { Value = Math.Max(Minimum, Math.Min(Maximum, value == null ? 0 : Convert.ToInt32(value))); }
         }
     }
@@ -454,7 +446,6 @@ namespace DevExpress.XtraEditors
         public RepositoryItemHyperLinkEdit Properties { get; private set; }
         public object EditValue
         {
-            get { return editValue; }
             set { editValue = value; if (string.IsNullOrEmpty(Properties.Caption)) Text = value?.ToString(); }
         }
         protected override void OnFontChanged(EventArgs e)

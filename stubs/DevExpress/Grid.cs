@@ -21,7 +21,6 @@ namespace DevExpress.XtraGrid
     {
         internal const int InvalidRowHandle = int.MinValue;
         GridView mainView;
-        object dataSource;
         bool headerClickHandled;
         MouseEventArgs heldPress;
 
@@ -46,11 +45,10 @@ namespace DevExpress.XtraGrid
             set { mainView = value; if (value != null) value.GridControl = this; }
         }
 
-        /// <summary>A list, a BindingSource or another IListSource whose rows the view shows.</summary>
+        /// <summary>A list or a BindingSource whose rows the view shows.</summary>
         public new object DataSource
         {
-            get { return dataSource; }
-            set { dataSource = value; mainView?.SetDataSource(value); }
+            set { mainView?.SetDataSource(value); }
         }
 
         protected override void OnCellValueNeeded(DataGridViewCellValueEventArgs e)
@@ -115,8 +113,7 @@ namespace DevExpress.XtraGrid
             foreach (GridColumn c in mainView.Columns.Where(c => c.Visible))
             {
                 Type type = mainView.GetColumnType(c);
-                DataGridViewColumn column = type == typeof(bool) ? new DataGridViewCheckBoxColumn()
-                    : typeof(Image).IsAssignableFrom(type) ? new DataGridViewImageColumn() : (DataGridViewColumn)new DataGridViewTextBoxColumn();
+                DataGridViewColumn column = type == typeof(bool) ? new DataGridViewCheckBoxColumn() : (DataGridViewColumn)new DataGridViewTextBoxColumn();
                 column.HeaderText = c.Caption;
                 column.Name = c.FieldName;
                 column.Tag = c;
@@ -208,7 +205,7 @@ namespace DevExpress.XtraGrid.Views.Grid
     {
         readonly GridView view;
         internal GridOptionsSelection(GridView view) { this.view = view; }
-        public bool MultiSelect { get { return view.GridControl.MultiSelect; } set { view.GridControl.MultiSelect = value; } }
+        public bool MultiSelect { set { view.GridControl.MultiSelect = value; } }
     }
 
     public class GridColumnSortInfoCollection
@@ -229,7 +226,7 @@ namespace DevExpress.XtraGrid.Views.Grid
     /// Rows of a list, ordered by the sort columns. A row handle is a row's place on screen; the list index is its place
     /// in the data source. The order is rebuilt whenever the list changes or the sorting does.
     /// </summary>
-    public class GridView : Component, ISupportInitialize
+    public class GridView : Component
     {
         IList list;
         PropertyDescriptorCollection properties;
@@ -258,8 +255,6 @@ namespace DevExpress.XtraGrid.Views.Grid
 
         public int DataRowCount { get { Ensure(); return order.Length; } }
 
-        public void BeginInit() { }
-        public void EndInit() { ColumnsChanged(); }
         public void BeginSort() { sortLock++; }
         public void EndSort() { if (--sortLock == 0) Resort(); }
         public void BeginDataUpdate() { BeginSort(); }
@@ -270,7 +265,6 @@ namespace DevExpress.XtraGrid.Views.Grid
 
         public int FocusedRowHandle
         {
-            get { Ensure(); return GridControl.CurrentCell == null ? GridControl.InvalidRowHandle : GridControl.CurrentCell.RowIndex; }
             set
             {
                 Ensure();
@@ -365,7 +359,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         internal void SetDataSource(object dataSource)
         {
             if (list is IBindingList old) old.ListChanged -= OnListChanged;
-            list = dataSource as IList ?? (dataSource as IListSource)?.GetList();
+            list = dataSource as IList;
             if (list is IBindingList bindingList) bindingList.ListChanged += OnListChanged;
             ColumnsChanged();
         }

@@ -11,7 +11,7 @@ using DevExpress.XtraNavBar.ViewInfo;
 namespace DevExpress.XtraNavBar
 {
     public enum NavBarGroupStyle { Default, LargeIconsList, SmallIconsList }
-    public enum NavBarImage { Default, Small }
+    public enum NavBarImage { Small }
     [Flags] public enum NavBarDragDrop { Default = 0, AllowOuterDrop = 1 }
     public enum NavBarHitTest { None, GroupCaption, Link }
 
@@ -103,7 +103,6 @@ namespace DevExpress.XtraNavBar
         }
         public int SelectedLinkIndex
         {
-            get { return selectedLink == null ? -1 : ItemLinks.IndexOf(selectedLink); }
             set { SelectedLink = value >= 0 && value < ItemLinks.Count ? ItemLinks[value] : null; }
         }
 

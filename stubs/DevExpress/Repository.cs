@@ -9,8 +9,8 @@ using DevExpress.XtraEditors.Controls;
 
 namespace DevExpress.XtraEditors.Controls
 {
-    public enum BorderStyles { Default, NoBorder, UltraFlat }
-    public enum ProgressViewStyle { Broken, Solid }
+    public enum BorderStyles { NoBorder, UltraFlat }
+    public enum ProgressViewStyle { Solid }
     public enum EditValueChangedFiringMode { Default, Buffered }
     public enum TextEditStyles { Standard, DisableTextEditor }
     public enum ButtonPredefines { Ellipsis, Right, Up, Combo }
@@ -113,32 +113,27 @@ namespace DevExpress.XtraEditors.Repository
 
     public class RepositoryItemTextEdit : RepositoryItem
     {
-        int maxLength;
-        bool useSystemPasswordChar;
         internal override Control AppearanceTarget { get { return (Owner as TextEdit)?.Box ?? Owner; } }
         public DevExpress.XtraEditors.Mask.MaskProperties Mask { get; } = new DevExpress.XtraEditors.Mask.MaskProperties();
         public string NullValuePrompt { get; set; }
         public bool NullValuePromptShowForEmptyValue { get; set; }
         public string NullText { get; set; }
-        public int MaxLength { get { return maxLength; } set { maxLength = value; if (Owner is TextEdit t) t.Box.MaxLength = value; } }
-        public bool UseSystemPasswordChar { get { return useSystemPasswordChar; } set { useSystemPasswordChar = value; if (Owner is TextEdit t) t.Box.UseSystemPasswordChar = value; } }
+        public int MaxLength { set { if (Owner is TextEdit t) t.Box.MaxLength = value; } }
+        public bool UseSystemPasswordChar { set { if (Owner is TextEdit t) t.Box.UseSystemPasswordChar = value; } }
     }
 
     public class RepositoryItemMemoEdit : RepositoryItemTextEdit
     {
-        ScrollBars scrollBars;
-        public ScrollBars ScrollBars { get { return scrollBars; } set { scrollBars = value; if (Owner is TextEdit t) t.Box.ScrollBars = value; } }
+        public ScrollBars ScrollBars { set { if (Owner is TextEdit t) t.Box.ScrollBars = value; } }
     }
 
     public class RepositoryItemButtonEdit : RepositoryItemTextEdit
     {
-        TextEditStyles textEditStyle;
         public RepositoryItemButtonEdit() { Buttons.Changed += () => (Owner as ButtonEdit)?.RebuildButtons(); }
         public EditorButtonCollection Buttons { get; } = new EditorButtonCollection();
         public TextEditStyles TextEditStyle
         {
-            get { return textEditStyle; }
-            set { textEditStyle = value; if (Owner is TextEdit t) t.Box.ReadOnly = value == TextEditStyles.DisableTextEditor; }
+            set { if (Owner is TextEdit t) t.Box.ReadOnly = value == TextEditStyles.DisableTextEditor; }
         }
     }
 
@@ -159,16 +154,14 @@ namespace DevExpress.XtraEditors.Repository
 
     public class RepositoryItemSpinEdit : RepositoryItemButtonEdit
     {
-        bool isFloatValue = true;
-        public bool IsFloatValue { get { return isFloatValue; } set { isFloatValue = value; if (Owner is SpinEdit s) s.DecimalPlaces = value ? 2 : 0; } }
-        public decimal MaxValue { get { return ((SpinEdit)Owner).Maximum; } set { ((SpinEdit)Owner).Maximum = value; } }
-        public decimal MinValue { get { return ((SpinEdit)Owner).Minimum; } set { ((SpinEdit)Owner).Minimum = value; } }
+        public bool IsFloatValue { set { if (Owner is SpinEdit s) s.DecimalPlaces = value ? 2 : 0; } }
+        public decimal MaxValue { set { ((SpinEdit)Owner).Maximum = value; } }
+        public decimal MinValue { set { ((SpinEdit)Owner).Minimum = value; } }
     }
 
     public class RepositoryItemCheckEdit : RepositoryItem
     {
-        string caption;
-        public string Caption { get { return caption; } set { caption = value; if (Owner != null) Owner.Text = value; } }
+        public string Caption { set { if (Owner != null) Owner.Text = value; } }
     }
 
     public class RepositoryItemHyperLinkEdit : RepositoryItem
@@ -186,17 +179,17 @@ namespace DevExpress.XtraEditors.Repository
     public class RepositoryItemTrackBar : RepositoryItem
     {
         TrackBar Bar { get { return (TrackBar)Owner; } }
-        public int LargeChange { get { return Bar.LargeChange; } set { Bar.LargeChange = value; } }
-        public int SmallChange { get { return Bar.SmallChange; } set { Bar.SmallChange = value; } }
-        public int Maximum { get { return Bar.Maximum; } set { Bar.Maximum = value; } }
-        public int TickFrequency { get { return Bar.TickFrequency; } set { Bar.TickFrequency = value; } }
-        public Orientation Orientation { get { return Bar.Orientation; } set { Bar.Orientation = value; } }
-        public bool AutoSize { get { return Bar.AutoSize; } set { Bar.AutoSize = value; } }
+        public int LargeChange { set { Bar.LargeChange = value; } }
+        public int SmallChange { set { Bar.SmallChange = value; } }
+        public int Maximum { set { Bar.Maximum = value; } }
+        public int TickFrequency { set { Bar.TickFrequency = value; } }
+        public Orientation Orientation { set { Bar.Orientation = value; } }
+        public bool AutoSize { set { Bar.AutoSize = value; } }
     }
 
     public class RepositoryItemProgressBar : RepositoryItem
     {
-        public int Maximum { get { return ((ProgressBar)Owner).Maximum; } set { ((ProgressBar)Owner).Maximum = value; } }
+        public int Maximum { set { ((ProgressBar)Owner).Maximum = value; } }
         public ProgressViewStyle ProgressViewStyle { get; set; }
     }
 }

@@ -50,13 +50,9 @@ namespace DevExpress.XtraSplashScreen
         public void ShowWaitForm()
         {
             waitForm = (Form)Activator.CreateInstance(waitFormType);
-            waitForm.StartPosition = FormStartPosition.CenterScreen;
+            waitForm.StartPosition = FormStartPosition.Manual;
             waitForm.ShowInTaskbar = false;
-            if (parentForm != null)
-            {
-                waitForm.StartPosition = FormStartPosition.Manual;
-                waitForm.Location = new Point(parentForm.Left + (parentForm.Width - waitForm.Width) / 2, parentForm.Top + (parentForm.Height - waitForm.Height) / 2);
-            }
+            waitForm.Location = new Point(parentForm.Left + (parentForm.Width - waitForm.Width) / 2, parentForm.Top + (parentForm.Height - waitForm.Height) / 2);
             waitForm.Show(parentForm);
             waitForm.Refresh();
         }

@@ -18,7 +18,7 @@ namespace DevExpress.XtraTab
     {
         public XtraTabControl() { TabPages = new XtraTabPageCollection(base.TabPages); }
         public new XtraTabPageCollection TabPages { get; private set; }
-        public XtraTabPage SelectedTabPage { get { return (XtraTabPage)SelectedTab; } set { SelectedTab = value; } }
+        public XtraTabPage SelectedTabPage { set { SelectedTab = value; } }
         public void BeginInit() { }
         public void EndInit() { }
     }

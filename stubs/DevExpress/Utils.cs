@@ -8,16 +8,15 @@ using System.Windows.Forms;
 namespace DevExpress.Utils
 {
     public enum HorzAlignment { Default, Near, Center, Far }
-    public enum WordWrap { Default, Wrap }
+    public enum WordWrap { Wrap }
 
     public class TextOptions
     {
         readonly AppearanceObject owner;
         HorzAlignment hAlignment;
-        WordWrap wordWrap;
         internal TextOptions(AppearanceObject owner) { this.owner = owner; }
         public HorzAlignment HAlignment { get { return hAlignment; } set { hAlignment = value; owner.OnChanged(); } }
-        public WordWrap WordWrap { get { return wordWrap; } set { wordWrap = value; owner.OnChanged(); } }
+        public WordWrap WordWrap { set { owner.OnChanged(); } }
     }
 
     public class AppearanceOptions
@@ -40,7 +39,7 @@ namespace DevExpress.Utils
         public AppearanceOptions Options { get; private set; }
         public Font Font { get { return font; } set { font = value; OnChanged(); } }
         public Color ForeColor { get { return foreColor; } set { foreColor = value; OnChanged(); } }
-        public Color BackColor { get { return backColor; } set { backColor = value; OnChanged(); } }
+        public Color BackColor { set { backColor = value; OnChanged(); } }
         internal void OnChanged() { Changed?.Invoke(); }
 
         internal void ApplyTo(Control c)
@@ -79,8 +78,7 @@ namespace DevExpress.Utils
     /// <summary>An indexed, keyed list of images.</summary>
     public class ImageCollection : Component, ISupportInitialize
     {
-        public ImageCollection() { Images = new Images(); }
-        public ImageCollection(IContainer container) : this() { container?.Add(this); }
+        public ImageCollection(IContainer container) { Images = new Images(); container?.Add(this); }
         public Size ImageSize { get; set; }
         public ImageCollectionStreamer ImageStream { get; set; }
         public Images Images { get; private set; }
@@ -104,7 +102,6 @@ namespace DevExpress.Utils
     public class ToolTipController : Component
     {
         internal static readonly ToolTip Shared = new ToolTip();
-        public ToolTipController() { }
         public ToolTipController(IContainer container) { container?.Add(this); }
         public bool Rounded { get; set; }
         internal static void SetToolTip(Control c, string text) { Shared.SetToolTip(c, text ?? string.Empty); }
@@ -122,7 +119,7 @@ namespace DevExpress.Data
 
 namespace DevExpress.LookAndFeel
 {
-    public enum LookAndFeelStyle { Skin, Flat }
+    public enum LookAndFeelStyle { Flat }
 
     /// <summary>Look and feel settings; only the skin name means anything here.</summary>
     public class UserLookAndFeel
@@ -136,7 +133,6 @@ namespace DevExpress.LookAndFeel
     /// <summary>Component whose look and feel is the application-wide default.</summary>
     public class DefaultLookAndFeel : Component
     {
-        public DefaultLookAndFeel() { }
         public DefaultLookAndFeel(IContainer container) { container?.Add(this); }
         public UserLookAndFeel LookAndFeel { get { return UserLookAndFeel.Default; } }
     }

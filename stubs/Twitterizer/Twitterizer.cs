@@ -40,8 +40,6 @@ namespace Twitterizer
     public class TwitterResponse<T>
     {
         public RequestResult Result { get; set; }
-
-        public T ResponseObject { get; set; }
     }
 
     public static class OAuthUtility
@@ -98,8 +96,6 @@ namespace Twitterizer
 
     public class TwitterStatus
     {
-        public string Text { get; set; }
-
         public DateTime CreatedDate { get; set; }
 
         public static TwitterResponse<TwitterStatus> Update(OAuthTokens tokens, string text)
@@ -108,7 +104,7 @@ namespace Twitterizer
                 return new TwitterResponse<TwitterStatus> { Result = RequestResult.Unauthorized };
             if (string.IsNullOrEmpty(text))
                 return new TwitterResponse<TwitterStatus> { Result = RequestResult.BadRequest };
-            TwitterStatus status = new TwitterStatus { Text = text, CreatedDate = DateTime.Now };
+            TwitterStatus status = new TwitterStatus { CreatedDate = DateTime.Now };
             Directory.CreateDirectory(OAuthUtility.DataFolder);
             for (int attempt = 0; ; attempt++)
             {
@@ -116,7 +112,7 @@ namespace Twitterizer
                 try { File.AppendAllText(Path.Combine(OAuthUtility.DataFolder, "posts.txt"), string.Format("[{0:yyyy-MM-dd HH:mm:ss}] Twitter status{1}{2}{1}{1}", status.CreatedDate, Environment.NewLine, text)); break; }
                 catch (IOException) when (attempt < 40) { System.Threading.Thread.Sleep(25); }
             }
-            return new TwitterResponse<TwitterStatus> { Result = RequestResult.Success, ResponseObject = status };
+            return new TwitterResponse<TwitterStatus> { Result = RequestResult.Success };
         }
     }
 }

@@ -14,10 +14,7 @@ namespace Microsoft.WindowsAPICodePack.Taskbar
     {
         public ThumbnailToolBarButton(Icon icon, string tooltip)
         {
-            Icon = icon;
         }
-
-        public Icon Icon { get; set; }
 
         public event EventHandler<ThumbnailButtonClickedEventArgs> Click;
     }
