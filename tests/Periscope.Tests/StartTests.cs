@@ -38,25 +38,28 @@ public sealed class StartTests
     }
 
     /// <summary>
-    /// Answers the next modal message box captioned "Periscope" on this thread with the given
-    /// button.
+    /// Answers the next modal message box with the caption on this thread with the given button,
+    /// after handing it to seen; the timer is returned so a test can stop waiting for a box.
     /// </summary>
-    private static void Answer(DialogResult result)
+    private static Timer Answer(DialogResult result, string caption = "Periscope", Action<Form> seen = null)
     {
         var timer = new Timer { Interval = 100 };
         timer.Tick += (sender, e) =>
         {
             foreach (Form form in Application.OpenForms)
             {
-                if (form.Modal && form.Text == "Periscope")
+                if (form.Modal && form.Text == caption)
                 {
                     timer.Dispose();
+                    if (seen != null)
+                        seen(form);
                     form.DialogResult = result;
                     return;
                 }
             }
         };
         timer.Start();
+        return timer;
     }
 
     /// <summary>
@@ -145,18 +148,7 @@ public sealed class StartTests
             context.Response.Close();
         });
         string shown = null;
-        var timer = new Timer { Interval = 100 };
-        timer.Tick += (sender, e) =>
-        {
-            foreach (Form form in Application.OpenForms)
-            {
-                if (form.Modal && form.Text == "Check for updates")
-                {
-                    shown = (string) Get(form, "msgbox_text");
-                    form.DialogResult = DialogResult.OK;
-                }
-            }
-        };
+        Timer timer = Answer(DialogResult.OK, "Check for updates", box => shown = (string) Get(box, "msgbox_text"));
         using (var owner = new MainForm())
         {
             try
@@ -166,7 +158,6 @@ public sealed class StartTests
                 object job = Activator.CreateInstance(typeof(MainForm).GetNestedType("PostJob", Any));
                 job.GetType().GetField("showOnComplete").SetValue(job, manual);
                 job.GetType().GetField("owner").SetValue(job, owner);
-                timer.Start();
                 Task check = Task.Run(() => Call(job, "ze"));
                 PlaybackServer.Pump(() => check.IsCompleted);
                 serve.Wait();
