@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -11,7 +12,7 @@ using Xunit;
 using VKeys = ServiceHost.VKeys;
 
 /// <summary>
-/// The music client's start (M1), Help jobs (M12), exit (M13) and the hot-key registry.
+/// The music client's start (M1), Options (M10), Help jobs (M12), exit (M13) and the hot-key registry.
 /// </summary>
 public sealed class StartTests
 {
@@ -204,6 +205,57 @@ public sealed class StartTests
         KeyCaptureBox.iz(PlayMode.Unlocked);
         Settings.Default.playPauseLock = false;
         Settings.Default.Save();
+    }
+
+    [Fact]
+    public void OptionsFollowTheThresholdRaiseTheTimeoutRefuseABadCacheSizeAndSaveOnClose()
+    {
+        int percentage = Settings.Default.socialMediaPercentage, timeout = Settings.Default.timeout;
+        string label = null;
+        bool cacheValid = true;
+        var gated = new List<bool>();
+        Answer(DialogResult.Cancel, "Periscope - Preferences", options =>
+        {
+            ((DevExpress.XtraEditors.TrackBarControl) Get(options, "trackbarSocialThreshold")).EditValue = 25;
+            label = ((Control) Get(options, "labelThresholdValue")).Text;
+            ((TabControl) Get(options, "tabControl")).SelectedTab = (TabPage) Get(options, "updatesTabPage");
+            TextBox typed = ((Control) Get(options, "spinTimeout")).Controls.OfType<TextBox>().Single();
+            // Typed as a user does: the old value cleared, then a value below the minimum.
+            typed.Focus();
+            typed.Text = "";
+            typed.Text = "1";
+            ((Control) Get(options, "textCacheMB")).Text = "abc";
+            var validating = new System.ComponentModel.CancelEventArgs();
+            Call(options, "textCacheMB_Validating", options, validating);
+            cacheValid = !validating.Cancel;
+            foreach (string panel in new[] {"panelUI", "panelSysTray", "panelHotKeys", "panelNotifications"})
+                gated.Add(((Control) Get(options, panel)).Enabled);
+            var close = (Button) Get(options, "buttonClose");
+            close.Focus();
+            close.PerformClick();
+        });
+        using (var form = new MainForm())
+        {
+            try
+            {
+                long capacity = SongCache.GetCapacityMegabytes();
+                form.ShowOptions(OptionsForm.OptionsTab.Notifications);
+                Assert.Equal("25% of a song needs 25% played to post", label);
+                Assert.False(cacheValid);
+                Assert.Equal(new[] {false, false, false, true}, gated);
+                Assert.Equal(capacity, SongCache.GetCapacityMegabytes());
+                Settings.Default.Reload();
+                Assert.Equal(25, Settings.Default.socialMediaPercentage);
+                Assert.Equal(5, Settings.Default.timeout);
+            }
+            finally
+            {
+                Unhook(form);
+                Settings.Default.socialMediaPercentage = percentage;
+                Settings.Default.timeout = timeout;
+                Settings.Default.Save();
+            }
+        }
     }
 
     [Fact]
