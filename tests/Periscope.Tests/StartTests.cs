@@ -216,7 +216,7 @@ public sealed class StartTests
         var gated = new List<bool>();
         Answer(DialogResult.Cancel, "Periscope - Preferences", options =>
         {
-            ((DevExpress.XtraEditors.TrackBarControl) Get(options, "trackbarSocialThreshold")).EditValue = 25;
+            ((DevExpress.XtraEditors.TrackBarControl) Get(options, "trackbarSocialThreshold")).EditValue = 35;
             label = ((Control) Get(options, "labelThresholdValue")).Text;
             ((TabControl) Get(options, "tabControl")).SelectedTab = (TabPage) Get(options, "updatesTabPage");
             TextBox typed = ((Control) Get(options, "spinTimeout")).Controls.OfType<TextBox>().Single();
@@ -240,12 +240,12 @@ public sealed class StartTests
             {
                 long capacity = SongCache.GetCapacityMegabytes();
                 form.ShowOptions(OptionsForm.OptionsTab.Notifications);
-                Assert.Equal("25% of a song needs 25% played to post", label);
+                Assert.Equal("35% of a song needs 35% played to post", label);
                 Assert.False(cacheValid);
                 Assert.Equal(new[] {false, false, false, true}, gated);
                 Assert.Equal(capacity, SongCache.GetCapacityMegabytes());
                 Settings.Default.Reload();
-                Assert.Equal(25, Settings.Default.socialMediaPercentage);
+                Assert.Equal(35, Settings.Default.socialMediaPercentage);
                 Assert.Equal(5, Settings.Default.timeout);
             }
             finally
