@@ -40,6 +40,9 @@ public sealed class LibraryTests : IDisposable
             {UseShellExecute = false, RedirectStandardOutput = true});
         server.StandardOutput.ReadLine();
         address = string.Format("http://127.0.0.1:{0}/", port);
+        // On a machine's first start the main window upgrades the saved settings, which reloads
+        // them over the server set here; the tests start as a later start does.
+        Settings.Default.updateRequired = false;
         Settings.Default.Server = address;
         Settings.Default.User = "demo";
         Settings.Default.Password = "demo";

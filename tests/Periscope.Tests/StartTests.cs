@@ -20,10 +20,12 @@ public sealed class StartTests
 
     /// <summary>
     /// The saved settings outlive a run and may name a test server that is gone: each window here
-    /// starts with no server, so its background login raises no error box.
+    /// starts with no server, so its background login raises no error box, and as a later start
+    /// does, so the first start's settings upgrade does not reload that server over it.
     /// </summary>
     public StartTests()
     {
+        Settings.Default.updateRequired = false;
         Settings.Default.Server = string.Empty;
     }
 
