@@ -50,9 +50,9 @@ internal sealed class ClusterPreviewWindow : Form
 
         bottom.Controls.AddRange(new Control[] { _clusterTreeButton, _findButton, zoomExtents, _zoomSelectedButton });
         Controls.Add(bottom);
-        // Docked controls lay out in reverse z-order, so bringing the bar to the front keeps the
+        // Docked controls lay out in reverse z-order, so sending the bar to the back keeps the
         // fill-docked preview from extending under it.
-        bottom.BringToFront();
+        bottom.SendToBack();
 
         _search = new ComponentSearchBar(
             (query, options) => _preview.CountComponentMatches(query, options),

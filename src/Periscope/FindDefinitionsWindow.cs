@@ -220,7 +220,7 @@ namespace Periscope
                 return;
             }
 
-            _filterButton.Enabled = false;
+            _filterButton.Parent.Enabled = false;
             var kept = new List<DefinitionSearchRow>();
             try
             {
@@ -230,9 +230,11 @@ namespace Periscope
                     _status.Text = $"Scanning {fileIndex + 1} / {_allRows.Count}: {row.RelativePath}";
                     _status.Refresh();
                     // Pumps the message loop so the status line repaints during a long scan on the
-                    // UI thread; the Filter button is disabled above so a click in this window
-                    // cannot start a second scan inside this one.
+                    // UI thread; the bar above the grid is disabled so neither a click nor Enter
+                    // in this window can start a second scan or a new listing inside this one. A
+                    // window closed meanwhile ends the scan.
                     Application.DoEvents();
+                    if (!Visible || DialogResult != DialogResult.None) return;
                     GH_Document doc = null;
                     try
                     {
@@ -286,7 +288,7 @@ namespace Periscope
             }
             finally
             {
-                _filterButton.Enabled = true;
+                _filterButton.Parent.Enabled = true;
             }
         }
 

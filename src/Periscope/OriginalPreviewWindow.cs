@@ -82,9 +82,9 @@ namespace Periscope
             Controls.Add(_loadingPanel); _loadingPanel.BringToFront();
 
             var bottom = new Panel { Dock = DockStyle.Bottom, Height = 52 };
-            // Brought to front after the fill-docked controls so docking gives it the bottom strip
+            // Sent to the back behind the fill-docked controls so docking gives it the bottom strip
             // before the canvas fills the rest.
-            Controls.Add(bottom); bottom.BringToFront();
+            Controls.Add(bottom); bottom.SendToBack();
 
             // Floats above the bottom panel rather than docking. PositionSearchControls places it
             // by hand whenever the window resizes or is shown.

@@ -84,9 +84,9 @@ namespace Periscope
             // Bottom button bar height is 52 px.
             var bottom = new Panel { Dock = DockStyle.Bottom, Height = 52 };
             Controls.Add(bottom);
-            // Brought to the front so the docked bar claims its 52 px first and the fill-docked
+            // Sent to the back so the docked bar claims its 52 px first and the fill-docked
             // preview takes the remaining space above it.
-            bottom.BringToFront();
+            bottom.SendToBack();
 
             // The search bar is not docked; it floats over the preview above the bottom bar, and
             // PositionSearchControls places it on every resize.

@@ -155,10 +155,10 @@ namespace Periscope
 
             right.Controls.Add(_typeList);
             right.Controls.Add(header);
-            // The action bar docks below the preview; BringToFront makes it dock first so the
+            // The action bar docks below the preview; SendToBack makes it dock first so the
             // fill-docked preview takes only the space left.
             split.Panel1.Controls.Add(action);
-            action.BringToFront();
+            action.SendToBack();
             split.Panel2.Controls.Add(right);
             Controls.Add(split);
 

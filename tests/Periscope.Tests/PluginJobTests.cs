@@ -23,6 +23,10 @@ public class PluginJobTests
         while (DateTime.Now < end) Application.DoEvents();
     }
 
+    /// <summary>The window's button bar docks below the given fill-docked view, which ends where the bar starts.</summary>
+    private static void AssertAboveTheBar(Control fill) =>
+        Assert.Equal(fill.Parent.Controls.OfType<Panel>().Single(x => x.Dock == DockStyle.Bottom).Top, fill.Bottom);
+
     private static string[] Column(DataGridView grid, int column) => grid.Rows.Cast<DataGridViewRow>().Select(r => Convert.ToString(r.Cells[column].Value)).ToArray();
 
     [Fact]
@@ -35,6 +39,7 @@ public class PluginJobTests
             Pump();
             Assert.Equal(new[] { "A" }, PluginDefs.Nicks(doc, window.SelectedIds));
             LightweightPreviewControl preview = Find<LightweightPreviewControl>(window);
+            AssertAboveTheBar(preview);
             preview.SelectConnected(ConnectionDirection.Downstream);
             Assert.Equal(new[] { "A", "Mv", "P", "Py" }, PluginDefs.Nicks(doc, window.SelectedIds));
             Assert.Equal(2, preview.CountComponentMatches("add", null));
@@ -70,6 +75,7 @@ public class PluginJobTests
             Pump(800);
             PeriscopeOriginalCanvas canvas = Find<PeriscopeOriginalCanvas>(window);
             Assert.Same(doc, canvas.Document);
+            AssertAboveTheBar(canvas);
             RectangleF view = canvas.ClientRectangle;
             view.Inflate(1, 1);
             foreach (RectangleF b in doc.Objects.Select(x => x.Attributes.Bounds))
@@ -86,6 +92,8 @@ public class PluginJobTests
         Guid[] targets;
         using (SafeOpenWindow window = new SafeOpenWindow(doc, "t.ghx"))
         {
+            window.Show();
+            AssertAboveTheBar(Find<TableLayoutPanel>(window));
             Find<LightweightPreviewControl>(window).SetDisableOnOpen(doc.Objects.Select(x => x.InstanceGuid), true);
             targets = window.DisableOnOpenIds.ToArray();
         }
@@ -123,8 +131,18 @@ public class PluginJobTests
             list.PerformClick();
             Assert.Equal(new[] { "top.ghx" }, Column(grid, 1));
             top.Controls.OfType<TextBox>().Last().Text = "add";
-            top.Controls.OfType<Button>().Single(x => x.Text == "Filter").PerformClick();
+            Button filter = top.Controls.OfType<Button>().Single(x => x.Text == "Filter");
+            filter.PerformClick();
             Assert.Equal(new[] { "2" }, Column(grid, 2));
+
+            // List Files clicked while a filter scans waits for the scan to end.
+            top.Controls.OfType<CheckBox>().Single(x => x.Text == "Include subfolders").Checked = true;
+            list.PerformClick();
+            top.Controls.OfType<CheckBox>().Single(x => x.Text == "Include subfolders").Checked = false;
+            top.Controls.OfType<TextBox>().Last().Text = "loft";
+            window.BeginInvoke(new Action(list.PerformClick));
+            filter.PerformClick();
+            Assert.Equal(new[] { "loft.gh" }, Column(grid, 1));
         }
     }
 
