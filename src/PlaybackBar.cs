@@ -228,7 +228,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 	public void Shutdown()
 	{
 		this.StopStream();
-		// A song that was still streaming when the player closed is removed from the cache, so
+		// A song that was still downloading when the player closed is removed from the cache, so
 		// that a partial file is not kept.
 		if (this.downloadIncomplete)
 		{
@@ -313,8 +313,6 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 		this.paused = true;
 		AppEvents.gr(new AppEvents.PlayerEventHandler(this.SetCoverImage));
 		this.pauseModeButton.Click += new System.EventHandler(this.OnModeButtonClick);
-		this.stopModeButton.Click += new System.EventHandler(this.OnModeButtonClick);
-		this.playModeButton.Click += new System.EventHandler(this.OnModeButtonClick);
 		PlaybackBar.SetMuted(value);
 		this.ResetDisplay();
 		Un4seen.Bass.BassNet.Registration(StringTable.ako(-1274270079), StringTable.ako(-1274269978));
@@ -447,10 +445,10 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 	
 	private void UpdateLocalProgress()
 	{
-		if (!this.playbackFinished && Un4seen.Bass.Bass.BASS_ChannelIsActive(this.stream) == Un4seen.Bass.BASSActive.BASS_ACTIVE_PLAYING)
+		if (!this.playbackFinished && Un4seen.Bass.Bass.BASS_ChannelIsActive(this.stream) != Un4seen.Bass.BASSActive.BASS_ACTIVE_STOPPED)
 		{
-			// The position is read every tick, but seconds and labels are only updated on every
-			// fifth tick.
+			// A stream that stalls while it buffers has not ended. The position is read every
+			// tick, but seconds and labels are only updated on every fifth tick.
 			this.tickCounter++;
 			long position = Un4seen.Bass.Bass.BASS_ChannelGetPosition(this.stream);
 			if (this.tickCounter == 5 && !this.playbackFinished)
@@ -682,8 +680,9 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 				}
 			}
 		}
-		catch (System.Exception)
+		catch (System.Exception ex)
 		{
+			NLog.LogManager.GetLogger("PlaybackBar").Log(NLog.LogLevel.Error, ex);
 		}
 	}
 	
@@ -726,6 +725,11 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 			SongCache.AddSong(this.cachingSong);
 			return;
 		}
+		// Without a cache path no file was opened above, and the data is not kept.
+		if (this.cacheFile == null)
+		{
+			return;
+		}
 		// The scratch array only grows, and is reused between calls so that a new array is not
 		// allocated for every block.
 		if (this.downloadBuffer == null || this.downloadBuffer.Length < length)
@@ -733,8 +737,6 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 			this.downloadBuffer = new byte[length];
 		}
 		System.Runtime.InteropServices.Marshal.Copy(buffer, this.downloadBuffer, 0, length);
-		// This assumes the file was opened above. If no cache path was available, cacheFile is
-		// still null at this point.
 		this.cacheFile.Write(this.downloadBuffer, 0, length);
 	}
 	
@@ -761,10 +763,11 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 				this.remotePlaying = false;
 				this.remotePosition = 0;
 			}
-			// A stream that was freed while still active counts as an incomplete download.
-			// OnDownloadData and Shutdown use this to drop the partial cache file.
+			// A stream that was freed while still active and still writing its cache file counts as
+			// an incomplete download. OnDownloadData and Shutdown use this to drop the partial
+			// cache file.
 			Un4seen.Bass.BASSActive state = Un4seen.Bass.Bass.BASS_ChannelIsActive(this.stream);
-			if (state != Un4seen.Bass.BASSActive.BASS_ACTIVE_STOPPED)
+			if (state != Un4seen.Bass.BASSActive.BASS_ACTIVE_STOPPED && this.cacheFile != null)
 			{
 				this.downloadIncomplete = true;
 			}

@@ -458,11 +458,11 @@ internal static partial class SongCache
             if (TryGetFilePath(e, out path) && songs.ContainsKey(e))
             {
                 string songId = songs[e].SongID;
-                songs.Remove(e);
                 if (File.Exists(path))
                 {
                     File.Delete(path);
                 }
+                songs.Remove(e);
                 if (songRemoved != null)
                 {
                     songRemoved(songId);

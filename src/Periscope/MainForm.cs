@@ -400,9 +400,13 @@ namespace Periscope {
         private void RefreshLibrary(bool ask) {
             try {
                 // Continues if ani() already returns true or the user completes the login dialog.
-                // Otherwise nothing is refreshed.
-                if (!AppEvents.ani() && !ShowLogin()) {
-                    return;
+                // Otherwise nothing is refreshed, nor when that login has already refreshed an
+                // empty library.
+                if (!AppEvents.ani()) {
+                    bool empty = DownloadStore.jr() == null || DownloadStore.jr().Count == 0;
+                    if (!ShowLogin() || empty) {
+                        return;
+                    }
                 }
                 // When ask is false, as on the ShowLogin path, the confirmation is skipped.
                 if (!ask || XtraMessageBox.Show("Update all your Facebook and Twitter credentials?", "Profile update",
@@ -540,12 +544,13 @@ namespace Periscope {
         private bool ShowLogin() {
             bool loggedIn = false;
             try {
-                LoginForm loginForm = new LoginForm();
-                if (loginForm.ShowDialog() == DialogResult.OK) {
-                    Settings.Default.Save();
-                    loggedIn = true;
-                    if (DownloadStore.jr() == null || DownloadStore.jr().Count == 0) {
-                        RefreshLibrary(false);
+                using (LoginForm loginForm = new LoginForm()) {
+                    if (loginForm.ShowDialog() == DialogResult.OK) {
+                        Settings.Default.Save();
+                        loggedIn = true;
+                        if (DownloadStore.jr() == null || DownloadStore.jr().Count == 0) {
+                            RefreshLibrary(false);
+                        }
                     }
                 }
             }
@@ -675,8 +680,9 @@ namespace Periscope {
         }
 
         private void AboutItemClick(object sender, ItemClickEventArgs e) {
-            AboutDialog about = new AboutDialog();
-            about.ShowDialog();
+            using (AboutDialog about = new AboutDialog()) {
+                about.ShowDialog();
+            }
         }
 
         private void RegisterItemClick(object sender, ItemClickEventArgs e) {
@@ -767,7 +773,8 @@ namespace Periscope {
                             break;
                     }
                 }
-                catch {
+                catch (Exception ex) {
+                    logger.Log(LogLevel.Error, ex);
                 }
             }
             else {

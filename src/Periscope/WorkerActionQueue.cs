@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
+using NLog;
 
 namespace Periscope
 {
@@ -35,8 +36,15 @@ namespace Periscope
         {
             foreach (Action action in this.actionQueue.GetConsumingEnumerable())
             {
-                // An exception thrown here ends this worker's loop for good.
-                action();
+                // An action that throws is logged, and this worker goes on with the next one.
+                try
+                {
+                    action();
+                }
+                catch (Exception ex)
+                {
+                    LogManager.GetLogger("WorkerActionQueue").Log(LogLevel.Error, ex);
+                }
             }
         }
     }

@@ -122,7 +122,51 @@ public class PlaybackTests
         string path;
         Assert.True(SongCache.TryGetFilePath(server.Second, out path));
         Assert.Equal(server.Second.size, new FileInfo(path).Length);
+        // Closed while the downloaded song still plays: the whole file stays cached.
         bar.Shutdown();
+        Assert.True(SongCache.IsCached(server.Second));
+    }
+
+    [Fact]
+    public void AStreamThatStallsWhileBufferingIsNotTakenForItsEnd()
+    {
+        SongCache.SetEnabled(false);
+        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        string address = "127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        HttpListener slow = new HttpListener();
+        slow.Prefixes.Add("http://" + address + "/");
+        slow.Start();
+        // One second of the song, then nothing for two seconds, then the second second.
+        System.Threading.Tasks.Task.Run(() =>
+        {
+            HttpListenerContext context = slow.GetContext();
+            context.Response.SendChunked = true;
+            context.Response.OutputStream.Write(new byte[16000], 0, 16000);
+            context.Response.OutputStream.Flush();
+            Thread.Sleep(2000);
+            context.Response.OutputStream.Write(new byte[16000], 0, 16000);
+            context.Response.Close();
+        });
+        string saved = Settings.Default.Server;
+        Settings.Default.Server = address;
+        PlaybackBar bar = new PlaybackBar();
+        bar.InitializeEngine(false);
+        Stopwatch played = Stopwatch.StartNew();
+        bar.AddTrackSkipHandler((song, direction) => played.Stop());
+        try
+        {
+            bar.PlaySong(server.First);
+            PlaybackServer.Pump(() => !played.IsRunning);
+            Assert.InRange(played.ElapsedMilliseconds, 1800, 4000);
+        }
+        finally
+        {
+            bar.Shutdown();
+            Settings.Default.Server = saved;
+            slow.Close();
+        }
     }
 
     [Theory]
