@@ -63,9 +63,10 @@ internal sealed class FacebookService {
         string appId = "YOUR_FACEBOOK_APP_ID";
         try {
             string redirectUrl = "https://www.facebook.com/connect/login_success.html";
-            fb_csharp_sdk_winforms.FacebookLoginDialog dialog = new fb_csharp_sdk_winforms.FacebookLoginDialog( appId, redirectUrl );
-            dialog.ShowDialog();
-            HandleLoginResult( dialog.FacebookOAuthResult );
+            using ( fb_csharp_sdk_winforms.FacebookLoginDialog dialog = new fb_csharp_sdk_winforms.FacebookLoginDialog( appId, redirectUrl ) ) {
+                dialog.ShowDialog();
+                HandleLoginResult( dialog.FacebookOAuthResult );
+            }
         } catch ( Exception ex ) {
             logger.Log( LogLevel.Error, ex );
         } finally {

@@ -1028,9 +1028,9 @@ public sealed partial class OptionsForm : XtraForm
             return;
         }
         // This maps the trackbar percentage to a share of the free disk space, in MB. For example,
-        // 10737418240 free bytes at 50 gives 5368709120 bytes, shown as "5,120" with the N0
-        // format.
-        this.textCacheMB.Text = (this.availableFreeSpace * ((int)args.NewValue / 100.0) / 1048576.0).ToString("N0");
+        // 10737418240 free bytes at 50 gives 5368709120 bytes, shown as "5120" with the F0
+        // format, which the whole-number checks parse.
+        this.textCacheMB.Text = (this.availableFreeSpace * ((int)args.NewValue / 100.0) / 1048576.0).ToString("F0");
     }
     private void textCacheMB_Validating(object sender, CancelEventArgs args)
     {
@@ -1045,9 +1045,9 @@ public sealed partial class OptionsForm : XtraForm
         try
         {
             long num;
-            // Text that is not a whole number, or is zero or negative, fails validation. The
-            // trackbar is left unchanged.
-            if (long.TryParse(this.textCacheMB.Text, out num) && num <= this.availableFreeSpace && num > 0L)
+            // Text that is not a whole number, is zero or negative, or is more MB than the disk
+            // has free, fails validation. The trackbar is left unchanged.
+            if (long.TryParse(this.textCacheMB.Text, out num) && num <= this.availableFreeSpace / 1048576L && num > 0L)
             {
                 // This is the inverse of the trackbar formula: MB converted to bytes, as a
                 // percentage of the free bytes, truncated to an int. For example, 5120 MB against

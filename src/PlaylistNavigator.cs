@@ -495,7 +495,7 @@ public sealed class PlaylistNavigator : XtraUserControl
             TextEdit tedit = sender as TextEdit;
             // Hiding and disposing the editor below raise LostFocus again, so it is handled once.
             tedit.LostFocus -= tedit_LostFocus;
-            string textOldCopy = tedit.Text;
+            string textOldCopy = navBarItemLink.Caption;
             // A blank or whitespace name falls back to the default. This default is still stored,
             // but the link caption keeps its previous text.
             if (tedit.Text.Trim() == string.Empty)
@@ -508,11 +508,14 @@ public sealed class PlaylistNavigator : XtraUserControl
             }
 
             // The name is saved locally before the server rename. If the server rejects a network
-            // rename, only the editor text is restored, not the stored name.
+            // rename, the caption and the stored name go back to the old name.
             PlaylistStore.wu(navBarItemLink.Item.Tag.ToString(), tedit.Text);
             if (navBarItemLink.Group == gNetwork && 
                 !AuthClient.hj(navBarItemLink.Item.Tag.ToString(), tedit.Text))
-                tedit.Text = textOldCopy;
+            {
+                navBarItemLink.Item.Caption = textOldCopy;
+                PlaylistStore.wu(navBarItemLink.Item.Tag.ToString(), textOldCopy);
+            }
 
             // Re-raises the change event so the views show the renamed playlist.
             NavPlaylists_LinkClick(navBarItemLink.Item);

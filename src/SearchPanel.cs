@@ -92,7 +92,7 @@ public sealed partial class SearchPanel : XtraUserControl {
     }
 
     void OnSearchButtonClick( object sender, ButtonPressedEventArgs e ) {
-        if ( !e.Button.IsLeft ) {
+        if ( e.Button.IsLeft ) {
             ClearSearchText();
         }
     }

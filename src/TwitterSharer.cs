@@ -172,10 +172,11 @@ public sealed partial class TwitterSharer
             {
                 response = TwitterStatus.Update(tokens, text.ToString());
             }
+            TweetPostedHandler posted = tweetPosted;
             if ((response.Result == RequestResult.Success) &&
-                (tweetPosted != null))
+                (posted != null))
             {
-                tweetPosted(song);
+                posted(song);
             }
         }
         catch (Exception ex)

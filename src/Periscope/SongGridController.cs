@@ -41,6 +41,8 @@ namespace Periscope
                 this.rowValues = values;
                 this.grid.DragDrop += this.OnDragDrop;
                 this.grid.DragOver += this.OnDragOver;
+                // A drag that leaves the grid or is cancelled hides the indicator line.
+                this.grid.DragLeave += (sender, args) => SetDropTargetRowHandle(-1);
                 this.grid.Paint += this.OnPaint;
                 this.view.CustomUnboundColumnData += this.OnCustomUnboundColumnData;
                 this.view.MouseDown += this.OnMouseDown;
@@ -240,9 +242,14 @@ namespace Periscope
                 var gridControl = sender as GridControl;
                 var gridView = (gridControl.MainView) as GridView;
                 var hitInfo = args.Data.GetData(typeof(CustomHitInfo)) as CustomHitInfo;
-                var view2 = hitInfo.HitInfo.Column.View as GridView;
+                var view2 = hitInfo.HitInfo.View as GridView;
                 GridHitInfo info = gridView.CalcHitInfo(gridControl.PointToClient(new Point(args.X, args.Y)));
-                int newIndex = info.RowHandle;
+                // Over empty space below the rows, the songs go below the last row, where the
+                // indicator line is drawn.
+                int newIndex = info.HitTest == GridHitTest.EmptyRow ? gridView.DataRowCount - 1 : info.RowHandle;
+                // Each move re-sorts the rows, so the target row is looked up again by its song
+                // before every move.
+                Song target = view.GetRow(newIndex) as Song;
                 // When the drop is inside a row, the songs are applied in reverse. Each one then
                 // lands directly below the target and pushes the earlier ones down, so the
                 // selection keeps its order. A drop outside any row keeps the original sequence.
@@ -260,7 +267,7 @@ namespace Periscope
                         // IndexOf gives a list index. MoveRow works in row handles, so the index
                         // is converted here.
                         index = view.GetRowHandle(index);
-                        MoveRow(index, newIndex);
+                        MoveRow(index, view.GetRowHandle(SharedState.fw().aos().IndexOf(target)));
                     }
                 }
                 else
@@ -269,16 +276,18 @@ namespace Periscope
                     {
                         int index = SharedState.fw().aos().IndexOf(song);
                         index = view.GetRowHandle(index);
-                        MoveRow(index, newIndex);
+                        MoveRow(index, view.GetRowHandle(SharedState.fw().aos().IndexOf(target)));
                     }
                 }
-
-                // A handle of -1 hides the indicator line.
-                SetDropTargetRowHandle(-1);
             }
             catch (Exception ex)
             {
                 logger.Log(LogLevel.Error, ex);
+            }
+            finally
+            {
+                // A handle of -1 hides the indicator line.
+                SetDropTargetRowHandle(-1);
             }
         }
 
@@ -300,9 +309,10 @@ namespace Periscope
 
                 if (row1 == null)
                 {
-                    // With nothing below the target, the row goes one past the target's value. For
-                    // example, a last value of 7 gives 8.
-                    view.SetRowCellValue(sourceRowHandle, orderColumn, value + 1);
+                    // With nothing below the target, the row goes one past the target's value in
+                    // the sort direction. For example, a last value of 7 gives 8, or 6 when the
+                    // order is descending.
+                    view.SetRowCellValue(sourceRowHandle, orderColumn, orderColumn.SortOrder == ColumnSortOrder.Descending ? value - 1 : value + 1);
                 }
                 else
                 {

@@ -294,7 +294,7 @@ namespace DevExpress.XtraGrid.Views.Grid
 
         public GridHitInfo CalcHitInfo(Point point)
         {
-            var hit = new GridHitInfo { HitPoint = point, RowHandle = GridControl.InvalidRowHandle };
+            var hit = new GridHitInfo { HitPoint = point, RowHandle = GridControl.InvalidRowHandle, View = this };
             DataGridView.HitTestInfo test = GridControl.HitTest(point.X, point.Y);
             GridColumn column = test.ColumnIndex >= 0 ? (GridColumn)GridControl.Columns[test.ColumnIndex].Tag : null;
             switch (test.Type)
@@ -496,6 +496,7 @@ namespace DevExpress.XtraGrid.Views.Grid.ViewInfo
     {
         public GridHitTest HitTest { get; internal set; }
         public GridColumn Column { get; internal set; }
+        public GridView View { get; internal set; }
         public int RowHandle { get; internal set; }
         public Point HitPoint { get; internal set; }
         public bool InColumn { get { return HitTest == GridHitTest.ColumnButton; } }

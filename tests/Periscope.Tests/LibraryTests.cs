@@ -5,7 +5,12 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Drawing;
+using System.Windows.Forms;
 using Periscope;
+using DevExpress.Data;
+using DevExpress.XtraEditors;
+using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Grid;
 using Periscope.Properties;
 using Xunit;
@@ -174,6 +179,52 @@ public sealed class LibraryTests : IDisposable
             Assert.True(view.ahg(songs[2], false, PlaybackBar.TrackDirection.Next, 0, out next));
             Assert.Same(songs[3], next);
         }
+        // The search box's left button clears the text.
+        using (var search = new SearchPanel())
+        {
+            var edit = (ButtonEdit) StartTests.Get(search, "searchEdit");
+            edit.Text = "jazz";
+            StartTests.Call(edit.Controls.OfType<SimpleButton>().Single(button => button.Dock == DockStyle.Left), "OnClick", EventArgs.Empty);
+            Assert.Equal(string.Empty, edit.Text);
+        }
+    }
+
+    [Fact]
+    public void DroppedRowsLandInTheirOrderBelowTheTargetRowOrAtTheEnd()
+    {
+        List<Song> songs = "ABCDE".Select(id => new Song {id = id.ToString()}).ToList();
+        AlbumSelection shown = SharedState.fw();
+        SharedState.fw(new AlbumSelection(songs));
+        using (var form = new Form {Width = 900, Height = 700})
+        using (var view = new LibraryView {Dock = DockStyle.Fill})
+        {
+            form.Controls.Add(view);
+            form.Show();
+            view.ahg(new BindingSource {DataSource = new List<Song>()});
+            view.ahj();
+            var grid = (GridControl) StartTests.Get(view, "grid");
+            var rows = (GridView) StartTests.Get(view, "view");
+            Func<string> order = () => string.Concat(Enumerable.Range(0, rows.DataRowCount).Select(row => ((Song) rows.GetRow(row)).id));
+            Action<string, Point> drop = (ids, point) =>
+            {
+                var hit = new CustomHitInfo(rows.CalcHitInfo(grid.GetCellDisplayRectangle(1, 0, false).Location + new Size(5, 5)))
+                    {SelectedSongs = ids.Select(id => songs.Single(song => song.id == id.ToString())).ToArray()};
+                Point screen = grid.PointToScreen(point);
+                StartTests.Call(StartTests.Get(view, "controller"), "OnDragDrop", grid,
+                    new DragEventArgs(new DataObject(hit), 0, screen.X, screen.Y, DragDropEffects.All, DragDropEffects.Move));
+            };
+            Func<int, Point> onRow = row => grid.GetCellDisplayRectangle(1, row, false).Location + new Size(5, 5);
+
+            drop("AB", onRow(3));
+            Assert.Equal("CDABE", order());
+            drop("DA", new Point(5, grid.GetRowDisplayRectangle(4, false).Bottom + 20));
+            Assert.Equal("CBEDA", order());
+            rows.ClearSorting();
+            rows.SortInfo.Add((DevExpress.XtraGrid.Columns.GridColumn) StartTests.Get(view, "orderColumn"), ColumnSortOrder.Descending);
+            drop("E", onRow(4));
+            Assert.Equal("ADBCE", order());
+        }
+        SharedState.fw(shown);
     }
 
     [Fact]

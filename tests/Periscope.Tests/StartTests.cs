@@ -213,8 +213,8 @@ public sealed class StartTests
     public void OptionsFollowTheThresholdRaiseTheTimeoutRefuseABadCacheSizeAndSaveOnClose()
     {
         int percentage = Settings.Default.socialMediaPercentage, timeout = Settings.Default.timeout;
-        string label = null;
-        bool cacheValid = true;
+        string label = null, picked = null;
+        bool cacheValid = true, tooLargeValid = true;
         var gated = new List<bool>();
         Answer(DialogResult.Cancel, "Periscope - Preferences", options =>
         {
@@ -226,26 +226,35 @@ public sealed class StartTests
             typed.Focus();
             typed.Text = "";
             typed.Text = "1";
-            ((Control) Get(options, "textCacheMB")).Text = "abc";
+            var cacheText = (Control) Get(options, "textCacheMB");
+            cacheText.Text = "abc";
             var validating = new System.ComponentModel.CancelEventArgs();
             Call(options, "textCacheMB_Validating", options, validating);
             cacheValid = !validating.Cancel;
+            // One MB more than the disk has free, then all of it from the track bar.
+            cacheText.Text = ((long) Get(options, "availableFreeSpace") / 1048576 + 1).ToString();
+            validating = new System.ComponentModel.CancelEventArgs();
+            Call(options, "textCacheMB_Validating", options, validating);
+            tooLargeValid = !validating.Cancel;
+            ((DevExpress.XtraEditors.TrackBarControl) Get(options, "trackbarCacheSize")).EditValue = 100;
+            picked = cacheText.Text;
             foreach (string panel in new[] {"panelUI", "panelSysTray", "panelHotKeys", "panelNotifications"})
                 gated.Add(((Control) Get(options, panel)).Enabled);
             var close = (Button) Get(options, "buttonClose");
             close.Focus();
             close.PerformClick();
         });
+        long capacity = SongCache.GetCapacityMegabytes();
         using (var form = new MainForm())
         {
             try
             {
-                long capacity = SongCache.GetCapacityMegabytes();
                 form.ShowOptions(OptionsForm.OptionsTab.Notifications);
                 Assert.Equal("35% of a song needs 35% played to post", label);
                 Assert.False(cacheValid);
+                Assert.False(tooLargeValid);
                 Assert.Equal(new[] {false, false, false, true}, gated);
-                Assert.Equal(capacity, SongCache.GetCapacityMegabytes());
+                Assert.Equal(long.Parse(picked), SongCache.GetCapacityMegabytes());
                 Settings.Default.Reload();
                 Assert.Equal(35, Settings.Default.socialMediaPercentage);
                 Assert.Equal(5, Settings.Default.timeout);
@@ -253,6 +262,7 @@ public sealed class StartTests
             finally
             {
                 Unhook(form);
+                SongCache.SetCapacityMegabytes(capacity);
                 Settings.Default.socialMediaPercentage = percentage;
                 Settings.Default.timeout = timeout;
                 Settings.Default.Save();
