@@ -12,10 +12,10 @@ using NLog;
 /// </summary>
 public static class AppEvents
 {
-    public delegate void bg(Song song);
-    public delegate void bf();
-    public delegate void be(Song song);
-    public delegate void bh(Starred starred);
+    public delegate void SongDownloadedHandler(Song song);
+    public delegate void LibraryLoadedHandler();
+    public delegate void SongScrobbledHandler(Song song);
+    public delegate void StarredHandler(Starred starred);
     public delegate void PlayerEventHandler(Song song, Image cover);
     public delegate void RefreshCallback(PlaylistWithSongs playlist);
 
@@ -30,28 +30,28 @@ public static class AppEvents
     }
 
     private static readonly Logger logger = LogManager.GetLogger("AppEvents");
-    private static bg downloaded;
-    private static bf loaded;
-    private static be scrobbled;
-    private static bh starred;
+    private static SongDownloadedHandler downloaded;
+    private static LibraryLoadedHandler loaded;
+    private static SongScrobbledHandler scrobbled;
+    private static StarredHandler starred;
     private static PlayerEventHandler playing;
     private static RefreshCallback refreshed;
     private static volatile bool shutDown;
 
-    public static void gr(bg handler) { downloaded += handler; }
-    public static void gs(bg handler) { downloaded -= handler; }
-    public static void gr(bf handler) { loaded += handler; }
-    public static void gs(bf handler) { loaded -= handler; }
-    public static void gr(be handler) { scrobbled += handler; }
-    public static void gr(bh handler) { starred += handler; }
-    public static void gr(PlayerEventHandler handler) { playing += handler; }
-    public static void gs(PlayerEventHandler handler) { playing -= handler; }
-    public static void gr(RefreshCallback handler) { refreshed += handler; }
+    public static void Subscribe(SongDownloadedHandler handler) { downloaded += handler; }
+    public static void Unsubscribe(SongDownloadedHandler handler) { downloaded -= handler; }
+    public static void Subscribe(LibraryLoadedHandler handler) { loaded += handler; }
+    public static void Unsubscribe(LibraryLoadedHandler handler) { loaded -= handler; }
+    public static void Subscribe(SongScrobbledHandler handler) { scrobbled += handler; }
+    public static void Subscribe(StarredHandler handler) { starred += handler; }
+    public static void Subscribe(PlayerEventHandler handler) { playing += handler; }
+    public static void Unsubscribe(PlayerEventHandler handler) { playing -= handler; }
+    public static void Subscribe(RefreshCallback handler) { refreshed += handler; }
 
     /// <summary>
     /// True once the server has accepted the login.
     /// </summary>
-    public static bool ani()
+    public static bool IsSignedIn()
     {
         return AuthClient.SignedIn != null;
     }
@@ -59,7 +59,7 @@ public static class AppEvents
     /// <summary>
     /// True when the signed-in user may do all of the given things.
     /// </summary>
-    public static bool gr(params PlayerEventKind[] kinds)
+    public static bool IsAllowed(params PlayerEventKind[] kinds)
     {
         AuthClient.User user = AuthClient.SignedIn;
         return user != null && kinds.All(kind => kind == PlayerEventKind.Download ? user.download : user.remote);
@@ -68,15 +68,16 @@ public static class AppEvents
     /// <summary>
     /// Stops the background jobs from raising events into a closing program.
     /// </summary>
-    public static void gr()
+    public static void Shutdown()
     {
         shutDown = true;
     }
 
     /// <summary>
-    /// Downloads the whole library: bg for each song, then bf (also when the download fails).
+    /// Downloads the whole library: the downloaded handlers for each song, then the loaded handlers
+    /// (also when the download fails).
     /// </summary>
-    public static Task gt()
+    public static Task DownloadLibrary()
     {
         return Run(() =>
         {
@@ -95,9 +96,9 @@ public static class AppEvents
     }
 
     /// <summary>
-    /// Scrobbles the song to the server; be is raised when the server takes it.
+    /// Scrobbles the song to the server; the scrobbled handlers are told when the server takes it.
     /// </summary>
-    public static Task gt(Song song)
+    public static Task Scrobble(Song song)
     {
         return Run(() =>
         {
@@ -108,13 +109,13 @@ public static class AppEvents
 
     public static void ShareSong(Song song)
     {
-        gt(song);
+        Scrobble(song);
     }
 
     /// <summary>
     /// The song now playing: its cover is fetched from the server and handed on with it.
     /// </summary>
-    public static Task gr(Song song)
+    public static Task NowPlaying(Song song)
     {
         return Run(() =>
         {
@@ -127,16 +128,16 @@ public static class AppEvents
     /// <summary>
     /// Reloads the network playlists in the background.
     /// </summary>
-    public static Task gv()
+    public static Task ReloadPlaylistsInBackground()
     {
-        return Run(gu);
+        return Run(ReloadPlaylists);
     }
 
     /// <summary>
     /// Reloads the network playlists on the calling thread: each one is handed to the refresh
     /// callbacks.
     /// </summary>
-    public static void gu()
+    public static void ReloadPlaylists()
     {
         foreach (PlaylistWithSongs playlist in AuthClient.GetPlaylists() ?? new List<PlaylistWithSongs>())
             if (refreshed != null && !shutDown)
@@ -144,9 +145,9 @@ public static class AppEvents
     }
 
     /// <summary>
-    /// Fetches the starred songs and raises bh with them.
+    /// Fetches the starred songs and hands them to the starred handlers.
     /// </summary>
-    public static Task gs()
+    public static Task SyncStarred()
     {
         return Run(() =>
         {
@@ -159,19 +160,19 @@ public static class AppEvents
     /// <summary>
     /// Copies the songs into a new network playlist of that name.
     /// </summary>
-    public static Task gr(string name, List<Song> songs)
+    public static Task CopyToNetwork(string name, List<Song> songs)
     {
         return Run(() =>
         {
-            if (AuthClient.hk(name, songs))
-                gu();
+            if (AuthClient.CreatePlaylist(name, songs))
+                ReloadPlaylists();
         });
     }
 
     /// <summary>
     /// Copies the songs of the network playlist with that id into a new local playlist.
     /// </summary>
-    public static void gs(string id, List<Song> songs)
+    public static void CopyToLocal(string id, List<Song> songs)
     {
         AlbumSelection network = PlaylistStore.wu(id);
         var copy = new AlbumSelection(AlbumSelection.PlaylistKind.Local);

@@ -11,7 +11,7 @@ using Periscope.Properties;
 
 /// <summary>
 /// The music server's client: every call carries Settings.Server, User and Password; answers are
-/// XML read with XmlSerializer, and a refused call raises hb with the server's Error.
+/// XML read with XmlSerializer, and a refused call raises ErrorReceived with the server's Error.
 /// </summary>
 public static class AuthClient
 {
@@ -21,13 +21,13 @@ public static class AuthClient
     /// <summary>
     /// Raised with the server's Error, or with the failure's message when the server cannot be reached.
     /// </summary>
-    public static event Action<Error> hb;
+    public static event Action<Error> ErrorReceived;
 
     /// <summary>
     /// Raised when a login starts (busy) and when it ends.
     /// </summary>
-    public static event Action hc;
-    public static event Action hd;
+    public static event Action LoginStarted;
+    public static event Action LoginEnded;
 
     /// <summary>
     /// The server's answer to a login: the user and what the user may do.
@@ -50,10 +50,10 @@ public static class AuthClient
     /// <summary>
     /// Logs in with the saved server, user and password; true when the server accepts them.
     /// </summary>
-    public static bool ano()
+    public static bool Login()
     {
-        if (hc != null)
-            hc();
+        if (LoginStarted != null)
+            LoginStarted();
         try
         {
             user = (User)Call(typeof(User), "login");
@@ -61,17 +61,17 @@ public static class AuthClient
         }
         finally
         {
-            if (hd != null)
-                hd();
+            if (LoginEnded != null)
+                LoginEnded();
         }
     }
 
-    public static void hj(float gain)
+    public static void SetRemoteGain(float gain)
     {
         Call(null, "remote", "action", "gain", "gain", gain.ToString(CultureInfo.InvariantCulture));
     }
 
-    public static void hj(QueueCommand command)
+    public static void SendRemoteCommand(QueueCommand command)
     {
         Call(null, "remote", "action", command.ToString());
     }
@@ -79,7 +79,7 @@ public static class AuthClient
     /// <summary>
     /// Has the server's remote player play the song.
     /// </summary>
-    public static bool hk(string id)
+    public static bool RemotePlay(string id)
     {
         return Call(null, "remote", "action", "play", "id", id) != null;
     }
@@ -87,7 +87,7 @@ public static class AuthClient
     /// <summary>
     /// The address the song streams from, starting offset seconds in; false while not signed in.
     /// </summary>
-    public static bool hj(string id, int offset, out string url)
+    public static bool TryGetStreamUrl(string id, int offset, out string url)
     {
         url = Url("stream", "id", id, "offset", offset.ToString(CultureInfo.InvariantCulture));
         return user != null;
@@ -96,7 +96,7 @@ public static class AuthClient
     /// <summary>
     /// Creates a network playlist with the songs.
     /// </summary>
-    public static bool hk(string name, List<Song> songs)
+    public static bool CreatePlaylist(string name, List<Song> songs)
     {
         return Call(typeof(PlaylistWithSongs), "playlist/create", SongArguments(songs, "name", name)) != null;
     }
@@ -104,7 +104,7 @@ public static class AuthClient
     /// <summary>
     /// Renames a network playlist; the server refuses another owner's.
     /// </summary>
-    public static bool hj(string id, string name)
+    public static bool RenamePlaylist(string id, string name)
     {
         return Call(null, "playlist/rename", "id", id, "name", name) != null;
     }
@@ -200,8 +200,8 @@ public static class AuthClient
                 reader.MoveToContent();
                 if (reader.LocalName == "Error")
                 {
-                    if (hb != null)
-                        hb((Error)new XmlSerializer(typeof(Error)).Deserialize(reader));
+                    if (ErrorReceived != null)
+                        ErrorReceived((Error)new XmlSerializer(typeof(Error)).Deserialize(reader));
                     return null;
                 }
                 return type == null ? string.Empty : new XmlSerializer(type).Deserialize(reader);
@@ -210,8 +210,8 @@ public static class AuthClient
         catch (Exception ex)
         {
             logger.Log(LogLevel.Error, ex);
-            if (hb != null)
-                hb(new Error {message = ex.Message});
+            if (ErrorReceived != null)
+                ErrorReceived(new Error {message = ex.Message});
             return null;
         }
     }

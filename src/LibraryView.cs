@@ -76,7 +76,7 @@ namespace Periscope
         {
             InitializeComponent();
             controller = new SongGridController(grid, orderColumn, ref orderValues, null);
-            AppEvents.gr(new AppEvents.PlayerEventHandler(OnCover));
+            AppEvents.Subscribe(new AppEvents.PlayerEventHandler(OnCover));
         }
 
         public PlaylistNavigator aqr()
@@ -379,7 +379,7 @@ namespace Periscope
         protected override void Dispose(bool disposing)
         {
             if (disposing)
-                AppEvents.gs(new AppEvents.PlayerEventHandler(OnCover));
+                AppEvents.Unsubscribe(new AppEvents.PlayerEventHandler(OnCover));
             base.Dispose(disposing);
         }
 

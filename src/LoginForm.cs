@@ -8,7 +8,7 @@ namespace Periscope
 {
     /// <summary>
     /// Asks for the music server, user and password; OK closes it only when the server accepts
-    /// them (a refusal is shown through AuthClient.hb and the previous values are kept).
+    /// them (a refusal is shown through AuthClient.ErrorReceived and the previous values are kept).
     /// </summary>
     public sealed class LoginForm : XtraForm
     {
@@ -32,7 +32,7 @@ namespace Periscope
             Settings.Default.Server = serverEdit.Text.Trim();
             Settings.Default.User = userEdit.Text.Trim();
             Settings.Default.Password = passwordEdit.Text;
-            if (AuthClient.ano())
+            if (AuthClient.Login())
             {
                 DialogResult = DialogResult.OK;
                 return;

@@ -234,7 +234,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 		{
 			SongCache.RemoveSong(PlaybackBar.GetCurrentSong());
 		}
-		AppEvents.gs(new AppEvents.PlayerEventHandler(this.SetCoverImage));
+		AppEvents.Unsubscribe(new AppEvents.PlayerEventHandler(this.SetCoverImage));
 		this.updateTimer.Tick -= new System.EventHandler(this.OnTimerTick);
 	}
 	
@@ -276,7 +276,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 		float level = (float)newVolume / 1000f;
 		if (this.IsRemoteMode())
 		{
-			AuthClient.hj(level);
+			AuthClient.SetRemoteGain(level);
 		}
 		else
 		{
@@ -311,7 +311,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 	public void InitializeEngine(bool value)
 	{
 		this.paused = true;
-		AppEvents.gr(new AppEvents.PlayerEventHandler(this.SetCoverImage));
+		AppEvents.Subscribe(new AppEvents.PlayerEventHandler(this.SetCoverImage));
 		this.pauseModeButton.Click += new System.EventHandler(this.OnModeButtonClick);
 		PlaybackBar.SetMuted(value);
 		this.ResetDisplay();
@@ -504,7 +504,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 			if (!this.scrobbled && Periscope.Properties.Settings.Default.autoScrobble)
 			{
 				this.scrobbled = true;
-				AppEvents.gt(PlaybackBar.GetCurrentSong());
+				AppEvents.Scrobble(PlaybackBar.GetCurrentSong());
 			}
 			if (!this.tweeted && Periscope.Properties.Settings.Default.autoTweet)
 			{
@@ -536,7 +536,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 			{
 				if (this.IsRemoteMode())
 				{
-					AuthClient.hj(QueueCommand.start);
+					AuthClient.SendRemoteCommand(QueueCommand.start);
 				}
 				else
 				{
@@ -580,7 +580,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 		this.updateTimer.Stop();
 		if (this.IsRemoteMode())
 		{
-			AuthClient.hj(QueueCommand.stop);
+			AuthClient.SendRemoteCommand(QueueCommand.stop);
 		}
 		else
 		{
@@ -603,7 +603,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 			this.StopStream();
 			if (this.IsRemoteMode())
 			{
-				if (AuthClient.hk(song.id))
+				if (AuthClient.RemotePlay(song.id))
 				{
 					this.paused = false;
 					this.remotePlaying = true;
@@ -615,13 +615,11 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 					this.artistLabel.Text = string.Format(StringTable.ako(-1274277574), PlaybackBar.GetCurrentSong().artist, PlaybackBar.GetCurrentSong().albumTitle);
 					this.artistLabel.ToolTip = this.artistLabel.Text;
 					this.updateTimer.Start();
-					AppEvents.gr(song);
+					AppEvents.NowPlaying(song);
 				}
 				else
 				{
-					AppEvents.PlayerEventKind[] kinds = new AppEvents.PlayerEventKind[1];
-					kinds[0] = AppEvents.PlayerEventKind.Remote;
-					if (!AppEvents.gr(kinds))
+					if (!AppEvents.IsAllowed(AppEvents.PlayerEventKind.Remote))
 					{
 						DevExpress.XtraEditors.XtraMessageBox.Show(StringTable.ako(-1274277590));
 					}
@@ -629,7 +627,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 				return;
 			}
 			string url;
-			if (AuthClient.hj(song.id, this.GetStartOffset(), out url))
+			if (AuthClient.TryGetStreamUrl(song.id, this.GetStartOffset(), out url))
 			{
 				this.paused = false;
 				PlaybackBar.SetCurrentSong(song);
@@ -654,7 +652,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 				{
 					// The download callback is attached only when caching applies. Without it, the
 					// stream plays without writing a cache file.
-					if (SongCache.IsEnabled() && AppEvents.gr(new AppEvents.PlayerEventKind[1]))
+					if (SongCache.IsEnabled() && AppEvents.IsAllowed(AppEvents.PlayerEventKind.Download))
 					{
 						this.stream = Un4seen.Bass.Bass.BASS_StreamCreateURL(url, 0, Un4seen.Bass.BASSFlag.BASS_DEFAULT, this.downloadProc, System.IntPtr.Zero);
 					}
@@ -676,7 +674,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 					this.artistLabel.ToolTip = this.artistLabel.Text;
 					Un4seen.Bass.Bass.BASS_ChannelPlay(this.stream, false);
 					this.updateTimer.Start();
-					AppEvents.gr(song);
+					AppEvents.NowPlaying(song);
 				}
 			}
 		}
@@ -759,7 +757,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 			this.updateTimer.Stop();
 			if (this.IsRemoteMode())
 			{
-				AuthClient.hj(QueueCommand.stop);
+				AuthClient.SendRemoteCommand(QueueCommand.stop);
 				this.remotePlaying = false;
 				this.remotePosition = 0;
 			}

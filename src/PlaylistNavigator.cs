@@ -288,7 +288,7 @@ public sealed class PlaylistNavigator : XtraUserControl
             // cache clear even before any click.
             nbiActiveNavigationBarItem = nbiLibrary;
 
-            AppEvents.gr(new AppEvents.RefreshCallback(this.AddNavigationBarLink));
+            AppEvents.Subscribe(new AppEvents.RefreshCallback(this.AddNavigationBarLink));
             SongCache.AddCacheClearedHandler(new SongCache.CacheClearedHandler(this.SelectFirstOrNothing));
             PlaylistStore.wu(new PlaylistStore.PlaylistUpdateCallback(this.AddNavigationBarLink));
         }
@@ -375,8 +375,8 @@ public sealed class PlaylistNavigator : XtraUserControl
             }
             else
             {
-                if (AuthClient.hk(StringTable.ako(-1274281583), playlist.aor()))
-                    AppEvents.gu();
+                if (AuthClient.CreatePlaylist(StringTable.ako(-1274281583), playlist.aor()))
+                    AppEvents.ReloadPlaylists();
                 // This picks the newest shared playlist carrying the default name, ordered by ky()
                 // descending. First() throws if the server call created none, and the exception is
                 // logged here.
@@ -511,7 +511,7 @@ public sealed class PlaylistNavigator : XtraUserControl
             // rename, the caption and the stored name go back to the old name.
             PlaylistStore.wu(navBarItemLink.Item.Tag.ToString(), tedit.Text);
             if (navBarItemLink.Group == gNetwork && 
-                !AuthClient.hj(navBarItemLink.Item.Tag.ToString(), tedit.Text))
+                !AuthClient.RenamePlaylist(navBarItemLink.Item.Tag.ToString(), tedit.Text))
             {
                 navBarItemLink.Item.Caption = textOldCopy;
                 PlaylistStore.wu(navBarItemLink.Item.Tag.ToString(), textOldCopy);
@@ -729,9 +729,9 @@ public sealed class PlaylistNavigator : XtraUserControl
             // Conversion works on the playlist held in SharedState.fw(), not on the link that was
             // right-clicked.
             if (SharedState.fw().aop() == AlbumSelection.PlaylistKind.Local) //Convert to network
-                AppEvents.gr(SharedState.fw().kz(), SharedState.fw().aot());
+                AppEvents.CopyToNetwork(SharedState.fw().kz(), SharedState.fw().aot());
             else if (SharedState.fw().aop() == AlbumSelection.PlaylistKind.Share)//Convert to local
-                AppEvents.gs(SharedState.fw().ky(), SharedState.fw().aot());
+                AppEvents.CopyToLocal(SharedState.fw().ky(), SharedState.fw().aot());
         }
         catch (Exception ex)
         {
@@ -743,10 +743,11 @@ public sealed class PlaylistNavigator : XtraUserControl
     {
         try
         {
-            // Network links and stored shared playlists are cleared first. AppEvents.gv() is then
-            // expected to add them again through the refresh callback.
+            // Network links and stored shared playlists are cleared first.
+            // AppEvents.ReloadPlaylistsInBackground() is then expected to add them again through the
+            // refresh callback.
             ClearSavedPlaylists();
-            AppEvents.gv();
+            AppEvents.ReloadPlaylistsInBackground();
         }
         catch (Exception ex)
         {

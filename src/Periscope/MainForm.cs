@@ -115,10 +115,10 @@ namespace Periscope {
         /// </summary>
         protected override void Dispose(bool e) {
             if (e && components != null) {
-                AppEvents.gs(new AppEvents.bg(OnSongDownloaded));
-                AppEvents.gs(new AppEvents.bf(OnLibraryLoaded));
-                AuthClient.hc -= ShowWaitForm;
-                AuthClient.hd -= HideWaitForm;
+                AppEvents.Unsubscribe(new AppEvents.SongDownloadedHandler(OnSongDownloaded));
+                AppEvents.Unsubscribe(new AppEvents.LibraryLoadedHandler(OnLibraryLoaded));
+                AuthClient.LoginStarted -= ShowWaitForm;
+                AuthClient.LoginEnded -= HideWaitForm;
                 playbackBar.RemoveTrackSkipHandler(OnTrackSkip);
                 DownloadStore.jr((BindingSource) null);
                 components.Dispose();
@@ -134,10 +134,10 @@ namespace Periscope {
             logger.Info(@"code 10.8 design mode");
             // Each subscription made here that is also removed in Dispose must stay paired with
             // its removal there.
-            AppEvents.gr(new AppEvents.bg(OnSongDownloaded));
-            AppEvents.gr(new AppEvents.bf(OnLibraryLoaded));
-            AppEvents.gr(new AppEvents.be(ShowScrobbledPopup));
-            AppEvents.gr(new AppEvents.bh(AddStarred));
+            AppEvents.Subscribe(new AppEvents.SongDownloadedHandler(OnSongDownloaded));
+            AppEvents.Subscribe(new AppEvents.LibraryLoadedHandler(OnLibraryLoaded));
+            AppEvents.Subscribe(new AppEvents.SongScrobbledHandler(ShowScrobbledPopup));
+            AppEvents.Subscribe(new AppEvents.StarredHandler(AddStarred));
 
             playbackBar.AddTrackSkipHandler(OnTrackSkip);
 
@@ -159,16 +159,16 @@ namespace Periscope {
 
             libraryView.ahg(new LibraryView.dp(ForwardToPlaybackBar));
 
-            AuthClient.hb += ShowAuthError;
+            AuthClient.ErrorReceived += ShowAuthError;
 
-            AuthClient.hc += ShowWaitForm;
+            AuthClient.LoginStarted += ShowWaitForm;
 
-            AuthClient.hd += HideWaitForm;
+            AuthClient.LoginEnded += HideWaitForm;
 
             EventHandlers.im(new EventHandlers.am(OnMediaKey));
-            // Runs on the thread pool. Its callbacks (hb, hc, hd) can arrive off the UI thread, so
-            // the handlers they reach marshal themselves.
-            Task.Factory.StartNew(() => AuthClient.ano());
+            // Runs on the thread pool. Its events (ErrorReceived, LoginStarted, LoginEnded) can
+            // arrive off the UI thread, so the handlers they reach marshal themselves.
+            Task.Factory.StartNew(() => AuthClient.Login());
             libraryView.ahg(DownloadStore.anx());
             UpdateTitle(isLicensed);
             playbackBar.InitializeEngine(isLicensed);
@@ -208,8 +208,8 @@ namespace Periscope {
                 // This runs only on the UI thread, after the wait form is gone. The two AppEvents
                 // calls are made only when the download list exists and holds at least one item.
                 if (DownloadStore.jr() != null && DownloadStore.jr().Count > 0) {
-                    AppEvents.gv();
-                    AppEvents.gs();
+                    AppEvents.ReloadPlaylistsInBackground();
+                    AppEvents.SyncStarred();
                     return;
                 }
             }
@@ -341,7 +341,7 @@ namespace Periscope {
             // Saved here so the constructor can restore the lock on the next start.
             Settings.Default.playPauseLock = KeyCaptureBox.anw() == PlayMode.Locked;
             searchPanel.SaveSettings();
-            AppEvents.gr();
+            AppEvents.Shutdown();
             playbackBar.Shutdown();
             SongCache.SaveSettings();
             libraryView.ahk();
@@ -399,10 +399,10 @@ namespace Periscope {
 
         private void RefreshLibrary(bool ask) {
             try {
-                // Continues if ani() already returns true or the user completes the login dialog.
-                // Otherwise nothing is refreshed, nor when that login has already refreshed an
-                // empty library.
-                if (!AppEvents.ani()) {
+                // Continues if IsSignedIn() already returns true or the user completes the login
+                // dialog. Otherwise nothing is refreshed, nor when that login has already refreshed
+                // an empty library.
+                if (!AppEvents.IsSignedIn()) {
                     bool empty = DownloadStore.jr() == null || DownloadStore.jr().Count == 0;
                     if (!ShowLogin() || empty) {
                         return;
@@ -421,7 +421,7 @@ namespace Periscope {
                     LibraryService.ko();
                     PlaylistStore.wv();
                     libraryView.aqr().ClearSavedPlaylists();
-                    AppEvents.gt();
+                    AppEvents.DownloadLibrary();
                 }
             }
             catch (Exception ex) {
@@ -463,7 +463,7 @@ namespace Periscope {
                     DownloadStore.js();
                     libraryView.ahg(false);
                     libraryView.ahg(DownloadStore.jr());
-                    AppEvents.gv();
+                    AppEvents.ReloadPlaylistsInBackground();
                 }
                 catch (Exception ex) {
                     logger.Log(LogLevel.Error, ex);

@@ -51,12 +51,12 @@ public sealed class LibraryTests : IDisposable
         Settings.Default.Server = address;
         Settings.Default.User = "demo";
         Settings.Default.Password = "demo";
-        AuthClient.hb += refusals.Add;
+        AuthClient.ErrorReceived += refusals.Add;
     }
 
     public void Dispose()
     {
-        AuthClient.hb -= refusals.Add;
+        AuthClient.ErrorReceived -= refusals.Add;
         server.Kill();
         server.Dispose();
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configHome);
@@ -73,8 +73,8 @@ public sealed class LibraryTests : IDisposable
     public void LoginThenRefreshLoadsTheLibraryInOrder()
     {
         Settings.Default.Password = "wrong";
-        Assert.False(AuthClient.ano());
-        Assert.False(AppEvents.ani());
+        Assert.False(AuthClient.Login());
+        Assert.False(AppEvents.IsSignedIn());
         Assert.Single(refusals);
 
         Settings.Default.Password = "demo";
@@ -84,7 +84,7 @@ public sealed class LibraryTests : IDisposable
             {
                 Assert.NotEqual(IntPtr.Zero, form.Handle);
                 StartTests.Call(form, "MainFormLoad", form, EventArgs.Empty);
-                PlaybackServer.Pump(AppEvents.ani);
+                PlaybackServer.Pump(AppEvents.IsSignedIn);
                 StartTests.Call(form, "RefreshLibrary", false);
                 PlaybackServer.Pump(() => (bool) StartTests.Get(StartTests.Get(form, "refreshItem"), "Enabled"));
                 var view = (GridView) StartTests.Get(StartTests.Get(form, "libraryView"), "view");
@@ -101,7 +101,7 @@ public sealed class LibraryTests : IDisposable
     [Fact]
     public void NetworkPlaylistsAreMarkedByOwnerCopiedRenamedAndDeleted()
     {
-        Assert.True(AuthClient.ano());
+        Assert.True(AuthClient.Login());
         DownloadStore.any();
         AuthClient.GetSongs().ForEach(DownloadStore.jr);
         using (var navigator = new PlaylistNavigator())
@@ -109,19 +109,19 @@ public sealed class LibraryTests : IDisposable
             try
             {
                 StartTests.Call(navigator, "UserView_Load", navigator, EventArgs.Empty);
-                AppEvents.gu();
+                AppEvents.ReloadPlaylists();
                 AlbumSelection own = PlaylistStore.wu("000001"), others = PlaylistStore.wu("000002");
                 Assert.False(own.aoq());
                 Assert.True(others.aoq());
 
-                AppEvents.gr("Fresh", own.aot().Take(1).ToList()).Wait();
+                AppEvents.CopyToNetwork("Fresh", own.aot().Take(1).ToList()).Wait();
                 Assert.Equal(new[] {"4"}, PlaylistStore.wu("000003").aot().Select(song => song.id));
-                AppEvents.gs("000002", others.aot());
+                AppEvents.CopyToLocal("000002", others.aot());
                 AlbumSelection copy = PlaylistStore.wu(AlbumSelection.PlaylistKind.Local).Single();
                 Assert.Equal("Anna's Quiet Hours", copy.kz());
                 Assert.Equal(new[] {"1", "3", "9"}, copy.aot().Select(song => song.id));
 
-                Assert.True(AuthClient.hj("000001", "Renamed"));
+                Assert.True(AuthClient.RenamePlaylist("000001", "Renamed"));
                 Assert.Contains("Renamed", AuthClient.GetPlaylists().Select(playlist => playlist.name));
                 Assert.True(PlaylistStore.apr(own));
                 Assert.Null(PlaylistStore.wu("000001"));
@@ -138,18 +138,18 @@ public sealed class LibraryTests : IDisposable
     [Fact]
     public void RemotePlayerAndScrobblesReachTheServer()
     {
-        Assert.True(AuthClient.ano());
+        Assert.True(AuthClient.Login());
         var song = new Song {id = "3", coverArt = "al-1"};
         Song scrobbled = null;
-        AppEvents.gr(new AppEvents.be(s => scrobbled = s));
-        Assert.True(AppEvents.gr(AppEvents.PlayerEventKind.Download, AppEvents.PlayerEventKind.Remote));
+        AppEvents.Subscribe(new AppEvents.SongScrobbledHandler(s => scrobbled = s));
+        Assert.True(AppEvents.IsAllowed(AppEvents.PlayerEventKind.Download, AppEvents.PlayerEventKind.Remote));
 
-        Assert.True(AuthClient.hk("3"));
-        AuthClient.hj(0.5f);
-        AuthClient.hj(QueueCommand.stop);
-        AppEvents.gt(song).Wait();
+        Assert.True(AuthClient.RemotePlay("3"));
+        AuthClient.SetRemoteGain(0.5f);
+        AuthClient.SendRemoteCommand(QueueCommand.stop);
+        AppEvents.Scrobble(song).Wait();
         string url;
-        Assert.True(AuthClient.hj("3", 2, out url));
+        Assert.True(AuthClient.TryGetStreamUrl("3", 2, out url));
         using (var client = new WebClient())
             Assert.NotEmpty(client.DownloadData(url));
 

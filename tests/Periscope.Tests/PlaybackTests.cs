@@ -43,7 +43,7 @@ public sealed class PlaybackServer : IDisposable
         Settings.Default.User = "t";
         Settings.Default.Password = "t";
         AppPaths.anp();
-        Assert.True(AuthClient.ano());
+        Assert.True(AuthClient.Login());
     }
 
     public string Log()

@@ -14,7 +14,7 @@ public class SharingTests : IDisposable
     private static readonly byte[] Zero = new byte[16];
     private readonly PlaybackServer server;
     private int tweets, posts, scrobbles;
-    private readonly AppEvents.be scrobbled;
+    private readonly AppEvents.SongScrobbledHandler scrobbled;
 
     public SharingTests(PlaybackServer server)
     {
@@ -24,7 +24,7 @@ public class SharingTests : IDisposable
         Settings.Default.fbtoken = "facebook-token";
         Settings.Default.autoPost = Settings.Default.autoTweet = Settings.Default.autoScrobble = false;
         scrobbled = song => Interlocked.Increment(ref scrobbles);
-        AppEvents.gr(scrobbled);
+        AppEvents.Subscribe(scrobbled);
     }
 
     public void Dispose()
