@@ -29,7 +29,7 @@ public sealed class AlbumSelection
 
     public AlbumSelection(PlaylistKind kind) : this(kind, Guid.NewGuid().ToString())
     {
-        name = StringTable.ako(-1274281583);
+        name = StringTable.Get(-1274281583);
     }
 
     public AlbumSelection(PlaylistKind kind, string id)
@@ -43,7 +43,7 @@ public sealed class AlbumSelection
     public AlbumSelection(List<Song> songs) : this()
     {
         foreach (Song song in songs)
-            ky(song);
+            Add(song);
     }
 
     /// <summary>
@@ -51,7 +51,7 @@ public sealed class AlbumSelection
     /// </summary>
     public Dictionary<string, decimal> OrderValues { get; private set; }
 
-    public string ky()
+    public string GetId()
     {
         return id;
     }
@@ -60,7 +60,7 @@ public sealed class AlbumSelection
     /// Sets the flag that keeps the list from being changed in the grid (drag and drop); network
     /// playlists of another owner carry it.
     /// </summary>
-    public void ky(bool value)
+    public void SetReadOnly(bool value)
     {
         readOnly = value;
     }
@@ -68,7 +68,7 @@ public sealed class AlbumSelection
     /// <summary>
     /// Adds a song at the end; a song already in the list is not added twice.
     /// </summary>
-    public void ky(Song song)
+    public void Add(Song song)
     {
         if (OrderValues.ContainsKey(song.id))
             return;
@@ -76,37 +76,37 @@ public sealed class AlbumSelection
         boundSongs.Add(song);
     }
 
-    public string kz()
+    public string GetName()
     {
         return name;
     }
 
-    public void kz(string value)
+    public void SetName(string value)
     {
         name = value;
     }
 
-    public string la()
+    public string GetOwner()
     {
         return owner;
     }
 
-    public void la(string value)
+    public void SetOwner(string value)
     {
         owner = value;
     }
 
-    public PlaylistKind aop()
+    public PlaylistKind GetKind()
     {
         return kind;
     }
 
-    public bool aoq()
+    public bool IsReadOnly()
     {
         return readOnly;
     }
 
-    public List<Song> aor()
+    public List<Song> GetSongs()
     {
         return songs;
     }
@@ -114,7 +114,7 @@ public sealed class AlbumSelection
     /// <summary>
     /// The songs as the grid binds them; indexes are the grid's data source indexes.
     /// </summary>
-    public BindingList<Song> aos()
+    public BindingList<Song> GetBoundSongs()
     {
         return boundSongs;
     }
@@ -122,7 +122,7 @@ public sealed class AlbumSelection
     /// <summary>
     /// The songs in the order the user gave them in the order column.
     /// </summary>
-    public List<Song> aot()
+    public List<Song> GetOrderedSongs()
     {
         return songs.OrderBy(song => OrderValues[song.id]).ToList();
     }

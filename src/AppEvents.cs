@@ -107,11 +107,6 @@ public static class AppEvents
         });
     }
 
-    public static void ShareSong(Song song)
-    {
-        Scrobble(song);
-    }
-
     /// <summary>
     /// The song now playing: its cover is fetched from the server and handed on with it.
     /// </summary>
@@ -174,12 +169,12 @@ public static class AppEvents
     /// </summary>
     public static void CopyToLocal(string id, List<Song> songs)
     {
-        AlbumSelection network = PlaylistStore.wu(id);
+        AlbumSelection network = PlaylistStore.Get(id);
         var copy = new AlbumSelection(AlbumSelection.PlaylistKind.Local);
-        copy.kz(network == null ? copy.kz() : network.kz());
+        copy.SetName(network == null ? copy.GetName() : network.GetName());
         foreach (Song song in songs)
-            copy.ky(song);
-        PlaylistStore.wu(copy.ky(), copy);
+            copy.Add(song);
+        PlaylistStore.Put(copy.GetId(), copy);
         PlaylistStore.RaiseUpdated(copy);
     }
 

@@ -10,24 +10,19 @@ public static class AppPaths
     /// <summary>
     /// Creates the data and cache folders when missing and returns the data folder.
     /// </summary>
-    public static string anp()
+    public static string CreateFolders()
     {
-        Directory.CreateDirectory(ht());
-        return hq();
+        Directory.CreateDirectory(GetCacheFolder());
+        return GetDataFolder();
     }
 
-    public static string hq()
+    public static string GetDataFolder()
     {
         return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Periscope");
     }
 
-    public static string ht()
-    {
-        return Path.Combine(hq(), "cache");
-    }
-
     public static string GetCacheFolder()
     {
-        return ht();
+        return Path.Combine(GetDataFolder(), "cache");
     }
 }

@@ -20,13 +20,13 @@ public static class DownloadStore
 
     private static string FilePath
     {
-        get { return Path.Combine(AppPaths.hq(), "library.xml"); }
+        get { return Path.Combine(AppPaths.GetDataFolder(), "library.xml"); }
     }
 
     /// <summary>
-    /// Loads the list saved by ju (an empty list when there is none).
+    /// Loads the list saved by Save (an empty list when there is none).
     /// </summary>
-    public static void jt()
+    public static void Load()
     {
         List<Song> loaded = new List<Song>();
         try
@@ -45,19 +45,19 @@ public static class DownloadStore
     /// <summary>
     /// Saves the list.
     /// </summary>
-    public static void ju()
+    public static void Save()
     {
-        Directory.CreateDirectory(AppPaths.hq());
+        Directory.CreateDirectory(AppPaths.GetDataFolder());
         using (var writer = File.Create(FilePath))
             new XmlSerializer(typeof(List<Song>)).Serialize(writer, songs ?? new List<Song>());
     }
 
-    public static List<Song> jr()
+    public static List<Song> GetSongs()
     {
         return songs;
     }
 
-    public static bool jr(string id)
+    public static bool Contains(string id)
     {
         return ids.Contains(id);
     }
@@ -65,23 +65,23 @@ public static class DownloadStore
     /// <summary>
     /// Adds a song through the BindingSource, so a grid bound to the list shows it.
     /// </summary>
-    public static void jr(Song song)
+    public static void Add(Song song)
     {
-        anx().Add(song);
+        GetBindingSource().Add(song);
         ids.Add(song.id);
     }
 
-    public static void jr(Starred list)
+    public static void SetStarred(Starred list)
     {
         starred = list.song ?? new List<Song>();
     }
 
-    public static void jr(BindingSource bindingSource)
+    public static void SetBindingSource(BindingSource bindingSource)
     {
         source = bindingSource;
     }
 
-    public static BindingSource anx()
+    public static BindingSource GetBindingSource()
     {
         if (source == null)
             source = new BindingSource {DataSource = songs};
@@ -91,16 +91,16 @@ public static class DownloadStore
     /// <summary>
     /// Starts an empty list for a new download and shows it.
     /// </summary>
-    public static void any()
+    public static void StartDownload()
     {
         Use(new List<Song>());
-        anx().DataSource = songs;
+        GetBindingSource().DataSource = songs;
     }
 
     /// <summary>
     /// Puts the downloaded list in order: artist, album, title.
     /// </summary>
-    public static void js()
+    public static void Sort()
     {
         songs.Sort((a, b) => string.Compare(a.artist + "\u0001" + a.album + "\u0001" + a.title,
                                              b.artist + "\u0001" + b.album + "\u0001" + b.title, StringComparison.CurrentCultureIgnoreCase));
@@ -109,7 +109,7 @@ public static class DownloadStore
     /// <summary>
     /// The starred songs (the navigator's network playlist).
     /// </summary>
-    public static List<Song> anz()
+    public static List<Song> GetStarred()
     {
         return starred;
     }

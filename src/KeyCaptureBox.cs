@@ -25,19 +25,14 @@ internal sealed class KeyCaptureBox : UserControl
         Controls.Add(lockBox);
     }
 
-    public static void iz(PlayMode mode)
+    public static void SetPlayMode(PlayMode mode)
     {
         playMode = mode;
     }
 
-    public static PlayMode anw()
-    {
-        return playMode;
-    }
-
     public static PlayMode GetPlayMode()
     {
-        return anw();
+        return playMode;
     }
 
     public void AddKeyCapturedHandler(KeyCapturedHandler handler)

@@ -15,13 +15,13 @@ public static class LibraryService
 
     private static string Folder
     {
-        get { return Path.Combine(AppPaths.hq(), "covers"); }
+        get { return Path.Combine(AppPaths.GetDataFolder(), "covers"); }
     }
 
     /// <summary>
     /// Makes the covers folder ready.
     /// </summary>
-    public static void km()
+    public static void PrepareFolder()
     {
         Directory.CreateDirectory(Folder);
     }
@@ -29,7 +29,7 @@ public static class LibraryService
     /// <summary>
     /// Fetches, in the background, the covers of these songs that are not kept yet.
     /// </summary>
-    public static void kn(List<Song> songs)
+    public static void FetchCovers(List<Song> songs)
     {
         List<Song> missing = songs.Where(song => song.coverArt != null).GroupBy(song => song.coverArt)
                                   .Select(group => group.First()).Where(song => !File.Exists(FilePath(song))).ToList();
@@ -43,7 +43,7 @@ public static class LibraryService
     /// <summary>
     /// Forgets the kept covers (the library is being loaded again).
     /// </summary>
-    public static void ko()
+    public static void ClearCovers()
     {
         foreach (string file in Directory.GetFiles(Folder))
             File.Delete(file);

@@ -124,7 +124,7 @@ namespace Periscope
         /// </summary>
         public void ahj()
         {
-            Show(SharedState.fw().aos(), SharedState.fw().OrderValues);
+            Show(SharedState.GetCurrent().GetBoundSongs(), SharedState.GetCurrent().OrderValues);
         }
 
         private void Show(object list, Dictionary<string, decimal> values)
@@ -423,7 +423,7 @@ namespace Periscope
             view.OptionsSelection.MultiSelect = true;
             view.SortInfo.Add(orderColumn, ColumnSortOrder.Ascending);
             view.CustomRowFilter += new RowFilterEventHandler(OnCustomRowFilter);
-            orderColumn.Caption = StringTable.ako(-1274267684);
+            orderColumn.Caption = StringTable.Get(-1274267684);
             orderColumn.FieldName = "order";
             orderColumn.UnboundType = UnboundColumnType.Decimal;
             orderColumn.Visible = true;
@@ -445,7 +445,7 @@ namespace Periscope
             durationColumn.Caption = "Duration";
             durationColumn.FieldName = "duration";
             durationColumn.Visible = true;
-            availableColumn.Caption = StringTable.ako(-1274267692);
+            availableColumn.Caption = StringTable.Get(-1274267692);
             availableColumn.FieldName = "available";
             availableColumn.UnboundType = UnboundColumnType.Boolean;
             availableColumn.Visible = true;

@@ -315,7 +315,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 		this.pauseModeButton.Click += new System.EventHandler(this.OnModeButtonClick);
 		PlaybackBar.SetMuted(value);
 		this.ResetDisplay();
-		Un4seen.Bass.BassNet.Registration(StringTable.ako(-1274270079), StringTable.ako(-1274269978));
+		Un4seen.Bass.BassNet.Registration(StringTable.Get(-1274270079), StringTable.Get(-1274269978));
 		Un4seen.Bass.Bass.BASS_Init(-1, 44100, Un4seen.Bass.BASSInit.BASS_DEVICE_DEFAULT, System.IntPtr.Zero);
 		Un4seen.Bass.Bass.BASS_PluginLoadDirectory(System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath));
 		float systemVolume = Un4seen.Bass.Bass.BASS_GetVolume();
@@ -392,8 +392,8 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 						if (seconds <= PlaybackBar.GetCurrentSong().duration)
 						{
 							this.progressBar.EditValue = seconds;
-							this.elapsedLabel.Text = Un4seen.Bass.Utils.FixTimespan((double)seconds, StringTable.ako(-1274270000));
-							this.remainingLabel.Text = Un4seen.Bass.Utils.FixTimespan((double)(PlaybackBar.GetCurrentSong().duration - seconds), StringTable.ako(-1274270000));
+							this.elapsedLabel.Text = Un4seen.Bass.Utils.FixTimespan((double)seconds, StringTable.Get(-1274270000));
+							this.remainingLabel.Text = Un4seen.Bass.Utils.FixTimespan((double)(PlaybackBar.GetCurrentSong().duration - seconds), StringTable.Get(-1274270000));
 							this.TryShareSong((double)seconds);
 						}
 						else
@@ -405,7 +405,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 					}
 					else
 					{
-						this.remainingLabel.Text = StringTable.ako(-1274270011);
+						this.remainingLabel.Text = StringTable.Get(-1274270011);
 					}
 				}
 			}
@@ -456,15 +456,15 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 				this.tickCounter = 0;
 				this.SetPlaybackSeconds(Un4seen.Bass.Bass.BASS_ChannelBytes2Seconds(this.stream, position));
 				this.progressBar.EditValue = this.GetPlaybackSeconds();
-				this.elapsedLabel.Text = Un4seen.Bass.Utils.FixTimespan(this.GetPlaybackSeconds(), StringTable.ako(-1274270000));
+				this.elapsedLabel.Text = Un4seen.Bass.Utils.FixTimespan(this.GetPlaybackSeconds(), StringTable.Get(-1274270000));
 				if (PlaybackBar.GetCurrentSong() != null && PlaybackBar.GetCurrentSong().duration > 0)
 				{
-					this.remainingLabel.Text = Un4seen.Bass.Utils.FixTimespan((double)(PlaybackBar.GetCurrentSong().duration) - this.GetPlaybackSeconds(), StringTable.ako(-1274270000));
+					this.remainingLabel.Text = Un4seen.Bass.Utils.FixTimespan((double)(PlaybackBar.GetCurrentSong().duration) - this.GetPlaybackSeconds(), StringTable.Get(-1274270000));
 					this.TryShareSong(this.GetPlaybackSeconds());
 				}
 				else
 				{
-					this.remainingLabel.Text = StringTable.ako(-1274270011);
+					this.remainingLabel.Text = StringTable.Get(-1274270011);
 				}
 			}
 		}
@@ -612,7 +612,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 					this.progressBar.Properties.Maximum = song.duration;
 					this.titleLabel.Text = PlaybackBar.GetCurrentSong().title;
 					this.titleLabel.ToolTip = PlaybackBar.GetCurrentSong().title;
-					this.artistLabel.Text = string.Format(StringTable.ako(-1274277574), PlaybackBar.GetCurrentSong().artist, PlaybackBar.GetCurrentSong().albumTitle);
+					this.artistLabel.Text = string.Format(StringTable.Get(-1274277574), PlaybackBar.GetCurrentSong().artist, PlaybackBar.GetCurrentSong().album);
 					this.artistLabel.ToolTip = this.artistLabel.Text;
 					this.updateTimer.Start();
 					AppEvents.NowPlaying(song);
@@ -621,7 +621,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 				{
 					if (!AppEvents.IsAllowed(AppEvents.PlayerEventKind.Remote))
 					{
-						DevExpress.XtraEditors.XtraMessageBox.Show(StringTable.ako(-1274277590));
+						DevExpress.XtraEditors.XtraMessageBox.Show(StringTable.Get(-1274277590));
 					}
 				}
 				return;
@@ -670,7 +670,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 					this.progressBar.Properties.Maximum = song.duration;
 					this.titleLabel.Text = PlaybackBar.GetCurrentSong().title;
 					this.titleLabel.ToolTip = PlaybackBar.GetCurrentSong().title;
-					this.artistLabel.Text = string.Format(StringTable.ako(-1274277574), PlaybackBar.GetCurrentSong().artist, PlaybackBar.GetCurrentSong().albumTitle);
+					this.artistLabel.Text = string.Format(StringTable.Get(-1274277574), PlaybackBar.GetCurrentSong().artist, PlaybackBar.GetCurrentSong().album);
 					this.artistLabel.ToolTip = this.artistLabel.Text;
 					Un4seen.Bass.Bass.BASS_ChannelPlay(this.stream, false);
 					this.updateTimer.Start();
@@ -740,12 +740,12 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 	
 	public void ResetDisplay()
 	{
-		this.titleLabel.Text = StringTable.ako(-1274277554);
+		this.titleLabel.Text = StringTable.Get(-1274277554);
 		this.titleLabel.ToolTip = string.Empty;
-		this.artistLabel.Text = StringTable.ako(-1274277554);
+		this.artistLabel.Text = StringTable.Get(-1274277554);
 		this.artistLabel.ToolTip = string.Empty;
-		this.elapsedLabel.Text = Un4seen.Bass.Utils.FixTimespan(0.0, StringTable.ako(-1274270000));
-		this.remainingLabel.Text = Un4seen.Bass.Utils.FixTimespan(0.0, StringTable.ako(-1274270000));
+		this.elapsedLabel.Text = Un4seen.Bass.Utils.FixTimespan(0.0, StringTable.Get(-1274270000));
+		this.remainingLabel.Text = Un4seen.Bass.Utils.FixTimespan(0.0, StringTable.Get(-1274270000));
 		this.progressBar.EditValue = 0;
 	}
 	
@@ -807,14 +807,14 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 	{
 		// The button's Tag records its current state, and each click swaps both the Tag and the
 		// icon.
-		if ((string)this.expandButton.Tag == StringTable.ako(-1274277562))
+		if ((string)this.expandButton.Tag == StringTable.Get(-1274277562))
 		{
-			this.expandButton.Tag = StringTable.ako(-1274277445);
+			this.expandButton.Tag = StringTable.Get(-1274277445);
 			this.expandButton.Image = IconResources.yo();
 			this.SetExpanded(true);
 			return;
 		}
-		this.expandButton.Tag = StringTable.ako(-1274277562);
+		this.expandButton.Tag = StringTable.Get(-1274277562);
 		this.expandButton.Image = IconResources.yn();
 		this.SetExpanded(false);
 	}
@@ -828,15 +828,15 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 		string name = button.Name;
 		if (name != null)
 		{
-			if (name == StringTable.ako(-1274277459))
+			if (name == StringTable.Get(-1274277459))
 			{
 				mode = PlaybackModes.PlaybackMode.pause;
 			}
-			else if (name == StringTable.ako(-1274277477))
+			else if (name == StringTable.Get(-1274277477))
 			{
 				mode = PlaybackModes.PlaybackMode.stop;
 			}
-			else if (name == StringTable.ako(-1274277496))
+			else if (name == StringTable.Get(-1274277496))
 			{
 				mode = PlaybackModes.PlaybackMode.play;
 			}
@@ -906,14 +906,14 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 		this.layoutTable.Controls.Add(this.sharePanel, 3, 0);
 		this.layoutTable.Dock = System.Windows.Forms.DockStyle.Fill;
 		this.layoutTable.Location = new System.Drawing.Point(0, 0);
-		this.layoutTable.Name = StringTable.ako(-1274277387);
+		this.layoutTable.Name = StringTable.Get(-1274277387);
 		this.layoutTable.RowCount = 1;
 		this.layoutTable.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Percent, 100f));
 		this.layoutTable.Size = new System.Drawing.Size(874, 85);
 		this.layoutTable.TabIndex = 14;
 		this.coverPicture.Dock = System.Windows.Forms.DockStyle.Fill;
 		this.coverPicture.Location = new System.Drawing.Point(3, 3);
-		this.coverPicture.Name = StringTable.ako(-1274277405);
+		this.coverPicture.Name = StringTable.Get(-1274277405);
 		this.coverPicture.Size = new System.Drawing.Size(78, 79);
 		this.coverPicture.SizeMode = System.Windows.Forms.PictureBoxSizeMode.StretchImage;
 		this.coverPicture.TabIndex = 3;
@@ -924,7 +924,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 		this.infoTable.Controls.Add(this.progressTable, 0, 1);
 		this.infoTable.Dock = System.Windows.Forms.DockStyle.Fill;
 		this.infoTable.Location = new System.Drawing.Point(94, 3);
-		this.infoTable.Name = StringTable.ako(-1274277423);
+		this.infoTable.Name = StringTable.Get(-1274277423);
 		this.infoTable.RowCount = 2;
 		this.infoTable.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Percent, 69.04762f));
 		this.infoTable.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Percent, 30.95238f));
@@ -936,7 +936,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 		this.titlePanel.Dock = System.Windows.Forms.DockStyle.Fill;
 		this.titlePanel.Location = new System.Drawing.Point(1, 1);
 		this.titlePanel.Margin = new System.Windows.Forms.Padding(1);
-		this.titlePanel.Name = StringTable.ako(-1274267869);
+		this.titlePanel.Name = StringTable.Get(-1274267869);
 		this.titlePanel.Size = new System.Drawing.Size(271, 52);
 		this.titlePanel.TabIndex = 9;
 		this.titleTable.ColumnCount = 1;
@@ -945,7 +945,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 		this.titleTable.Controls.Add(this.titleLabel, 0, 0);
 		this.titleTable.Dock = System.Windows.Forms.DockStyle.Fill;
 		this.titleTable.Location = new System.Drawing.Point(2, 2);
-		this.titleTable.Name = StringTable.ako(-1274277831);
+		this.titleTable.Name = StringTable.Get(-1274277831);
 		this.titleTable.RowCount = 2;
 		this.titleTable.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Percent, 50f));
 		this.titleTable.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Percent, 50f));
@@ -958,11 +958,11 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 		this.artistLabel.Location = new System.Drawing.Point(3, 27);
 		this.artistLabel.LookAndFeel.Style = DevExpress.LookAndFeel.LookAndFeelStyle.Flat;
 		this.artistLabel.LookAndFeel.UseDefaultLookAndFeel = false;
-		this.artistLabel.Name = StringTable.ako(-1274277855);
+		this.artistLabel.Name = StringTable.Get(-1274277855);
 		this.artistLabel.Size = new System.Drawing.Size(261, 18);
 		this.artistLabel.TabIndex = 16;
-		this.artistLabel.Text = StringTable.ako(-1274277876);
-		this.titleLabel.Appearance.Font = new System.Drawing.Font(StringTable.ako(-1274267978), 8.25f, System.Drawing.FontStyle.Bold);
+		this.artistLabel.Text = StringTable.Get(-1274277876);
+		this.titleLabel.Appearance.Font = new System.Drawing.Font(StringTable.Get(-1274267978), 8.25f, System.Drawing.FontStyle.Bold);
 		this.titleLabel.Appearance.TextOptions.HAlignment = DevExpress.Utils.HorzAlignment.Center;
 		this.titleLabel.AutoEllipsis = true;
 		this.titleLabel.AutoSizeMode = DevExpress.XtraEditors.LabelAutoSizeMode.None;
@@ -971,10 +971,10 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 		this.titleLabel.LookAndFeel.Style = DevExpress.LookAndFeel.LookAndFeelStyle.Flat;
 		this.titleLabel.LookAndFeel.UseDefaultLookAndFeel = false;
 		this.titleLabel.Margin = new System.Windows.Forms.Padding(0);
-		this.titleLabel.Name = StringTable.ako(-1274277769);
+		this.titleLabel.Name = StringTable.Get(-1274277769);
 		this.titleLabel.Size = new System.Drawing.Size(267, 24);
 		this.titleLabel.TabIndex = 15;
-		this.titleLabel.Text = StringTable.ako(-1274277783);
+		this.titleLabel.Text = StringTable.Get(-1274277783);
 		this.progressTable.ColumnCount = 3;
 		this.progressTable.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Absolute, 40f));
 		this.progressTable.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Percent, 100f));
@@ -984,14 +984,14 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 		this.progressTable.Controls.Add(this.remainingLabel, 2, 0);
 		this.progressTable.Dock = System.Windows.Forms.DockStyle.Fill;
 		this.progressTable.Location = new System.Drawing.Point(3, 57);
-		this.progressTable.Name = StringTable.ako(-1274271931);
+		this.progressTable.Name = StringTable.Get(-1274271931);
 		this.progressTable.RowCount = 1;
 		this.progressTable.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Percent, 100f));
 		this.progressTable.Size = new System.Drawing.Size(267, 19);
 		this.progressTable.TabIndex = 0;
 		this.progressBar.Dock = System.Windows.Forms.DockStyle.Top;
 		this.progressBar.Location = new System.Drawing.Point(43, 3);
-		this.progressBar.Name = StringTable.ako(-1274277795);
+		this.progressBar.Name = StringTable.Get(-1274277795);
 		this.progressBar.Properties.Appearance.ForeColor = System.Drawing.Color.Red;
 		this.progressBar.Properties.Maximum = 1000;
 		this.progressBar.Properties.ProgressViewStyle = DevExpress.XtraEditors.Controls.ProgressViewStyle.Solid;
@@ -1002,19 +1002,19 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 		this.elapsedLabel.Dock = System.Windows.Forms.DockStyle.Fill;
 		this.elapsedLabel.Location = new System.Drawing.Point(1, 1);
 		this.elapsedLabel.Margin = new System.Windows.Forms.Padding(1, 1, 3, 1);
-		this.elapsedLabel.Name = StringTable.ako(-1274277817);
+		this.elapsedLabel.Name = StringTable.Get(-1274277817);
 		this.elapsedLabel.Size = new System.Drawing.Size(36, 17);
 		this.elapsedLabel.TabIndex = 13;
-		this.elapsedLabel.Text = StringTable.ako(-1274270011);
+		this.elapsedLabel.Text = StringTable.Get(-1274270011);
 		this.remainingLabel.Appearance.TextOptions.HAlignment = DevExpress.Utils.HorzAlignment.Near;
 		this.remainingLabel.AutoSizeMode = DevExpress.XtraEditors.LabelAutoSizeMode.None;
 		this.remainingLabel.Dock = System.Windows.Forms.DockStyle.Fill;
 		this.remainingLabel.Location = new System.Drawing.Point(230, 1);
 		this.remainingLabel.Margin = new System.Windows.Forms.Padding(3, 1, 1, 1);
-		this.remainingLabel.Name = StringTable.ako(-1274277706);
+		this.remainingLabel.Name = StringTable.Get(-1274277706);
 		this.remainingLabel.Size = new System.Drawing.Size(36, 17);
 		this.remainingLabel.TabIndex = 14;
-		this.remainingLabel.Text = StringTable.ako(-1274270011);
+		this.remainingLabel.Text = StringTable.Get(-1274270011);
 		this.controlsPanel.Appearance.BackColor = System.Drawing.Color.Transparent;
 		this.controlsPanel.Appearance.Options.UseBackColor = true;
 		this.controlsPanel.BorderStyle = DevExpress.XtraEditors.Controls.BorderStyles.NoBorder;
@@ -1022,8 +1022,8 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 		this.controlsPanel.Controls.Add(this.transportPanel);
 		this.controlsPanel.Dock = System.Windows.Forms.DockStyle.Fill;
 		this.controlsPanel.Location = new System.Drawing.Point(437, 3);
-		this.controlsPanel.LookAndFeel.SkinName = StringTable.ako(-1274277725);
-		this.controlsPanel.Name = StringTable.ako(-1274267034);
+		this.controlsPanel.LookAndFeel.SkinName = StringTable.Get(-1274277725);
+		this.controlsPanel.Name = StringTable.Get(-1274267034);
 		this.controlsPanel.Size = new System.Drawing.Size(254, 79);
 		this.controlsPanel.TabIndex = 5;
 		this.expandButton.AllowFocus = false;
@@ -1032,10 +1032,10 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 		this.expandButton.ImageLocation = DevExpress.XtraEditors.ImageLocation.MiddleCenter;
 		this.expandButton.Location = new System.Drawing.Point(5, 25);
 		this.expandButton.MinimumSize = new System.Drawing.Size(38, 30);
-		this.expandButton.Name = StringTable.ako(-1274277753);
+		this.expandButton.Name = StringTable.Get(-1274277753);
 		this.expandButton.Size = new System.Drawing.Size(38, 30);
 		this.expandButton.TabIndex = 27;
-		this.expandButton.Tag = StringTable.ako(-1274277562);
+		this.expandButton.Tag = StringTable.Get(-1274277562);
 		this.expandButton.Click += new System.EventHandler(this.OnExpandButtonClick);
 		this.transportPanel.Anchor = System.Windows.Forms.AnchorStyles.Left;
 		this.transportPanel.Appearance.BackColor = System.Drawing.Color.Transparent;
@@ -1045,7 +1045,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 		this.transportPanel.Controls.Add(this.nextButton);
 		this.transportPanel.Controls.Add(this.playButton);
 		this.transportPanel.Location = new System.Drawing.Point(48, 15);
-		this.transportPanel.Name = StringTable.ako(-1274266661);
+		this.transportPanel.Name = StringTable.Get(-1274266661);
 		this.transportPanel.Size = new System.Drawing.Size(201, 48);
 		this.transportPanel.TabIndex = 26;
 		this.previousButton.AllowFocus = false;
@@ -1053,7 +1053,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 		this.previousButton.Image = IconResources.ym();
 		this.previousButton.ImageLocation = DevExpress.XtraEditors.ImageLocation.MiddleCenter;
 		this.previousButton.Location = new System.Drawing.Point(7, 12);
-		this.previousButton.Name = StringTable.ako(-1274277642);
+		this.previousButton.Name = StringTable.Get(-1274277642);
 		this.previousButton.Size = new System.Drawing.Size(41, 24);
 		this.previousButton.TabIndex = 30;
 		this.previousButton.Click += new System.EventHandler(this.OnPreviousButtonClick);
@@ -1062,7 +1062,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 		this.pauseButton.Image = IconResources.yk();
 		this.pauseButton.ImageLocation = DevExpress.XtraEditors.ImageLocation.MiddleCenter;
 		this.pauseButton.Location = new System.Drawing.Point(104, 8);
-		this.pauseButton.Name = StringTable.ako(-1274277656);
+		this.pauseButton.Name = StringTable.Get(-1274277656);
 		this.pauseButton.Size = new System.Drawing.Size(40, 32);
 		this.pauseButton.TabIndex = 29;
 		this.pauseButton.Click += new System.EventHandler(this.OnPauseButtonClick);
@@ -1071,7 +1071,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 		this.nextButton.Image = IconResources.yj();
 		this.nextButton.ImageLocation = DevExpress.XtraEditors.ImageLocation.MiddleCenter;
 		this.nextButton.Location = new System.Drawing.Point(152, 12);
-		this.nextButton.Name = StringTable.ako(-1274277676);
+		this.nextButton.Name = StringTable.Get(-1274277676);
 		this.nextButton.Size = new System.Drawing.Size(41, 24);
 		this.nextButton.TabIndex = 28;
 		this.nextButton.Click += new System.EventHandler(this.OnNextButtonClick);
@@ -1080,7 +1080,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 		this.playButton.Image = IconResources.yl();
 		this.playButton.ImageLocation = DevExpress.XtraEditors.ImageLocation.MiddleCenter;
 		this.playButton.Location = new System.Drawing.Point(56, 8);
-		this.playButton.Name = StringTable.ako(-1274277690);
+		this.playButton.Name = StringTable.Get(-1274277690);
 		this.playButton.Size = new System.Drawing.Size(40, 32);
 		this.playButton.TabIndex = 27;
 		this.playButton.Click += new System.EventHandler(this.OnPlayButtonClick);
@@ -1093,7 +1093,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 		this.modeTable.Controls.Add(this.pauseModeButton, 0, 0);
 		this.modeTable.Dock = System.Windows.Forms.DockStyle.Fill;
 		this.modeTable.Location = new System.Drawing.Point(702, 3);
-		this.modeTable.Name = StringTable.ako(-1274271891);
+		this.modeTable.Name = StringTable.Get(-1274271891);
 		this.modeTable.Padding = new System.Windows.Forms.Padding(0, 9, 0, 15);
 		this.modeTable.RowCount = 1;
 		this.modeTable.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Percent, 100f));
@@ -1105,11 +1105,11 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 		this.stopModeButton.Image = IconResources.xh();
 		this.stopModeButton.ImageLocation = DevExpress.XtraEditors.ImageLocation.MiddleCenter;
 		this.stopModeButton.Location = new System.Drawing.Point(115, 12);
-		this.stopModeButton.Name = StringTable.ako(-1274277477);
+		this.stopModeButton.Name = StringTable.Get(-1274277477);
 		this.stopModeButton.Size = new System.Drawing.Size(51, 49);
 		this.stopModeButton.TabIndex = 2;
 		this.stopModeButton.TabStop = false;
-		this.stopModeButton.ToolTip = StringTable.ako(-1274277064);
+		this.stopModeButton.ToolTip = StringTable.Get(-1274277064);
 		this.stopModeButton.Click += new System.EventHandler(this.OnModeButtonClick);
 		this.playModeButton.AllowFocus = false;
 		this.playModeButton.Dock = System.Windows.Forms.DockStyle.Fill;
@@ -1117,11 +1117,11 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 		this.playModeButton.Image = IconResources.xn();
 		this.playModeButton.ImageLocation = DevExpress.XtraEditors.ImageLocation.MiddleCenter;
 		this.playModeButton.Location = new System.Drawing.Point(59, 12);
-		this.playModeButton.Name = StringTable.ako(-1274277496);
+		this.playModeButton.Name = StringTable.Get(-1274277496);
 		this.playModeButton.Size = new System.Drawing.Size(50, 49);
 		this.playModeButton.TabIndex = 1;
 		this.playModeButton.TabStop = false;
-		this.playModeButton.ToolTip = StringTable.ako(-1274277081);
+		this.playModeButton.ToolTip = StringTable.Get(-1274277081);
 		this.playModeButton.Click += new System.EventHandler(this.OnModeButtonClick);
 		this.pauseModeButton.AllowFocus = false;
 		this.pauseModeButton.Checked = true;
@@ -1130,27 +1130,27 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 		this.pauseModeButton.Image = IconResources.xl();
 		this.pauseModeButton.ImageLocation = DevExpress.XtraEditors.ImageLocation.MiddleCenter;
 		this.pauseModeButton.Location = new System.Drawing.Point(3, 12);
-		this.pauseModeButton.Name = StringTable.ako(-1274277459);
+		this.pauseModeButton.Name = StringTable.Get(-1274277459);
 		this.pauseModeButton.Size = new System.Drawing.Size(50, 49);
 		this.pauseModeButton.TabIndex = 0;
-		this.pauseModeButton.ToolTip = StringTable.ako(-1274277107);
+		this.pauseModeButton.ToolTip = StringTable.Get(-1274277107);
 		this.sharePanel.Appearance.BackColor = System.Drawing.Color.Transparent;
 		this.sharePanel.Appearance.Options.UseBackColor = true;
 		this.sharePanel.BorderStyle = DevExpress.XtraEditors.Controls.BorderStyles.NoBorder;
 		this.sharePanel.Controls.Add(this.shareControl);
 		this.sharePanel.Dock = System.Windows.Forms.DockStyle.Fill;
 		this.sharePanel.Location = new System.Drawing.Point(373, 3);
-		this.sharePanel.Name = StringTable.ako(-1274276995);
+		this.sharePanel.Name = StringTable.Get(-1274276995);
 		this.sharePanel.Size = new System.Drawing.Size(58, 79);
 		this.sharePanel.TabIndex = 7;
 		this.shareControl.Location = new System.Drawing.Point(3, 3);
-		this.shareControl.Name = StringTable.ako(-1274277015);
+		this.shareControl.Name = StringTable.Get(-1274277015);
 		this.shareControl.Size = new System.Drawing.Size(32, 27);
 		this.shareControl.TabIndex = 0;
 		base.AutoScaleDimensions = new System.Drawing.SizeF(6f, 13f);
 		base.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 		base.Controls.Add(this.layoutTable);
-		base.Name = StringTable.ako(-1274277035);
+		base.Name = StringTable.Get(-1274277035);
 		base.Size = new System.Drawing.Size(874, 85);
 		this.layoutTable.ResumeLayout(false);
 		((System.ComponentModel.ISupportInitialize)this.coverPicture).EndInit();

@@ -20,7 +20,7 @@ public sealed class PlaylistNavigator : XtraUserControl
     AlbumSelection library;
     NavBarItemLink navBarItemLink;
 
-    Logger logger = LogManager.GetLogger(StringTable.ako(-1274279019));
+    Logger logger = LogManager.GetLogger(StringTable.Get(-1274279019));
 
     public PlaylistNavigator()
     {
@@ -54,10 +54,10 @@ public sealed class PlaylistNavigator : XtraUserControl
         try
         { //Dont recreate for each edit
             // Skips rebuilding the library selection when Library is already active and the counts
-            // from SharedState.fw().aor() and DownloadStore.jr() match. When those counts differ,
-            // the list is rebuilt from DownloadStore.jr().
+            // from SharedState.GetCurrent().GetSongs() and DownloadStore.GetSongs() match. When
+            // those counts differ, the list is rebuilt from DownloadStore.GetSongs().
             if (nbiActiveNavigationBarItem != null && nbiActiveNavigationBarItem == nbiLibrary && 
-                SharedState.fw().aor().Count == DownloadStore.jr().Count) 
+                SharedState.GetCurrent().GetSongs().Count == DownloadStore.GetSongs().Count) 
                 return;
             // The active item is set before the null check on the event, so it changes even when
             // nobody is subscribed.
@@ -65,9 +65,9 @@ public sealed class PlaylistNavigator : XtraUserControl
             if (ActiveNavBarItemChangedEvent != null)
             {
                 library = new AlbumSelection();
-                library.ky(false);
-                foreach (Song song in DownloadStore.jr())
-                    library.ky(song);
+                library.SetReadOnly(false);
+                foreach (Song song in DownloadStore.GetSongs())
+                    library.Add(song);
                 ActiveNavBarItemChangedEvent(ref library);
             }
         }
@@ -105,7 +105,7 @@ public sealed class PlaylistNavigator : XtraUserControl
         }
         else
         {
-            List<string> songsIDs = DownloadStore.anz().Select(song => song.id).ToList<string>();
+            List<string> songsIDs = DownloadStore.GetStarred().Select(song => song.id).ToList<string>();
             CreatePlaylistItems(nbiNetworkPlaylist, songsIDs, true);
         }
     }
@@ -121,7 +121,7 @@ public sealed class PlaylistNavigator : XtraUserControl
             {
                 // A playlist id already held by PlaylistStore is ignored, so repeated refresh
                 // callbacks do not add the same link twice.
-                if (PlaylistStore.wu(playlistWithSongs.id) != null)
+                if (PlaylistStore.Get(playlistWithSongs.id) != null)
                     return;
 
                 AlbumSelection currPlaylist = new AlbumSelection(AlbumSelection.PlaylistKind.Share, playlistWithSongs.id);
@@ -129,12 +129,12 @@ public sealed class PlaylistNavigator : XtraUserControl
                 {
                     foreach (Song song in playlistWithSongs.entry)
                     {
-                        if (DownloadStore.jr(song.id))
+                        if (DownloadStore.Contains(song.id))
                         {
-                            // First() cannot throw here, because DownloadStore.jr(song.id) has
+                            // First() cannot throw here, because DownloadStore.Contains(song.id) has
                             // just confirmed that a song with this id exists.
-                            var res = DownloadStore.jr().Where(songLocal => songLocal.id == song.id).First();
-                            currPlaylist.ky(res);
+                            var res = DownloadStore.GetSongs().Where(songLocal => songLocal.id == song.id).First();
+                            currPlaylist.Add(res);
                         }
                         else
                             logger.Log(LogLevel.Info, string.Format("Couldn't find in library, song:{0} album:{1} title:{2}", song.artist, song.album, song.title));
@@ -142,16 +142,16 @@ public sealed class PlaylistNavigator : XtraUserControl
                 }
 
                 // The flag is true when the owner is not the signed-in user. Delete_Click reads it
-                // through aoq() and refuses to delete a shared playlist when it is set.
-                currPlaylist.ky(playlistWithSongs.owner != Periscope.Properties.Settings.Default.User);
-                currPlaylist.kz(playlistWithSongs.name);
-                currPlaylist.la(playlistWithSongs.owner);
+                // through IsReadOnly() and refuses to delete a shared playlist when it is set.
+                currPlaylist.SetReadOnly(playlistWithSongs.owner != Periscope.Properties.Settings.Default.User);
+                currPlaylist.SetName(playlistWithSongs.name);
+                currPlaylist.SetOwner(playlistWithSongs.owner);
 
-                PlaylistStore.wu(playlistWithSongs.id, currPlaylist);
+                PlaylistStore.Put(playlistWithSongs.id, currPlaylist);
 
                 NavBarItemLink currNavBarItemLink = gNetwork.AddItem();
                 currNavBarItemLink.Item.Caption = playlistWithSongs.name;
-                currNavBarItemLink.Item.Hint = string.Format("Id: {0}, By {1}", currPlaylist.ky(), currPlaylist.la());
+                currNavBarItemLink.Item.Hint = string.Format("Id: {0}, By {1}", currPlaylist.GetId(), currPlaylist.GetOwner());
                 currNavBarItemLink.Item.Tag = playlistWithSongs.id;
                 currNavBarItemLink.Item.LinkClicked += new NavBarLinkEventHandler(NavBar_NetworkPlaylist_LinkClicked);
                 // Clears the network group's selection, so the newly added link is not shown as
@@ -209,7 +209,7 @@ public sealed class PlaylistNavigator : XtraUserControl
             string playlistId = navBarItem.Links[0].Item.Tag as string;
             if (ActiveNavBarItemChangedEvent != null)
             {
-                AlbumSelection playlist = PlaylistStore.wu(playlistId);
+                AlbumSelection playlist = PlaylistStore.Get(playlistId);
                 ActiveNavBarItemChangedEvent(ref playlist);
             }
         }
@@ -229,7 +229,7 @@ public sealed class PlaylistNavigator : XtraUserControl
             if (ActiveNavBarItemChangedEvent != null)
             {
                 AlbumSelection playlist = new AlbumSelection(songsToAdd);
-                playlist.ky(shouldSwitchView);
+                playlist.SetReadOnly(shouldSwitchView);
                 ActiveNavBarItemChangedEvent(ref playlist);
             }
         }
@@ -244,7 +244,7 @@ public sealed class PlaylistNavigator : XtraUserControl
         List<Song> songsToAdd = new List<Song>();
         try
         {
-            List<Song> songs = DownloadStore.jr();
+            List<Song> songs = DownloadStore.GetSongs();
             // This inner join keeps library order and drops ids that are not in the local library.
             // If an id matches more than one song, each match is added. On an exception the list
             // comes back empty.
@@ -268,7 +268,7 @@ public sealed class PlaylistNavigator : XtraUserControl
             // finally block makes sure EndUpdate runs even if clearing the store throws.
             NavPlaylists.BeginUpdate();
             gNetwork.ItemLinks.Clear();
-            PlaylistStore.apw(AlbumSelection.PlaylistKind.Share);
+            PlaylistStore.RemoveAll(AlbumSelection.PlaylistKind.Share);
         }
         catch (Exception e)
         {
@@ -290,7 +290,7 @@ public sealed class PlaylistNavigator : XtraUserControl
 
             AppEvents.Subscribe(new AppEvents.RefreshCallback(this.AddNavigationBarLink));
             SongCache.AddCacheClearedHandler(new SongCache.CacheClearedHandler(this.SelectFirstOrNothing));
-            PlaylistStore.wu(new PlaylistStore.PlaylistUpdateCallback(this.AddNavigationBarLink));
+            PlaylistStore.AddUpdateCallback(new PlaylistStore.PlaylistUpdateCallback(this.AddNavigationBarLink));
         }
         catch (Exception ex) //lets not brake app on error
         {
@@ -359,31 +359,31 @@ public sealed class PlaylistNavigator : XtraUserControl
         try
         {
             AlbumSelection playlist = new AlbumSelection(playlistKind);
-            playlist.ky(false);
+            playlist.SetReadOnly(false);
             if (songs != null)
             {
                 foreach (Song song in songs)
-                    playlist.ky(song);
+                    playlist.Add(song);
             }
 
             // Local playlists are stored and shown at once at the top. Shared ones are sent
             // through AuthClient first, and the link is found afterwards by name.
             if (playlistKind == AlbumSelection.PlaylistKind.Local)
             {
-                PlaylistStore.wu(playlist.ky(), playlist);
-                SelectPlaylistById(Guid.Parse(playlist.ky()), StringTable.ako(-1274281583), true, true);
+                PlaylistStore.Put(playlist.GetId(), playlist);
+                SelectPlaylistById(Guid.Parse(playlist.GetId()), StringTable.Get(-1274281583), true, true);
             }
             else
             {
-                if (AuthClient.CreatePlaylist(StringTable.ako(-1274281583), playlist.aor()))
+                if (AuthClient.CreatePlaylist(StringTable.Get(-1274281583), playlist.GetSongs()))
                     AppEvents.ReloadPlaylists();
-                // This picks the newest shared playlist carrying the default name, ordered by ky()
-                // descending. First() throws if the server call created none, and the exception is
+                // This picks the newest shared playlist carrying the default name, ordered by
+                // GetId() descending. First() throws if the server call created none, and the exception is
                 // logged here.
-                string playlistId = PlaylistStore.wu(AlbumSelection.PlaylistKind.Share)
-                    .Where(pl => pl.kz() == StringTable.ako(-1274281583))
-                    .OrderByDescending(pl => pl.ky())
-                    .First().ky();
+                string playlistId = PlaylistStore.GetAll(AlbumSelection.PlaylistKind.Share)
+                    .Where(pl => pl.GetName() == StringTable.Get(-1274281583))
+                    .OrderByDescending(pl => pl.GetId())
+                    .First().GetId();
                 navBarItemLink = gNetwork.ItemLinks.Cast<NavBarItemLink>().Where(link => (string)link.Item.Tag == playlistId).First();
             }
 
@@ -405,7 +405,7 @@ public sealed class PlaylistNavigator : XtraUserControl
     {
         // Reads a non-public NavBarControl property by reflection. If the property is missing,
         // GetProperty returns null and so does this.
-        var navControlProperty = typeof(NavBarControl).GetProperty(StringTable.ako(-1274279368), BindingFlags.NonPublic | BindingFlags.Instance);
+        var navControlProperty = typeof(NavBarControl).GetProperty(StringTable.Get(-1274279368), BindingFlags.NonPublic | BindingFlags.Instance);
         return navControlProperty == null ? null : navControlProperty.GetValue(navControl, null) as NavBarViewInfo;
     }
 
@@ -472,7 +472,7 @@ public sealed class PlaylistNavigator : XtraUserControl
 
             // An empty caption gets the default playlist name, so the editor never opens blank.
             if (navBarItemLink.Caption == string.Empty)
-                tedit.Text = StringTable.ako(-1274281583);
+                tedit.Text = StringTable.Get(-1274281583);
             else
                 tedit.Text = navBarItemLink.Caption;
 
@@ -500,7 +500,7 @@ public sealed class PlaylistNavigator : XtraUserControl
             // but the link caption keeps its previous text.
             if (tedit.Text.Trim() == string.Empty)
             {
-                tedit.Text = StringTable.ako(-1274281583);
+                tedit.Text = StringTable.Get(-1274281583);
             }
             else
             {
@@ -509,12 +509,12 @@ public sealed class PlaylistNavigator : XtraUserControl
 
             // The name is saved locally before the server rename. If the server rejects a network
             // rename, the caption and the stored name go back to the old name.
-            PlaylistStore.wu(navBarItemLink.Item.Tag.ToString(), tedit.Text);
+            PlaylistStore.Rename(navBarItemLink.Item.Tag.ToString(), tedit.Text);
             if (navBarItemLink.Group == gNetwork && 
                 !AuthClient.RenamePlaylist(navBarItemLink.Item.Tag.ToString(), tedit.Text))
             {
                 navBarItemLink.Item.Caption = textOldCopy;
-                PlaylistStore.wu(navBarItemLink.Item.Tag.ToString(), textOldCopy);
+                PlaylistStore.Rename(navBarItemLink.Item.Tag.ToString(), textOldCopy);
             }
 
             // Re-raises the change event so the views show the renamed playlist.
@@ -555,27 +555,27 @@ public sealed class PlaylistNavigator : XtraUserControl
                 return;
 
             string playlistId = navBarItemLink.Item.Tag.ToString();
-            AlbumSelection contentPlaylist = PlaylistStore.wu(playlistId);
-            string playlistNameCopy = contentPlaylist.kz();
+            AlbumSelection contentPlaylist = PlaylistStore.Get(playlistId);
+            string playlistNameCopy = contentPlaylist.GetName();
 
-            if (XtraMessageBox.Show(StringTable.ako(-1274279383) + playlistNameCopy, StringTable.ako(-1274279304), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
+            if (XtraMessageBox.Show(StringTable.Get(-1274279383) + playlistNameCopy, StringTable.Get(-1274279304), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
                 return;
 
             // A shared playlist flagged as not owned by the current user is never deleted. Only a
             // message naming its owner is shown.
-            if (contentPlaylist.aop() == AlbumSelection.PlaylistKind.Share && contentPlaylist.aoq())
-                XtraMessageBox.Show(string.Format(StringTable.ako(-1274279329), contentPlaylist.la()), StringTable.ako(-1274279256), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+            if (contentPlaylist.GetKind() == AlbumSelection.PlaylistKind.Share && contentPlaylist.IsReadOnly())
+                XtraMessageBox.Show(string.Format(StringTable.Get(-1274279329), contentPlaylist.GetOwner()), StringTable.Get(-1274279256), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             else
             {
                 // The link is removed only after the store reports success, so a failed delete
                 // leaves the panel unchanged.
-                if (PlaylistStore.apr(contentPlaylist))
+                if (PlaylistStore.Delete(contentPlaylist))
                 {
-                    if (contentPlaylist.aop() == AlbumSelection.PlaylistKind.Share)
+                    if (contentPlaylist.GetKind() == AlbumSelection.PlaylistKind.Share)
                     {
                         gNetwork.ItemLinks.Remove(navBarItemLink);
                     }
-                    else if (contentPlaylist.aop() == AlbumSelection.PlaylistKind.Local)
+                    else if (contentPlaylist.GetKind() == AlbumSelection.PlaylistKind.Local)
                     {
                         nbiLocalPlaylist.ItemLinks.Remove(navBarItemLink);
                     }
@@ -680,7 +680,7 @@ public sealed class PlaylistNavigator : XtraUserControl
         try
         {
             NavBarControl navbar = navBarItemLink.NavBar;
-            var field = navbar.GetType().GetProperty(StringTable.ako(-1274279368), BindingFlags.NonPublic | BindingFlags.Instance);
+            var field = navbar.GetType().GetProperty(StringTable.Get(-1274279368), BindingFlags.NonPublic | BindingFlags.Instance);
 
             var nbvi = field.GetValue(navbar, null) as NavBarViewInfo;
 
@@ -711,7 +711,7 @@ public sealed class PlaylistNavigator : XtraUserControl
             if (customHitInfo == null || customHitInfo.SelectedSongs == null || customHitInfo.SelectedSongs.Count() == 0)
                 return;
 
-            PlaylistStore.wu(customHitInfo.SelectedSongs, PlaylistStore.wu(playlistId), false);
+            PlaylistStore.AddSongs(customHitInfo.SelectedSongs, PlaylistStore.Get(playlistId), false);
         }
         }
             catch(Exception ex){
@@ -726,12 +726,12 @@ public sealed class PlaylistNavigator : XtraUserControl
             if (!isUserSignedIn())
                 return;
 
-            // Conversion works on the playlist held in SharedState.fw(), not on the link that was
-            // right-clicked.
-            if (SharedState.fw().aop() == AlbumSelection.PlaylistKind.Local) //Convert to network
-                AppEvents.CopyToNetwork(SharedState.fw().kz(), SharedState.fw().aot());
-            else if (SharedState.fw().aop() == AlbumSelection.PlaylistKind.Share)//Convert to local
-                AppEvents.CopyToLocal(SharedState.fw().ky(), SharedState.fw().aot());
+            // Conversion works on the playlist held in SharedState.GetCurrent(), not on the link
+            // that was right-clicked.
+            if (SharedState.GetCurrent().GetKind() == AlbumSelection.PlaylistKind.Local) //Convert to network
+                AppEvents.CopyToNetwork(SharedState.GetCurrent().GetName(), SharedState.GetCurrent().GetOrderedSongs());
+            else if (SharedState.GetCurrent().GetKind() == AlbumSelection.PlaylistKind.Share)//Convert to local
+                AppEvents.CopyToLocal(SharedState.GetCurrent().GetId(), SharedState.GetCurrent().GetOrderedSongs());
         }
         catch (Exception ex)
         {

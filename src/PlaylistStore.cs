@@ -22,13 +22,13 @@ public static class PlaylistStore
 
     private static string FilePath
     {
-        get { return Path.Combine(AppPaths.hq(), "playlists.xml"); }
+        get { return Path.Combine(AppPaths.GetDataFolder(), "playlists.xml"); }
     }
 
     /// <summary>
     /// Loads the saved local playlists.
     /// </summary>
-    public static void apq()
+    public static void Load()
     {
         try
         {
@@ -39,10 +39,10 @@ public static class PlaylistStore
                 foreach (PlaylistWithSongs saved in (List<PlaylistWithSongs>)new XmlSerializer(typeof(List<PlaylistWithSongs>)).Deserialize(reader))
                 {
                     var playlist = new AlbumSelection(AlbumSelection.PlaylistKind.Local, saved.id);
-                    playlist.kz(saved.name);
+                    playlist.SetName(saved.name);
                     foreach (Song song in saved.entry ?? new List<Song>())
-                        playlist.ky(song);
-                    wu(saved.id, playlist);
+                        playlist.Add(song);
+                    Put(saved.id, playlist);
                 }
             }
         }
@@ -55,20 +55,20 @@ public static class PlaylistStore
     /// <summary>
     /// Tells the update callbacks of every local playlist.
     /// </summary>
-    public static void wx()
+    public static void AnnounceLocalPlaylists()
     {
-        foreach (AlbumSelection playlist in wu(AlbumSelection.PlaylistKind.Local).ToList())
+        foreach (AlbumSelection playlist in GetAll(AlbumSelection.PlaylistKind.Local).ToList())
             RaiseUpdated(playlist);
     }
 
     /// <summary>
     /// Saves the local playlists, each with its songs in the user's order.
     /// </summary>
-    public static void ww()
+    public static void Save()
     {
-        var saved = wu(AlbumSelection.PlaylistKind.Local)
-            .Select(playlist => new PlaylistWithSongs {id = playlist.ky(), name = playlist.kz(), entry = playlist.aot()}).ToList();
-        Directory.CreateDirectory(AppPaths.hq());
+        var saved = GetAll(AlbumSelection.PlaylistKind.Local)
+            .Select(playlist => new PlaylistWithSongs {id = playlist.GetId(), name = playlist.GetName(), entry = playlist.GetOrderedSongs()}).ToList();
+        Directory.CreateDirectory(AppPaths.GetDataFolder());
         using (var writer = File.Create(FilePath))
             new XmlSerializer(typeof(List<PlaylistWithSongs>)).Serialize(writer, saved);
     }
@@ -76,89 +76,89 @@ public static class PlaylistStore
     /// <summary>
     /// Forgets the network playlists before the library is loaded again.
     /// </summary>
-    public static void wv()
+    public static void ClearNetworkPlaylists()
     {
-        apw(AlbumSelection.PlaylistKind.Share);
+        RemoveAll(AlbumSelection.PlaylistKind.Share);
     }
 
-    public static void wu(PlaylistUpdateCallback callback)
+    public static void AddUpdateCallback(PlaylistUpdateCallback callback)
     {
         updated += callback;
     }
 
-    public static AlbumSelection wu(string id)
+    public static AlbumSelection Get(string id)
     {
         AlbumSelection playlist;
         lock (playlists)
             return id != null && playlists.TryGetValue(id, out playlist) ? playlist : null;
     }
 
-    public static void wu(string id, AlbumSelection playlist)
+    public static void Put(string id, AlbumSelection playlist)
     {
         lock (playlists)
             playlists[id] = playlist;
     }
 
-    public static List<AlbumSelection> wu(AlbumSelection.PlaylistKind kind)
+    public static List<AlbumSelection> GetAll(AlbumSelection.PlaylistKind kind)
     {
         lock (playlists)
-            return playlists.Values.Where(playlist => playlist.aop() == kind).ToList();
+            return playlists.Values.Where(playlist => playlist.GetKind() == kind).ToList();
     }
 
     /// <summary>
     /// Renames the stored playlist (the server is told by the caller for network ones).
     /// </summary>
-    public static void wu(string id, string name)
+    public static void Rename(string id, string name)
     {
-        AlbumSelection playlist = wu(id);
+        AlbumSelection playlist = Get(id);
         if (playlist != null)
-            playlist.kz(name);
+            playlist.SetName(name);
     }
 
     /// <summary>
     /// Adds a song to the playlist now shown.
     /// </summary>
-    public static void wu(Song song)
+    public static void AddToCurrent(Song song)
     {
-        wu(new[] {song}, SharedState.fw(), false);
+        AddSongs(new[] {song}, SharedState.GetCurrent(), false);
     }
 
     /// <summary>
     /// Adds songs to a playlist (through the server for a network one); switchView makes it the
     /// playlist now shown. Songs already in it are skipped; a missing playlist takes nothing.
     /// </summary>
-    public static void wu(IEnumerable<Song> songs, AlbumSelection playlist, bool switchView)
+    public static void AddSongs(IEnumerable<Song> songs, AlbumSelection playlist, bool switchView)
     {
         if (playlist == null)
             return;
-        List<Song> added = songs.Where(song => !playlist.aor().Contains(song)).ToList();
-        if (playlist.aop() == AlbumSelection.PlaylistKind.Share && (added.Count == 0 || !AuthClient.AddToPlaylist(playlist.ky(), added)))
+        List<Song> added = songs.Where(song => !playlist.GetSongs().Contains(song)).ToList();
+        if (playlist.GetKind() == AlbumSelection.PlaylistKind.Share && (added.Count == 0 || !AuthClient.AddToPlaylist(playlist.GetId(), added)))
             return;
         foreach (Song song in added)
-            playlist.ky(song);
+            playlist.Add(song);
         if (switchView)
-            SharedState.fw(playlist);
+            SharedState.SetCurrent(playlist);
     }
 
     /// <summary>
     /// Removes all playlists of a kind from the store.
     /// </summary>
-    public static void apw(AlbumSelection.PlaylistKind kind)
+    public static void RemoveAll(AlbumSelection.PlaylistKind kind)
     {
         lock (playlists)
-            foreach (AlbumSelection playlist in playlists.Values.Where(p => p.aop() == kind).ToList())
-                playlists.Remove(playlist.ky());
+            foreach (AlbumSelection playlist in playlists.Values.Where(p => p.GetKind() == kind).ToList())
+                playlists.Remove(playlist.GetId());
     }
 
     /// <summary>
     /// Deletes a playlist (on the server first for a network one); false when it is not deleted.
     /// </summary>
-    public static bool apr(AlbumSelection playlist)
+    public static bool Delete(AlbumSelection playlist)
     {
-        if (playlist.aop() == AlbumSelection.PlaylistKind.Share && !AuthClient.DeletePlaylist(playlist.ky()))
+        if (playlist.GetKind() == AlbumSelection.PlaylistKind.Share && !AuthClient.DeletePlaylist(playlist.GetId()))
             return false;
         lock (playlists)
-            return playlists.Remove(playlist.ky());
+            return playlists.Remove(playlist.GetId());
     }
 
     internal static void RaiseUpdated(AlbumSelection playlist)
@@ -166,7 +166,7 @@ public static class PlaylistStore
         try
         {
             if (updated != null)
-                updated(playlist.ky(), playlist.kz());
+                updated(playlist.GetId(), playlist.GetName());
         }
         catch (Exception ex)
         {

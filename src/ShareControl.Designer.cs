@@ -40,7 +40,7 @@ public sealed class ShareControl : XtraUserControl {
                 TwitterSharer.GetInstance().PostSongAsync( song );
             }
             if ( this.sharePanel.IsPlainSelected() ) {
-                AppEvents.ShareSong( song );
+                AppEvents.Scrobble( song );
             }
         } catch ( Exception ) {} finally {
             this.sharePopupEdit.ClosePopup();

@@ -5,12 +5,12 @@ public static class SharedState
 {
     private static AlbumSelection current = new AlbumSelection();
 
-    public static AlbumSelection fw()
+    public static AlbumSelection GetCurrent()
     {
         return current;
     }
 
-    public static void fw(AlbumSelection selection)
+    public static void SetCurrent(AlbumSelection selection)
     {
         current = selection;
     }

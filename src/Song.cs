@@ -17,9 +17,6 @@ public class Song
     [XmlAttribute] public long size { get; set; }
     [XmlAttribute] public string coverArt { get; set; }
 
-    [XmlIgnore]
-    public string albumTitle { get { return album; } set { album = value; } }
-
     public override bool Equals(object obj)
     {
         var other = obj as Song;

@@ -194,11 +194,11 @@ internal static partial class SongCache
 
         try
         {
-            if (Directory.Exists(AppPaths.ht()))
+            if (Directory.Exists(AppPaths.GetCacheFolder()))
             {
                 Int32 hash;
 
-                foreach (string file in Directory.GetFiles(AppPaths.ht(), "*.mp3", SearchOption.AllDirectories))
+                foreach (string file in Directory.GetFiles(AppPaths.GetCacheFolder(), "*.mp3", SearchOption.AllDirectories))
                 {
                     if (int.TryParse(Path.GetFileNameWithoutExtension(file), out hash))
                     {
@@ -206,7 +206,7 @@ internal static partial class SongCache
                     }
                 }
             }
-            string listPath = Path.Combine(AppPaths.hq(), "cachesongs.xml");
+            string listPath = Path.Combine(AppPaths.GetDataFolder(), "cachesongs.xml");
             if (File.Exists(listPath))
             {
                 File.Delete(listPath);
@@ -390,7 +390,7 @@ internal static partial class SongCache
         {
             return;
         }
-        string e = Path.Combine(AppPaths.hq(), "cachesongs.xml");
+        string e = Path.Combine(AppPaths.GetDataFolder(), "cachesongs.xml");
 
         XmlSerializer serializer = new XmlSerializer(typeof(List<LocalSong>));
 
@@ -404,7 +404,7 @@ internal static partial class SongCache
     {
         try
         {
-            string e = Path.Combine(AppPaths.hq(), "cachesongs.xml");
+            string e = Path.Combine(AppPaths.GetDataFolder(), "cachesongs.xml");
             if (File.Exists(e))
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(List<LocalSong>));
@@ -542,7 +542,7 @@ internal static partial class SongCache
             builder.Append('\\');
             builder.Append(new string(digits));
             builder.Append(".mp3");
-            path = Path.Combine(AppPaths.ht(), builder.ToString());
+            path = Path.Combine(AppPaths.GetCacheFolder(), builder.ToString());
             result = true;
         }
         catch (Exception e1)

@@ -4,13 +4,8 @@
 /// </summary>
 internal static class StringTable
 {
-    public static string ako(int key)
-    {
-        return key.ToString(System.Globalization.CultureInfo.InvariantCulture);
-    }
-
     public static string Get(int key)
     {
-        return ako(key);
+        return key.ToString(System.Globalization.CultureInfo.InvariantCulture);
     }
 }

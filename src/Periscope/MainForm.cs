@@ -74,14 +74,14 @@ namespace Periscope {
                 Settings.Default.framework4 = true;
                 Settings.Default.Save();
             }
-            PlaylistStore.apq();
-            AppPaths.anp();
-            // These two loads run on the thread pool while DownloadStore.jt runs on the UI thread.
+            PlaylistStore.Load();
+            AppPaths.CreateFolders();
+            // These two loads run on the thread pool while DownloadStore.Load runs on the UI thread.
             // Both are awaited before the licence check and skin setup. If either task faults,
             // Wait throws an AggregateException out of the constructor.
-            var refreshTask = Task.Factory.StartNew(() => LibraryService.km());
+            var refreshTask = Task.Factory.StartNew(() => LibraryService.PrepareFolder());
             var cacheTask = Task.Factory.StartNew(() => SongCache.LoadSettings());
-            DownloadStore.jt();
+            DownloadStore.Load();
             refreshTask.Wait();
             cacheTask.Wait();
             bool licensed = false;
@@ -93,10 +93,10 @@ namespace Periscope {
             defaultLookAndFeel.LookAndFeel.SkinName = Settings.Default.userSkin;
             // Restores the play/pause lock state that MainFormClosing saves.
             if (Properties.Settings.Default.playPauseLock) {
-                KeyCaptureBox.iz(PlayMode.Locked);
+                KeyCaptureBox.SetPlayMode(PlayMode.Locked);
             }
             else {
-                KeyCaptureBox.iz(PlayMode.Unlocked);
+                KeyCaptureBox.SetPlayMode(PlayMode.Unlocked);
             }
             isLicensed = licensed;
             // Unlicensed start: the song cache is switched off and the skin is forced to
@@ -120,7 +120,7 @@ namespace Periscope {
                 AuthClient.LoginStarted -= ShowWaitForm;
                 AuthClient.LoginEnded -= HideWaitForm;
                 playbackBar.RemoveTrackSkipHandler(OnTrackSkip);
-                DownloadStore.jr((BindingSource) null);
+                DownloadStore.SetBindingSource((BindingSource) null);
                 components.Dispose();
             }
             base.Dispose(e);
@@ -169,7 +169,7 @@ namespace Periscope {
             // Runs on the thread pool. Its events (ErrorReceived, LoginStarted, LoginEnded) can
             // arrive off the UI thread, so the handlers they reach marshal themselves.
             Task.Factory.StartNew(() => AuthClient.Login());
-            libraryView.ahg(DownloadStore.anx());
+            libraryView.ahg(DownloadStore.GetBindingSource());
             UpdateTitle(isLicensed);
             playbackBar.InitializeEngine(isLicensed);
             searchPanel.LoadSettings();
@@ -178,7 +178,7 @@ namespace Periscope {
             // Applies the saved cover transparency, as a percentage, before the user opens
             // Options.
             ApplyCoverTransparency(Settings.Default.coverTransparency);
-            PlaylistStore.wx();
+            PlaylistStore.AnnounceLocalPlaylists();
         }
 
 
@@ -207,7 +207,7 @@ namespace Periscope {
                 }
                 // This runs only on the UI thread, after the wait form is gone. The two AppEvents
                 // calls are made only when the download list exists and holds at least one item.
-                if (DownloadStore.jr() != null && DownloadStore.jr().Count > 0) {
+                if (DownloadStore.GetSongs() != null && DownloadStore.GetSongs().Count > 0) {
                     AppEvents.ReloadPlaylistsInBackground();
                     AppEvents.SyncStarred();
                     return;
@@ -224,7 +224,7 @@ namespace Periscope {
         /// </summary>
         private void AddStarred(Starred starred) {
             if (!InvokeRequired) {
-                DownloadStore.jr(starred);
+                DownloadStore.SetStarred(starred);
                 return;
             }
             BeginInvoke(new Action<Starred>(AddStarred), new object[] {starred});
@@ -259,11 +259,11 @@ namespace Periscope {
         private void OnPlaylistChanged(ref AlbumSelection selection) {
             try {
                 Cursor.Current = Cursors.WaitCursor;
-                SharedState.fw(selection);
+                SharedState.SetCurrent(selection);
                 libraryView.ahj();
                 SelectCurrentSong();
                 searchPanel.ClearSearchText();
-                LibraryService.kn(selection.aor());
+                LibraryService.FetchCovers(selection.GetSongs());
             }
             finally {
                 Cursor.Current = Cursors.Default;
@@ -274,7 +274,7 @@ namespace Periscope {
             try {
                 // A null current song is skipped before Contains is called. Any exception is
                 // logged and the selection is simply left unchanged.
-                if (PlaybackBar.GetCurrentSong() != null && SharedState.fw().aor().Contains(PlaybackBar.GetCurrentSong())) {
+                if (PlaybackBar.GetCurrentSong() != null && SharedState.GetCurrent().GetSongs().Contains(PlaybackBar.GetCurrentSong())) {
                     libraryView.ahh(PlaybackBar.GetCurrentSong());
                 }
             }
@@ -336,16 +336,16 @@ namespace Periscope {
                 return;
             }
             if (PlaybackBar.IsMuted()) {
-                PlaylistStore.ww();
+                PlaylistStore.Save();
             }
             // Saved here so the constructor can restore the lock on the next start.
-            Settings.Default.playPauseLock = KeyCaptureBox.anw() == PlayMode.Locked;
+            Settings.Default.playPauseLock = KeyCaptureBox.GetPlayMode() == PlayMode.Locked;
             searchPanel.SaveSettings();
             AppEvents.Shutdown();
             playbackBar.Shutdown();
             SongCache.SaveSettings();
             libraryView.ahk();
-            DownloadStore.ju();
+            DownloadStore.Save();
         }
 
         private void OnTrackSkip(Song song, PlaybackBar.TrackDirection direction) {
@@ -373,7 +373,7 @@ namespace Periscope {
         private void OnSearch(string text, SearchPanel.SearchMode mode) {
             try {
                 // With no download list loaded, searches do nothing.
-                if (DownloadStore.jr() == null) {
+                if (DownloadStore.GetSongs() == null) {
                     return;
                 }
                 // Blank text clears the view's filter; otherwise the view shows the songs whose
@@ -403,7 +403,7 @@ namespace Periscope {
                 // dialog. Otherwise nothing is refreshed, nor when that login has already refreshed
                 // an empty library.
                 if (!AppEvents.IsSignedIn()) {
-                    bool empty = DownloadStore.jr() == null || DownloadStore.jr().Count == 0;
+                    bool empty = DownloadStore.GetSongs() == null || DownloadStore.GetSongs().Count == 0;
                     if (!ShowLogin() || empty) {
                         return;
                     }
@@ -417,9 +417,9 @@ namespace Periscope {
                     // finally block.
                     refreshItem.Enabled = false;
                     loginItem.Enabled = false;
-                    DownloadStore.any();
-                    LibraryService.ko();
-                    PlaylistStore.wv();
+                    DownloadStore.StartDownload();
+                    LibraryService.ClearCovers();
+                    PlaylistStore.ClearNetworkPlaylists();
                     libraryView.aqr().ClearSavedPlaylists();
                     AppEvents.DownloadLibrary();
                 }
@@ -437,11 +437,11 @@ namespace Periscope {
         private void OnSongDownloaded(Song song) {
             try {
                 if (!InvokeRequired) {
-                    if (DownloadStore.jr(song.id)) {
+                    if (DownloadStore.Contains(song.id)) {
                         return;
                     }
-                    if (DownloadStore.anx().DataSource == DownloadStore.jr()) {
-                        DownloadStore.jr(song);
+                    if (DownloadStore.GetBindingSource().DataSource == DownloadStore.GetSongs()) {
+                        DownloadStore.Add(song);
                     }
                 }
                 else {
@@ -460,9 +460,9 @@ namespace Periscope {
         private void OnLibraryLoaded() {
             if (!InvokeRequired) {
                 try {
-                    DownloadStore.js();
+                    DownloadStore.Sort();
                     libraryView.ahg(false);
-                    libraryView.ahg(DownloadStore.jr());
+                    libraryView.ahg(DownloadStore.GetSongs());
                     AppEvents.ReloadPlaylistsInBackground();
                 }
                 catch (Exception ex) {
@@ -533,7 +533,7 @@ namespace Periscope {
             }
             // The enum name is used as the caption, so renaming a ShareKind member changes the
             // visible text.
-            alertControl.Show(this, kind.ToString(), string.Format("{0} from {1}.\r{2}", song.artist, song.albumTitle, song.title),
+            alertControl.Show(this, kind.ToString(), string.Format("{0} from {1}.\r{2}", song.artist, song.album, song.title),
                     popupImages.Images[imageIndex]);
         }
 
@@ -548,7 +548,7 @@ namespace Periscope {
                     if (loginForm.ShowDialog() == DialogResult.OK) {
                         Settings.Default.Save();
                         loggedIn = true;
-                        if (DownloadStore.jr() == null || DownloadStore.jr().Count == 0) {
+                        if (DownloadStore.GetSongs() == null || DownloadStore.GetSongs().Count == 0) {
                             RefreshLibrary(false);
                         }
                     }
@@ -960,7 +960,7 @@ namespace Periscope {
                 repositoryItemTextEdit, repositoryItemCheckEdit
             });
 
-            mainMenuBar.BarName = StringTable.ako(-1274271759);
+            mainMenuBar.BarName = StringTable.Get(-1274271759);
             mainMenuBar.DockCol = 0;
             mainMenuBar.DockRow = 0;
             mainMenuBar.DockStyle = BarDockStyle.Top;
@@ -974,21 +974,21 @@ namespace Periscope {
             mainMenuBar.OptionsBar.DisableCustomization = true;
             mainMenuBar.OptionsBar.MultiLine = true;
             mainMenuBar.OptionsBar.UseWholeRow = true;
-            mainMenuBar.Text = StringTable.ako(-1274271759);
+            mainMenuBar.Text = StringTable.Get(-1274271759);
 
-            fileMenu.Caption = StringTable.ako(-1274271775);
+            fileMenu.Caption = StringTable.Get(-1274271775);
             fileMenu.Id = 0;
             fileMenu.LinksPersistInfo.AddRange(new LinkPersistInfo[] {
                 new LinkPersistInfo(exitItem)
             });
             fileMenu.Name = "fileMenu";
 
-            exitItem.Caption = StringTable.ako(-1274271804);
+            exitItem.Caption = StringTable.Get(-1274271804);
             exitItem.Id = 1;
             exitItem.Name = "exitItem";
             exitItem.ItemClick += ExitItemClick;
 
-            accountMenu.Caption = StringTable.ako(-1274272223);
+            accountMenu.Caption = StringTable.Get(-1274272223);
             accountMenu.Id = 2;
             accountMenu.LinksPersistInfo.AddRange(new LinkPersistInfo[] {
                 new LinkPersistInfo(optionsItem),
@@ -997,22 +997,22 @@ namespace Periscope {
             });
             accountMenu.Name = "accountMenu";
 
-            optionsItem.Caption = StringTable.ako(-1274272253);
+            optionsItem.Caption = StringTable.Get(-1274272253);
             optionsItem.Id = 3;
             optionsItem.Name = "optionsItem";
             optionsItem.ItemClick += OptionsItemClick;
 
-            loginItem.Caption = StringTable.ako(-1274272166);
+            loginItem.Caption = StringTable.Get(-1274272166);
             loginItem.Id = 4;
             loginItem.Name = "loginItem";
             loginItem.ItemClick += LoginItemClick;
 
-            refreshItem.Caption = StringTable.ako(-1274272094);
+            refreshItem.Caption = StringTable.Get(-1274272094);
             refreshItem.Id = 5;
             refreshItem.Name = "refreshItem";
             refreshItem.ItemClick += RefreshItemClick;
 
-            helpMenu.Caption = StringTable.ako(-1274272030);
+            helpMenu.Caption = StringTable.Get(-1274272030);
             helpMenu.Id = 8;
             helpMenu.LinksPersistInfo.AddRange(new LinkPersistInfo[] {
                 new LinkPersistInfo(aboutItem),
@@ -1022,23 +1022,23 @@ namespace Periscope {
             });
             helpMenu.Name = "helpMenu";
 
-            aboutItem.Caption = StringTable.ako(-1274272059);
+            aboutItem.Caption = StringTable.Get(-1274272059);
             aboutItem.Id = 9;
             aboutItem.Name = "aboutItem";
             aboutItem.ItemClick += AboutItemClick;
 
-            registerItem.Caption = StringTable.ako(-1274271456);
+            registerItem.Caption = StringTable.Get(-1274271456);
             registerItem.Id = 10;
             registerItem.Name = "registerItem";
             registerItem.ItemClick += RegisterItemClick;
 
-            deactivateItem.Caption = StringTable.ako(-1274271382);
+            deactivateItem.Caption = StringTable.Get(-1274271382);
             deactivateItem.Enabled = false;
             deactivateItem.Id = 15;
             deactivateItem.Name = "deactivateItem";
             deactivateItem.ItemClick += DeactivateItemClick;
 
-            updateItem.Caption = StringTable.ako(-1274271312);
+            updateItem.Caption = StringTable.Get(-1274271312);
             updateItem.Id = 11;
             updateItem.Name = "updateItem";
             updateItem.ItemClick += UpdateItemClick;
@@ -1063,7 +1063,7 @@ namespace Periscope {
             barDockControlRight.Location = new Point(933, 22);
             barDockControlRight.Size = new Size(0, 470);
 
-            spareItem.Caption = StringTable.ako(-1274272030);
+            spareItem.Caption = StringTable.Get(-1274272030);
             spareItem.Id = 6;
             spareItem.Name = "spareItem";
 
@@ -1074,13 +1074,13 @@ namespace Periscope {
             repositoryItemCheckEdit.Name = "repositoryItemCheckEdit";
 
             popupImages.ImageSize = new Size(50, 50);
-            popupImages.ImageStream = (DevExpress.Utils.ImageCollectionStreamer) resources.GetObject(StringTable.ako(-1274271709));
-            popupImages.InsertImage(IconResources.xj(), StringTable.ako(-1274271622), typeof(IconResources), 0);
-            popupImages.Images.SetKeyName(0, StringTable.ako(-1274271622));
-            popupImages.InsertImage(IconResources.xp(), StringTable.ako(-1274271635), typeof(IconResources), 1);
-            popupImages.Images.SetKeyName(1, StringTable.ako(-1274271635));
-            popupImages.InsertImage(IconResources.yp(), StringTable.ako(-1274271648), typeof(IconResources), 2);
-            popupImages.Images.SetKeyName(2, StringTable.ako(-1274271648));
+            popupImages.ImageStream = (DevExpress.Utils.ImageCollectionStreamer) resources.GetObject(StringTable.Get(-1274271709));
+            popupImages.InsertImage(IconResources.xj(), StringTable.Get(-1274271622), typeof(IconResources), 0);
+            popupImages.Images.SetKeyName(0, StringTable.Get(-1274271622));
+            popupImages.InsertImage(IconResources.xp(), StringTable.Get(-1274271635), typeof(IconResources), 1);
+            popupImages.Images.SetKeyName(1, StringTable.Get(-1274271635));
+            popupImages.InsertImage(IconResources.yp(), StringTable.Get(-1274271648), typeof(IconResources), 2);
+            popupImages.Images.SetKeyName(2, StringTable.Get(-1274271648));
 
             AutoScaleDimensions = new SizeF(6F, 13F);
             AutoScaleMode = AutoScaleMode.Font;
@@ -1090,12 +1090,12 @@ namespace Periscope {
             Controls.Add(barDockControlRight);
             Controls.Add(barDockControlBottom);
             Controls.Add(barDockControlTop);
-            Icon = (Icon) resources.GetObject(StringTable.ako(-1274271675));
-            LookAndFeel.SkinName = StringTable.ako(-1274271564);
+            Icon = (Icon) resources.GetObject(StringTable.Get(-1274271675));
+            LookAndFeel.SkinName = StringTable.Get(-1274271564);
             MinimumSize = new Size(775, 500);
             Name = "MainForm";
             SizeGripStyle = SizeGripStyle.Show;
-            Text = StringTable.ako(-1274271575);
+            Text = StringTable.Get(-1274271575);
             WindowState = FormWindowState.Maximized;
             FormClosing += MainFormClosing;
             Load += MainFormLoad;

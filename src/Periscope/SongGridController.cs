@@ -16,7 +16,7 @@ namespace Periscope
 {
     public sealed class SongGridController
     {
-        private static Logger logger = LogManager.GetLogger(StringTable.ako(-1274267663));
+        private static Logger logger = LogManager.GetLogger(StringTable.Get(-1274267663));
         private readonly GridView view;
         private readonly GridControl grid;
         private readonly GridColumn orderColumn;
@@ -86,7 +86,7 @@ namespace Periscope
             {
                 GridView gv = sender as GridView;
                 GridHitInfo hi = gv.CalcHitInfo(new Point(args.X, args.Y));
-                if (hi.HitTest == GridHitTest.ColumnButton && hi.InColumn && hi.Column.Caption == StringTable.ako(-1274267684))
+                if (hi.HitTest == GridHitTest.ColumnButton && hi.InColumn && hi.Column.Caption == StringTable.Get(-1274267684))
                 {
                     // Clicking the order column's header button flips its direction and makes it
                     // the only sort column. The event is then marked handled, so the grid's own
@@ -143,7 +143,7 @@ namespace Periscope
             try
             {
                 // While this shared flag is set, drag and drop is ignored.
-                if (SharedState.fw().aoq())
+                if (SharedState.GetCurrent().IsReadOnly())
                 {
                     return;
                 }
@@ -193,7 +193,7 @@ namespace Periscope
         {
             try
             {
-                if (SharedState.fw().aoq())
+                if (SharedState.GetCurrent().IsReadOnly())
                 {
                     return;
                 }
@@ -234,7 +234,7 @@ namespace Periscope
         {
             try
             {
-                if (SharedState.fw().aoq())
+                if (SharedState.GetCurrent().IsReadOnly())
                 {
                     return;
                 }
@@ -261,22 +261,22 @@ namespace Periscope
                 {
                     foreach (Song song in songs)
                     {
-                        PlaylistStore.wu(song);
+                        PlaylistStore.AddToCurrent(song);
 
-                        int index = SharedState.fw().aos().IndexOf(song);
+                        int index = SharedState.GetCurrent().GetBoundSongs().IndexOf(song);
                         // IndexOf gives a list index. MoveRow works in row handles, so the index
                         // is converted here.
                         index = view.GetRowHandle(index);
-                        MoveRow(index, view.GetRowHandle(SharedState.fw().aos().IndexOf(target)));
+                        MoveRow(index, view.GetRowHandle(SharedState.GetCurrent().GetBoundSongs().IndexOf(target)));
                     }
                 }
                 else
                 {
                     foreach (Song song in songs)
                     {
-                        int index = SharedState.fw().aos().IndexOf(song);
+                        int index = SharedState.GetCurrent().GetBoundSongs().IndexOf(song);
                         index = view.GetRowHandle(index);
-                        MoveRow(index, view.GetRowHandle(SharedState.fw().aos().IndexOf(target)));
+                        MoveRow(index, view.GetRowHandle(SharedState.GetCurrent().GetBoundSongs().IndexOf(target)));
                     }
                 }
             }
@@ -362,7 +362,7 @@ namespace Periscope
                         this.rowValues[id] = (decimal)args.Value;
                     }
                 }
-                else if (args.IsGetData && string.Compare(args.Column.Caption, StringTable.ako(-1274267692)) == 0)
+                else if (args.IsGetData && string.Compare(args.Column.Caption, StringTable.Get(-1274267692)) == 0)
                 {
                     var song = (Song)args.Row;
                     // The availability column is computed per row and is read-only.
@@ -379,7 +379,7 @@ namespace Periscope
         {
             try
             {
-                if (args.Column.Caption != StringTable.ako(-1274267684))
+                if (args.Column.Caption != StringTable.Get(-1274267684))
                 {
                     return;
                 }

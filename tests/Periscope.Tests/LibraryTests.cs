@@ -102,35 +102,35 @@ public sealed class LibraryTests : IDisposable
     public void NetworkPlaylistsAreMarkedByOwnerCopiedRenamedAndDeleted()
     {
         Assert.True(AuthClient.Login());
-        DownloadStore.any();
-        AuthClient.GetSongs().ForEach(DownloadStore.jr);
+        DownloadStore.StartDownload();
+        AuthClient.GetSongs().ForEach(DownloadStore.Add);
         using (var navigator = new PlaylistNavigator())
         {
             try
             {
                 StartTests.Call(navigator, "UserView_Load", navigator, EventArgs.Empty);
                 AppEvents.ReloadPlaylists();
-                AlbumSelection own = PlaylistStore.wu("000001"), others = PlaylistStore.wu("000002");
-                Assert.False(own.aoq());
-                Assert.True(others.aoq());
+                AlbumSelection own = PlaylistStore.Get("000001"), others = PlaylistStore.Get("000002");
+                Assert.False(own.IsReadOnly());
+                Assert.True(others.IsReadOnly());
 
-                AppEvents.CopyToNetwork("Fresh", own.aot().Take(1).ToList()).Wait();
-                Assert.Equal(new[] {"4"}, PlaylistStore.wu("000003").aot().Select(song => song.id));
-                AppEvents.CopyToLocal("000002", others.aot());
-                AlbumSelection copy = PlaylistStore.wu(AlbumSelection.PlaylistKind.Local).Single();
-                Assert.Equal("Anna's Quiet Hours", copy.kz());
-                Assert.Equal(new[] {"1", "3", "9"}, copy.aot().Select(song => song.id));
+                AppEvents.CopyToNetwork("Fresh", own.GetOrderedSongs().Take(1).ToList()).Wait();
+                Assert.Equal(new[] {"4"}, PlaylistStore.Get("000003").GetOrderedSongs().Select(song => song.id));
+                AppEvents.CopyToLocal("000002", others.GetOrderedSongs());
+                AlbumSelection copy = PlaylistStore.GetAll(AlbumSelection.PlaylistKind.Local).Single();
+                Assert.Equal("Anna's Quiet Hours", copy.GetName());
+                Assert.Equal(new[] {"1", "3", "9"}, copy.GetOrderedSongs().Select(song => song.id));
 
                 Assert.True(AuthClient.RenamePlaylist("000001", "Renamed"));
                 Assert.Contains("Renamed", AuthClient.GetPlaylists().Select(playlist => playlist.name));
-                Assert.True(PlaylistStore.apr(own));
-                Assert.Null(PlaylistStore.wu("000001"));
+                Assert.True(PlaylistStore.Delete(own));
+                Assert.Null(PlaylistStore.Get("000001"));
             }
             finally
             {
                 StartTests.Unhook(navigator);
-                PlaylistStore.apw(AlbumSelection.PlaylistKind.Share);
-                PlaylistStore.apw(AlbumSelection.PlaylistKind.Local);
+                PlaylistStore.RemoveAll(AlbumSelection.PlaylistKind.Share);
+                PlaylistStore.RemoveAll(AlbumSelection.PlaylistKind.Local);
             }
         }
     }
@@ -193,8 +193,8 @@ public sealed class LibraryTests : IDisposable
     public void DroppedRowsLandInTheirOrderBelowTheTargetRowOrAtTheEnd()
     {
         List<Song> songs = "ABCDE".Select(id => new Song {id = id.ToString()}).ToList();
-        AlbumSelection shown = SharedState.fw();
-        SharedState.fw(new AlbumSelection(songs));
+        AlbumSelection shown = SharedState.GetCurrent();
+        SharedState.SetCurrent(new AlbumSelection(songs));
         using (var form = new Form {Width = 900, Height = 700})
         using (var view = new LibraryView {Dock = DockStyle.Fill})
         {
@@ -224,38 +224,38 @@ public sealed class LibraryTests : IDisposable
             drop("E", onRow(4));
             Assert.Equal("ADBCE", order());
         }
-        SharedState.fw(shown);
+        SharedState.SetCurrent(shown);
     }
 
     [Fact]
     public void StoresSaveAndLoadTheLibraryAndLocalPlaylistsInTheUsersOrder()
     {
-        DownloadStore.any();
-        DownloadStore.jr(new Song {id = "7", title = "Paper Kites", duration = 22, size = 352000});
-        DownloadStore.jr(new Song {id = "8", title = "Orchard Road"});
-        DownloadStore.ju();
+        DownloadStore.StartDownload();
+        DownloadStore.Add(new Song {id = "7", title = "Paper Kites", duration = 22, size = 352000});
+        DownloadStore.Add(new Song {id = "8", title = "Orchard Road"});
+        DownloadStore.Save();
         var playlist = new AlbumSelection(AlbumSelection.PlaylistKind.Local);
-        playlist.kz("Evening");
-        DownloadStore.jr().ForEach(playlist.ky);
+        playlist.SetName("Evening");
+        DownloadStore.GetSongs().ForEach(playlist.Add);
         playlist.OrderValues["8"] = 0.5m;
-        PlaylistStore.wu(playlist.ky(), playlist);
-        PlaylistStore.ww();
-        DownloadStore.any();
-        PlaylistStore.apw(AlbumSelection.PlaylistKind.Local);
+        PlaylistStore.Put(playlist.GetId(), playlist);
+        PlaylistStore.Save();
+        DownloadStore.StartDownload();
+        PlaylistStore.RemoveAll(AlbumSelection.PlaylistKind.Local);
 
-        DownloadStore.jt();
-        PlaylistStore.apq();
+        DownloadStore.Load();
+        PlaylistStore.Load();
         var announced = new List<string>();
-        PlaylistStore.wu(new PlaylistStore.PlaylistUpdateCallback((id, caption) => announced.Add(caption)));
-        PlaylistStore.wx();
+        PlaylistStore.AddUpdateCallback(new PlaylistStore.PlaylistUpdateCallback((id, caption) => announced.Add(caption)));
+        PlaylistStore.AnnounceLocalPlaylists();
 
-        Assert.Equal(new[] {"7", "8"}, DownloadStore.jr().Select(song => song.id));
-        Assert.Equal(352000, DownloadStore.jr()[0].size);
-        Assert.True(DownloadStore.jr("8"));
-        AlbumSelection loaded = PlaylistStore.wu(playlist.ky());
-        Assert.Equal("Evening", loaded.kz());
-        Assert.Equal(new[] {"8", "7"}, loaded.aot().Select(song => song.id));
+        Assert.Equal(new[] {"7", "8"}, DownloadStore.GetSongs().Select(song => song.id));
+        Assert.Equal(352000, DownloadStore.GetSongs()[0].size);
+        Assert.True(DownloadStore.Contains("8"));
+        AlbumSelection loaded = PlaylistStore.Get(playlist.GetId());
+        Assert.Equal("Evening", loaded.GetName());
+        Assert.Equal(new[] {"8", "7"}, loaded.GetOrderedSongs().Select(song => song.id));
         Assert.Equal(new[] {"Evening"}, announced);
-        PlaylistStore.apw(AlbumSelection.PlaylistKind.Local);
+        PlaylistStore.RemoveAll(AlbumSelection.PlaylistKind.Local);
     }
 }

@@ -42,7 +42,7 @@ public sealed class PlaybackServer : IDisposable
         Settings.Default.Server = "127.0.0.1:" + port;
         Settings.Default.User = "t";
         Settings.Default.Password = "t";
-        AppPaths.anp();
+        AppPaths.CreateFolders();
         Assert.True(AuthClient.Login());
     }
 
@@ -223,7 +223,7 @@ public class PlaybackTests
         Assert.True(cleared);
         Assert.False(SongCache.IsCached(song));
         Assert.False(File.Exists(path));
-        Assert.False(File.Exists(Path.Combine(AppPaths.hq(), "cachesongs.xml")));
+        Assert.False(File.Exists(Path.Combine(AppPaths.GetDataFolder(), "cachesongs.xml")));
     }
 
     [Fact]
@@ -234,7 +234,7 @@ public class PlaybackTests
         SongCache.SetCleanupPolicy(SongCache.CleanupPolicy.LeastRecentlyPlayed);
         Song song = Cached("saved-a", 1000);
         SongCache.SaveSettings();
-        Assert.True(File.Exists(Path.Combine(AppPaths.hq(), "cachesongs.xml")));
+        Assert.True(File.Exists(Path.Combine(AppPaths.GetDataFolder(), "cachesongs.xml")));
         SongCache.SetCleanupPolicy(SongCache.CleanupPolicy.OldestAdded);
         SongCache.LoadSettings();
         Assert.True(SongCache.IsCached(song));

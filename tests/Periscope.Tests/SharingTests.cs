@@ -35,7 +35,7 @@ public class SharingTests : IDisposable
 
     private static string PostsFile
     {
-        get { return Path.Combine(AppPaths.hq(), "posts.txt"); }
+        get { return Path.Combine(AppPaths.GetDataFolder(), "posts.txt"); }
     }
 
     private static T Field<T>(object owner, string name)
@@ -122,7 +122,7 @@ public class SharingTests : IDisposable
     [Fact]
     public void TwitterPinStoresEncryptedTokensThatDecryptBack()
     {
-        string page = Path.Combine(AppPaths.hq(), "twitter-authorize.html");
+        string page = Path.Combine(AppPaths.GetDataFolder(), "twitter-authorize.html");
         File.Delete(page);
         Settings.Default.val1 = Settings.Default.val2 = string.Empty;
         TwitterSharer.GetInstance().BeginAuthorization();

@@ -184,7 +184,7 @@ public sealed class StartTests
             try
             {
                 Call(form, "MainFormLoad", form, EventArgs.Empty);
-                KeyCaptureBox.iz(PlayMode.Locked);
+                KeyCaptureBox.SetPlayMode(PlayMode.Locked);
                 Settings.Default.playPauseLock = false;
                 var closing = new FormClosingEventArgs(CloseReason.UserClosing, false);
                 Answer(DialogResult.No);
@@ -204,7 +204,7 @@ public sealed class StartTests
                 Unhook(form);
             }
         }
-        KeyCaptureBox.iz(PlayMode.Unlocked);
+        KeyCaptureBox.SetPlayMode(PlayMode.Unlocked);
         Settings.Default.playPauseLock = false;
         Settings.Default.Save();
     }
