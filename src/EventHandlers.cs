@@ -32,21 +32,21 @@ public enum PlayMode
 /// <summary>
 /// Turns the keys reported by the ServiceHost hook into shortcuts: each key that goes down, with
 /// the modifiers held, is offered to the hot-key handlers (Options records it) and, when it is a
-/// saved shortcut, raised as that MediaKey to the am handlers. Also keeps the shortcuts: the
-/// registry is the shortcut settings, the keys' names joined by " + ".
+/// saved shortcut, raised as that MediaKey to the media-key handlers. Also keeps the shortcuts:
+/// the registry is the shortcut settings, the keys' names joined by " + ".
 /// </summary>
 internal static class EventHandlers
 {
-    public delegate void am(MediaKey key);
+    public delegate void MediaKeyHandler(MediaKey key);
 
     public delegate void HotkeyHandler(string shortcutText, ServiceHost.VKeys[] keys);
 
     private const string Separator = " + ";
     private static readonly List<ServiceHost.VKeys> pressed = new List<ServiceHost.VKeys>();
-    private static am mediaKeyHandlers;
+    private static MediaKeyHandler mediaKeyHandlers;
     private static HotkeyHandler hotkeyHandlers;
 
-    public static void im(am handler)
+    public static void AddMediaKeyHandler(MediaKeyHandler handler)
     {
         mediaKeyHandlers += handler;
     }
@@ -64,7 +64,7 @@ internal static class EventHandlers
     /// <summary>
     /// Key down. A modifier alone makes no shortcut; it only joins the next key's.
     /// </summary>
-    public static void io(ServiceHost.VKeys key)
+    public static void OnKeyDown(ServiceHost.VKeys key)
     {
         ServiceHost.VKeys[] keys;
         lock (pressed)
@@ -86,7 +86,7 @@ internal static class EventHandlers
             hotkeys(string.Join(Separator, keys), keys);
         }
         MediaKey owner;
-        am handlers = mediaKeyHandlers;
+        MediaKeyHandler handlers = mediaKeyHandlers;
         if (handlers != null && IsShortcutInUse(keys, out owner))
         {
             handlers(owner);
@@ -96,7 +96,7 @@ internal static class EventHandlers
     /// <summary>
     /// Key up.
     /// </summary>
-    public static void im(ServiceHost.VKeys key)
+    public static void OnKeyUp(ServiceHost.VKeys key)
     {
         lock (pressed)
         {

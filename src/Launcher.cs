@@ -35,16 +35,16 @@ internal static class Launcher
     Application.Run( new MainForm() );
     // This runs only after the main window's loop returns, on the UI thread, while serviceHost was
     // assigned on the service thread.
-    serviceHost.aku();
+    serviceHost.Stop();
     Application.Exit();
   }
 
   private static void RunServiceHost()
   {
     serviceHost = new ServiceHost();
-    serviceHost.akt( new ServiceHost.ActionHandler( EventHandlers.io ) );
-    serviceHost.akv( new ServiceHost.ActionHandler( EventHandlers.im ) );
-    serviceHost.akt();
+    serviceHost.AddKeyDownHandler( new ServiceHost.ActionHandler( EventHandlers.OnKeyDown ) );
+    serviceHost.AddKeyUpHandler( new ServiceHost.ActionHandler( EventHandlers.OnKeyUp ) );
+    serviceHost.Start();
     // Gives the service thread its own message loop, which keeps the thread alive after its setup
     // is done.
     Application.Run();

@@ -24,11 +24,11 @@ namespace Periscope
     /// </summary>
     public sealed class LibraryView : XtraUserControl
     {
-        public delegate void dp(Song song);
-        public delegate void dq(int volume);
-        public delegate void dr(bool mute);
-        public delegate void ds(int offset);
-        public delegate void dt(bool remote);
+        public delegate void PlayRequestedHandler(Song song);
+        public delegate void VolumeRequestedHandler(int volume);
+        public delegate void MuteRequestedHandler(bool mute);
+        public delegate void OffsetRequestedHandler(int offset);
+        public delegate void RemoteRequestedHandler(bool remote);
 
         // Previous within these first seconds of a song goes to the song before; later it starts
         // the song again.
@@ -66,11 +66,11 @@ namespace Periscope
         private bool showingVolume;
         private string filterText = string.Empty;
         private SearchPanel.SearchMode filterMode;
-        private dp playRequested;
-        private dq volumeRequested;
-        private dr muteRequested;
-        private ds offsetRequested;
-        private dt remoteRequested;
+        private PlayRequestedHandler playRequested;
+        private VolumeRequestedHandler volumeRequested;
+        private MuteRequestedHandler muteRequested;
+        private OffsetRequestedHandler offsetRequested;
+        private RemoteRequestedHandler remoteRequested;
 
         public LibraryView()
         {
@@ -79,21 +79,21 @@ namespace Periscope
             AppEvents.Subscribe(new AppEvents.PlayerEventHandler(OnCover));
         }
 
-        public PlaylistNavigator aqr()
+        public PlaylistNavigator GetNavigator()
         {
             return navigator;
         }
 
-        public void ahg(dp handler) { playRequested += handler; }
-        public void ahg(dq handler) { volumeRequested += handler; }
-        public void ahg(dr handler) { muteRequested += handler; }
-        public void ahg(ds handler) { offsetRequested += handler; }
-        public void ahg(dt handler) { remoteRequested += handler; }
+        public void Subscribe(PlayRequestedHandler handler) { playRequested += handler; }
+        public void Subscribe(VolumeRequestedHandler handler) { volumeRequested += handler; }
+        public void Subscribe(MuteRequestedHandler handler) { muteRequested += handler; }
+        public void Subscribe(OffsetRequestedHandler handler) { offsetRequested += handler; }
+        public void Subscribe(RemoteRequestedHandler handler) { remoteRequested += handler; }
 
         /// <summary>
         /// Binds the grid to the BindingSource whose list the other calls change.
         /// </summary>
-        public void ahg(BindingSource bindingSource)
+        public void Bind(BindingSource bindingSource)
         {
             source = bindingSource;
             source.ListChanged += OnListChanged;
@@ -105,7 +105,7 @@ namespace Periscope
         /// <summary>
         /// Shows a plain song list (the library) in list order.
         /// </summary>
-        public void ahg(List<Song> songs)
+        public void ShowSongs(List<Song> songs)
         {
             Show(songs, OrderOf(songs));
         }
@@ -122,7 +122,7 @@ namespace Periscope
         /// <summary>
         /// Shows the playlist held in SharedState.
         /// </summary>
-        public void ahj()
+        public void ShowCurrentPlaylist()
         {
             Show(SharedState.GetCurrent().GetBoundSongs(), SharedState.GetCurrent().OrderValues);
         }
@@ -157,7 +157,7 @@ namespace Periscope
         /// <summary>
         /// Selects the song's row, when the song is shown.
         /// </summary>
-        public void ahh(Song song)
+        public void SelectSong(Song song)
         {
             int index = source.IndexOf(song);
             int row = index < 0 ? -1 : view.GetRowHandle(index);
@@ -171,7 +171,7 @@ namespace Periscope
         /// <summary>
         /// Shows the loading marker while the library downloads.
         /// </summary>
-        public void ahg(bool isLoading)
+        public void SetLoading(bool isLoading)
         {
             loading.Visible = isLoading;
             message.Text = isLoading ? "Loading the library..." : message.Text;
@@ -180,7 +180,7 @@ namespace Periscope
         /// <summary>
         /// Busy: the navigator and grid take no input.
         /// </summary>
-        public void ahh(bool busy)
+        public void SetBusy(bool busy)
         {
             split.Enabled = !busy;
             Cursor = busy ? Cursors.WaitCursor : Cursors.Default;
@@ -191,12 +191,12 @@ namespace Periscope
         /// <summary>
         /// Licensed: the song cache runs, so its availability column is shown.
         /// </summary>
-        public void ahi(bool licensed)
+        public void ShowAvailableColumn(bool licensed)
         {
             availableColumn.Visible = licensed;
         }
 
-        public void ahg(PlaybackModes.PlaybackMode playbackMode)
+        public void ShowPlaybackMode(PlaybackModes.PlaybackMode playbackMode)
         {
             mode.Text = playbackMode.ToString();
         }
@@ -204,7 +204,7 @@ namespace Periscope
         /// <summary>
         /// Shows the volume (0 to 1000) without asking for a change.
         /// </summary>
-        public void ahg(int level)
+        public void ShowVolume(int level)
         {
             showingVolume = true;
             volume.Value = Math.Max(0, Math.Min(1000, level));
@@ -214,7 +214,7 @@ namespace Periscope
         /// <summary>
         /// Turns mute over, as the mute box does.
         /// </summary>
-        public void ahh()
+        public void ToggleMute()
         {
             mute.Checked = !mute.Checked;
         }
@@ -222,7 +222,7 @@ namespace Periscope
         /// <summary>
         /// The cover's opacity, 0 (clear) to 255.
         /// </summary>
-        public void ahi(int alpha)
+        public void SetCoverAlpha(int alpha)
         {
             coverAlpha = alpha;
             ShowCover();
@@ -232,7 +232,7 @@ namespace Periscope
         /// Filters the grid: blank text shows every song, otherwise the songs whose field for the
         /// search type holds the text.
         /// </summary>
-        public void ahh(string text, SearchPanel.SearchMode searchMode)
+        public void Filter(string text, SearchPanel.SearchMode searchMode)
         {
             filterText = (text ?? string.Empty).Trim();
             filterMode = searchMode;
@@ -275,7 +275,7 @@ namespace Periscope
         /// Chooses the song after or before this one among the rows as shown; false when there is
         /// none (the end of the list). The chosen song's row is selected.
         /// </summary>
-        public bool ahg(Song song, bool shuffle, PlaybackBar.TrackDirection direction, double seconds, out Song nextSong)
+        public bool TryChooseNext(Song song, bool shuffle, PlaybackBar.TrackDirection direction, double seconds, out Song nextSong)
         {
             var rows = new List<Song>();
             for (int row = 0; row < view.DataRowCount; row++)
@@ -283,7 +283,7 @@ namespace Periscope
             nextSong = Choose(rows, song, shuffle, direction, seconds, random);
             if (nextSong == null)
                 return false;
-            ahh(nextSong);
+            SelectSong(nextSong);
             return true;
         }
 
@@ -364,7 +364,7 @@ namespace Periscope
         /// <summary>
         /// Keeps the view's state (the navigator's width) for the next start.
         /// </summary>
-        public void ahk()
+        public void SaveState()
         {
             Settings.Default.navigatorWidth = split.SplitterDistance;
             Settings.Default.Save();

@@ -14,7 +14,7 @@ namespace Periscope {
             /// The update check. A newer version is always reported; the manual check
             /// (showOnComplete) also reports that there is no update, or why the check failed.
             /// </summary>
-            public void ze() {
+            public void Run() {
                 string message = GetReport();
                 if (message != null) {
                     owner.Invoke(new Action(() => XtraMessageBox.Show(message, "Check for updates")));

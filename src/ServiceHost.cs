@@ -6,8 +6,8 @@ using System.Threading;
 /// <summary>
 /// The keyboard hook. Under X11 (how the program runs here, on Mono) it reads the key state of the
 /// whole display with XQueryKeymap every 10 ms on a thread of its own and reports each known key
-/// that goes down (akt handler) or up (akv handler), whichever window has the focus. Without an X
-/// display (libX11 missing or no DISPLAY) it raises nothing.
+/// that goes down (key-down handlers) or up (key-up handlers), whichever window has the focus.
+/// Without an X display (libX11 missing or no DISPLAY) it raises nothing.
 /// </summary>
 internal sealed class ServiceHost
 {
@@ -32,12 +32,12 @@ internal sealed class ServiceHost
     private Thread poller;
     private volatile bool running;
 
-    public void akt(ActionHandler handler)
+    public void AddKeyDownHandler(ActionHandler handler)
     {
         keyDown += handler;
     }
 
-    public void akv(ActionHandler handler)
+    public void AddKeyUpHandler(ActionHandler handler)
     {
         keyUp += handler;
     }
@@ -45,7 +45,7 @@ internal sealed class ServiceHost
     /// <summary>
     /// Starts watching the keyboard.
     /// </summary>
-    public void akt()
+    public void Start()
     {
         try
         {
@@ -69,7 +69,7 @@ internal sealed class ServiceHost
     /// <summary>
     /// Stops watching and closes the display connection.
     /// </summary>
-    public void aku()
+    public void Stop()
     {
         running = false;
         if (poller != null)

@@ -10,7 +10,7 @@ internal static class TokenProtector
     /// <summary>
     /// Encrypts text and returns it as Base64.
     /// </summary>
-    internal static string act(string text, byte[] key, byte[] iv)
+    internal static string Encrypt(string text, byte[] key, byte[] iv)
     {
         using (Aes aes = Aes.Create())
         using (ICryptoTransform encryptor = aes.CreateEncryptor(key, iv))
@@ -21,10 +21,10 @@ internal static class TokenProtector
     }
 
     /// <summary>
-    /// Decrypts Base64 text made by act. Text that does not decrypt under the key and IV gives an
-    /// empty string.
+    /// Decrypts Base64 text made by Encrypt. Text that does not decrypt under the key and IV gives
+    /// an empty string.
     /// </summary>
-    internal static string acu(string text, byte[] key, byte[] iv)
+    internal static string Decrypt(string text, byte[] key, byte[] iv)
     {
         try
         {

@@ -39,8 +39,8 @@ public sealed partial class TwitterSharer
 
     private TwitterSharer()
     {
-        consumerKey = TokenProtector.acu("ENCRYPTED_CONSUMER_KEY_PLACEHOLDER", key, iv);
-        consumerSecret = TokenProtector.acu("ENCRYPTED_CONSUMER_SECRET_PLACEHOLDER", key, iv);
+        consumerKey = TokenProtector.Decrypt("ENCRYPTED_CONSUMER_KEY_PLACEHOLDER", key, iv);
+        consumerSecret = TokenProtector.Decrypt("ENCRYPTED_CONSUMER_SECRET_PLACEHOLDER", key, iv);
     }
 
     #endregion Private Constructors
@@ -110,8 +110,8 @@ public sealed partial class TwitterSharer
         try
         {
             OAuthTokenResponse response = OAuthUtility.GetAccessToken(consumerKey, consumerSecret, requestToken, verifier);
-            Periscope.Properties.Settings.Default.val1 = TokenProtector.act(response.Token, key, iv);
-            Periscope.Properties.Settings.Default.val2 = TokenProtector.act(response.TokenSecret, key, iv);
+            Periscope.Properties.Settings.Default.val1 = TokenProtector.Encrypt(response.Token, key, iv);
+            Periscope.Properties.Settings.Default.val2 = TokenProtector.Encrypt(response.TokenSecret, key, iv);
         }
         catch (Exception ex)
         {
@@ -153,8 +153,8 @@ public sealed partial class TwitterSharer
         {
             Song song = (Song)e;
             OAuthTokens tokens = new OAuthTokens();
-            tokens.AccessToken = TokenProtector.acu(Periscope.Properties.Settings.Default.val1, key, iv);
-            tokens.AccessTokenSecret = TokenProtector.acu(Periscope.Properties.Settings.Default.val2, key, iv);
+            tokens.AccessToken = TokenProtector.Decrypt(Periscope.Properties.Settings.Default.val1, key, iv);
+            tokens.AccessTokenSecret = TokenProtector.Decrypt(Periscope.Properties.Settings.Default.val2, key, iv);
             tokens.ConsumerKey = consumerKey;
             tokens.ConsumerSecret = consumerSecret;
             System.Text.StringBuilder text = new System.Text.StringBuilder("#NowPlaying ");

@@ -104,7 +104,7 @@ namespace Periscope {
             if (!licensed) {
                 SongCache.SetEnabled(false);
                 defaultLookAndFeel.LookAndFeel.SkinName = @"Development";
-                libraryView.ahi(false);
+                libraryView.ShowAvailableColumn(false);
             }
         }
 
@@ -127,7 +127,7 @@ namespace Periscope {
         }
 
         private void OnModeChanged(PlaybackModes.PlaybackMode mode) {
-            libraryView.ahg(mode);
+            libraryView.ShowPlaybackMode(mode);
         }
 
         private void MainFormLoad(object sender, EventArgs e) {
@@ -147,17 +147,17 @@ namespace Periscope {
 
             FacebookService.GetInstance().AddSongHandler(ShowFacebookPopup);
 
-            libraryView.aqr().AddPlaylistChangedHandler(OnPlaylistChanged);
+            libraryView.GetNavigator().AddPlaylistChangedHandler(OnPlaylistChanged);
 
-            libraryView.ahg(new LibraryView.ds(ForwardToPlaybackBar));
+            libraryView.Subscribe(new LibraryView.OffsetRequestedHandler(ForwardToPlaybackBar));
 
-            libraryView.ahg(new LibraryView.dq(ConfigurePlaybackBar));
+            libraryView.Subscribe(new LibraryView.VolumeRequestedHandler(ConfigurePlaybackBar));
 
-            libraryView.ahg(new LibraryView.dt(ConfigurePlaybackBar));
+            libraryView.Subscribe(new LibraryView.RemoteRequestedHandler(ConfigurePlaybackBar));
 
-            libraryView.ahg(new LibraryView.dr(ForwardToPlaybackBar));
+            libraryView.Subscribe(new LibraryView.MuteRequestedHandler(ForwardToPlaybackBar));
 
-            libraryView.ahg(new LibraryView.dp(ForwardToPlaybackBar));
+            libraryView.Subscribe(new LibraryView.PlayRequestedHandler(ForwardToPlaybackBar));
 
             AuthClient.ErrorReceived += ShowAuthError;
 
@@ -165,16 +165,16 @@ namespace Periscope {
 
             AuthClient.LoginEnded += HideWaitForm;
 
-            EventHandlers.im(new EventHandlers.am(OnMediaKey));
+            EventHandlers.AddMediaKeyHandler(new EventHandlers.MediaKeyHandler(OnMediaKey));
             // Runs on the thread pool. Its events (ErrorReceived, LoginStarted, LoginEnded) can
             // arrive off the UI thread, so the handlers they reach marshal themselves.
             Task.Factory.StartNew(() => AuthClient.Login());
-            libraryView.ahg(DownloadStore.GetBindingSource());
+            libraryView.Bind(DownloadStore.GetBindingSource());
             UpdateTitle(isLicensed);
             playbackBar.InitializeEngine(isLicensed);
             searchPanel.LoadSettings();
             deactivateItem.Enabled = isLicensed;
-            libraryView.ahg(playbackBar.GetVolume());
+            libraryView.ShowVolume(playbackBar.GetVolume());
             // Applies the saved cover transparency, as a percentage, before the user opens
             // Options.
             ApplyCoverTransparency(Settings.Default.coverTransparency);
@@ -260,7 +260,7 @@ namespace Periscope {
             try {
                 Cursor.Current = Cursors.WaitCursor;
                 SharedState.SetCurrent(selection);
-                libraryView.ahj();
+                libraryView.ShowCurrentPlaylist();
                 SelectCurrentSong();
                 searchPanel.ClearSearchText();
                 LibraryService.FetchCovers(selection.GetSongs());
@@ -275,7 +275,7 @@ namespace Periscope {
                 // A null current song is skipped before Contains is called. Any exception is
                 // logged and the selection is simply left unchanged.
                 if (PlaybackBar.GetCurrentSong() != null && SharedState.GetCurrent().GetSongs().Contains(PlaybackBar.GetCurrentSong())) {
-                    libraryView.ahh(PlaybackBar.GetCurrentSong());
+                    libraryView.SelectSong(PlaybackBar.GetCurrentSong());
                 }
             }
             catch (Exception ex) {
@@ -288,10 +288,10 @@ namespace Periscope {
             // Handle, which exists by the time the form is shown.
             if (TaskbarManager.IsPlatformSupported) {
                 TaskbarManager taskbar = TaskbarManager.Instance;
-                var previousButton = new ThumbnailToolBarButton((Icon) IconResources.aqf(), @"Previous");
-                var playButton = new ThumbnailToolBarButton((Icon) IconResources.aqe(), @"Play");
-                var pauseButton = new ThumbnailToolBarButton((Icon) IconResources.aqd(), @"Pause");
-                var nextButton = new ThumbnailToolBarButton((Icon) IconResources.aqc(), @"Next");
+                var previousButton = new ThumbnailToolBarButton(IconResources.aqf(), @"Previous");
+                var playButton = new ThumbnailToolBarButton(IconResources.aqe(), @"Play");
+                var pauseButton = new ThumbnailToolBarButton(IconResources.aqd(), @"Pause");
+                var nextButton = new ThumbnailToolBarButton(IconResources.aqc(), @"Next");
                 previousButton.Click += PreviousThumbnailClick;
                 playButton.Click += PlayClick;
                 pauseButton.Click += PauseThumbnailClick;
@@ -344,7 +344,7 @@ namespace Periscope {
             AppEvents.Shutdown();
             playbackBar.Shutdown();
             SongCache.SaveSettings();
-            libraryView.ahk();
+            libraryView.SaveState();
             DownloadStore.Save();
         }
 
@@ -354,7 +354,7 @@ namespace Periscope {
                     Song nextSong;
                     // When the view reports a next song it is played. Otherwise the playback
                     // display is reset.
-                    if (libraryView.ahg(song, playbackBar.IsExpanded(), direction, playbackBar.GetPlaybackSeconds(), out nextSong)) {
+                    if (libraryView.TryChooseNext(song, playbackBar.IsExpanded(), direction, playbackBar.GetPlaybackSeconds(), out nextSong)) {
                         playbackBar.PlaySong(nextSong);
                     }
                     else {
@@ -378,7 +378,7 @@ namespace Periscope {
                 }
                 // Blank text clears the view's filter; otherwise the view shows the songs whose
                 // field for the search type holds the text.
-                libraryView.ahh(text, mode);
+                libraryView.Filter(text, mode);
             }
             catch (Exception e) {
                 logger.Log(LogLevel.Error, e);
@@ -411,8 +411,8 @@ namespace Periscope {
                 // When ask is false, as on the ShowLogin path, the confirmation is skipped.
                 if (!ask || XtraMessageBox.Show("Update all your Facebook and Twitter credentials?", "Profile update",
                                                  MessageBoxButtons.YesNo) == DialogResult.Yes) {
-                    libraryView.ahg(true);
-                    libraryView.ahh(true);
+                    libraryView.SetLoading(true);
+                    libraryView.SetBusy(true);
                     // Login and refresh stay disabled until OnLibraryLoaded re-enables them in its
                     // finally block.
                     refreshItem.Enabled = false;
@@ -420,7 +420,7 @@ namespace Periscope {
                     DownloadStore.StartDownload();
                     LibraryService.ClearCovers();
                     PlaylistStore.ClearNetworkPlaylists();
-                    libraryView.aqr().ClearSavedPlaylists();
+                    libraryView.GetNavigator().ClearSavedPlaylists();
                     AppEvents.DownloadLibrary();
                 }
             }
@@ -461,18 +461,18 @@ namespace Periscope {
             if (!InvokeRequired) {
                 try {
                     DownloadStore.Sort();
-                    libraryView.ahg(false);
-                    libraryView.ahg(DownloadStore.GetSongs());
+                    libraryView.SetLoading(false);
+                    libraryView.ShowSongs(DownloadStore.GetSongs());
                     AppEvents.ReloadPlaylistsInBackground();
                 }
                 catch (Exception ex) {
                     logger.Log(LogLevel.Error, ex);
                 }
                 finally {
-                    libraryView.ahh(false);
+                    libraryView.SetBusy(false);
                     loginItem.Enabled = true;
                     refreshItem.Enabled = true;
-                    libraryView.ahg(false);
+                    libraryView.SetLoading(false);
                 }
             }
             else {
@@ -597,7 +597,7 @@ namespace Periscope {
             try {
                 isLicensed = licensed;
                 PlaybackBar.SetMuted(licensed);
-                libraryView.ahi(licensed);
+                libraryView.ShowAvailableColumn(licensed);
                 UpdateTitle(licensed);
                 deactivateItem.Enabled = licensed;
             }
@@ -630,7 +630,7 @@ namespace Periscope {
                 fraction = (decimal) percent/100;
                 scaled = fraction*255;
                 alpha = (int) scaled;
-                libraryView.ahi(alpha);
+                libraryView.SetCoverAlpha(alpha);
             }
             catch (Exception ex) {
                 logger.Log(LogLevel.Error, ex);
@@ -702,7 +702,7 @@ namespace Periscope {
             PostJob job = new PostJob();
             job.showOnComplete = showOnComplete;
             job.owner = this;
-            Task.Factory.StartNew(job.ze);
+            Task.Factory.StartNew(job.Run);
         }
 
         private void PlayClick(object sender, EventArgs e) {
@@ -744,7 +744,7 @@ namespace Periscope {
                     }
                     switch (key) {
                         case MediaKey.Mute:
-                            libraryView.ahh();
+                            libraryView.ToggleMute();
                             break;
                         case MediaKey.Pause:
                             playbackBar.Pause();
@@ -765,11 +765,11 @@ namespace Periscope {
                         // with the bar.
                         case MediaKey.VolumeDown:
                             playbackBar.VolumeDown();
-                            libraryView.ahg(playbackBar.GetVolume());
+                            libraryView.ShowVolume(playbackBar.GetVolume());
                             break;
                         case MediaKey.VolumeUp:
                             playbackBar.VolumeUp();
-                            libraryView.ahg(playbackBar.GetVolume());
+                            libraryView.ShowVolume(playbackBar.GetVolume());
                             break;
                     }
                 }
@@ -931,11 +931,11 @@ namespace Periscope {
             libraryView.Dock = DockStyle.Fill;
             libraryView.Location = new Point(3, 91);
             libraryView.Name = "libraryView";
-            libraryView.ahg(false);
+            libraryView.SetLoading(false);
             libraryView.Size = new Size(927, 376);
             libraryView.TabIndex = 2;
             libraryView.TabStop = false;
-            libraryView.ahg(0);
+            libraryView.ShowVolume(0);
 
             alertControl.AutoFormDelay = 4000;
             alertControl.AutoHeight = true;
@@ -1115,7 +1115,7 @@ namespace Periscope {
 
         private sealed partial class PostJob {
             /// <summary>
-            /// Set by CheckForUpdates before ze runs on the thread pool.
+            /// Set by CheckForUpdates before Run runs on the thread pool.
             /// </summary>
             public MainForm owner;
             public bool showOnComplete;

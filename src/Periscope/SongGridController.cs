@@ -69,7 +69,7 @@ namespace Periscope
             try
             {
                 Song[] ss;
-                if (dragHitInfo != null && SelectionHelper.ha(this.view, out ss))
+                if (dragHitInfo != null && SelectionHelper.TryGetSelectedSongs(this.view, out ss))
                 {
                     dragHitInfo.SelectedSongs = ss;
                 }
@@ -127,7 +127,7 @@ namespace Periscope
                 }
 
                 Song[] ss;
-                if (dragHitInfo != null && SelectionHelper.ha(this.view, out ss))
+                if (dragHitInfo != null && SelectionHelper.TryGetSelectedSongs(this.view, out ss))
                 {
                     dragHitInfo.SelectedSongs = ss;
                 }

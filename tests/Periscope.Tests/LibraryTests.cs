@@ -166,17 +166,17 @@ public sealed class LibraryTests : IDisposable
         List<Song> songs = new[] {"Jazz", "Folk", "jazz", "Ambient"}.Select((genre, i) => new Song {id = i.ToString(), genre = genre}).ToList();
         using (var view = new LibraryView())
         {
-            view.ahg(new System.Windows.Forms.BindingSource {DataSource = songs});
-            view.ahh("JAZZ", SearchPanel.SearchMode.Genre);
+            view.Bind(new System.Windows.Forms.BindingSource {DataSource = songs});
+            view.Filter("JAZZ", SearchPanel.SearchMode.Genre);
             Song next;
-            Assert.True(view.ahg(null, false, PlaybackBar.TrackDirection.Next, 0, out next));
+            Assert.True(view.TryChooseNext(null, false, PlaybackBar.TrackDirection.Next, 0, out next));
             Assert.Same(songs[0], next);
-            Assert.True(view.ahg(next, false, PlaybackBar.TrackDirection.Next, 0, out next));
+            Assert.True(view.TryChooseNext(next, false, PlaybackBar.TrackDirection.Next, 0, out next));
             Assert.Same(songs[2], next);
-            Assert.False(view.ahg(next, false, PlaybackBar.TrackDirection.Next, 0, out next));
+            Assert.False(view.TryChooseNext(next, false, PlaybackBar.TrackDirection.Next, 0, out next));
 
-            view.ahh(" ", SearchPanel.SearchMode.Genre);
-            Assert.True(view.ahg(songs[2], false, PlaybackBar.TrackDirection.Next, 0, out next));
+            view.Filter(" ", SearchPanel.SearchMode.Genre);
+            Assert.True(view.TryChooseNext(songs[2], false, PlaybackBar.TrackDirection.Next, 0, out next));
             Assert.Same(songs[3], next);
         }
         // The search box's left button clears the text.
@@ -200,8 +200,8 @@ public sealed class LibraryTests : IDisposable
         {
             form.Controls.Add(view);
             form.Show();
-            view.ahg(new BindingSource {DataSource = new List<Song>()});
-            view.ahj();
+            view.Bind(new BindingSource {DataSource = new List<Song>()});
+            view.ShowCurrentPlaylist();
             var grid = (GridControl) StartTests.Get(view, "grid");
             var rows = (GridView) StartTests.Get(view, "view");
             Func<string> order = () => string.Concat(Enumerable.Range(0, rows.DataRowCount).Select(row => ((Song) rows.GetRow(row)).id));

@@ -19,8 +19,8 @@ public class SharingTests : IDisposable
     public SharingTests(PlaybackServer server)
     {
         this.server = server;
-        Settings.Default.val1 = TokenProtector.act("access", Zero, Zero);
-        Settings.Default.val2 = TokenProtector.act("secret", Zero, Zero);
+        Settings.Default.val1 = TokenProtector.Encrypt("access", Zero, Zero);
+        Settings.Default.val2 = TokenProtector.Encrypt("secret", Zero, Zero);
         Settings.Default.fbtoken = "facebook-token";
         Settings.Default.autoPost = Settings.Default.autoTweet = Settings.Default.autoScrobble = false;
         scrobbled = song => Interlocked.Increment(ref scrobbles);
@@ -132,8 +132,8 @@ public class SharingTests : IDisposable
         Assert.True(TwitterSharer.GetInstance().CompleteAuthorization(pin));
         foreach (string stored in new[] { Settings.Default.val1, Settings.Default.val2 })
         {
-            string token = TokenProtector.acu(stored, Zero, Zero);
-            Assert.Equal(stored, TokenProtector.act(token, Zero, Zero));
+            string token = TokenProtector.Decrypt(stored, Zero, Zero);
+            Assert.Equal(stored, TokenProtector.Encrypt(token, Zero, Zero));
         }
     }
 

@@ -161,7 +161,7 @@ public sealed class StartTests
                 object job = Activator.CreateInstance(typeof(MainForm).GetNestedType("PostJob", Any));
                 job.GetType().GetField("showOnComplete").SetValue(job, manual);
                 job.GetType().GetField("owner").SetValue(job, owner);
-                Task check = Task.Run(() => Call(job, "ze"));
+                Task check = Task.Run(() => Call(job, "Run"));
                 PlaybackServer.Pump(() => check.IsCompleted);
                 serve.Wait();
                 Assert.Equal(report, shown);
@@ -276,7 +276,7 @@ public sealed class StartTests
         var raised = new List<MediaKey>();
         var offered = new List<string>();
         EventHandlers.HotkeyHandler recorder = (text, keys) => offered.Add(text);
-        EventHandlers.im(new EventHandlers.am(raised.Add));
+        EventHandlers.AddMediaKeyHandler(new EventHandlers.MediaKeyHandler(raised.Add));
         EventHandlers.AddHotkeyHandler(recorder);
         MediaKey owner;
         try
@@ -287,20 +287,20 @@ public sealed class StartTests
             Assert.Equal("Control + P", Settings.Default.SkipShortcut);
 
             // The modifier alone offers nothing; a held key is not pressed again.
-            EventHandlers.io(VKeys.Control);
-            EventHandlers.io(VKeys.P);
-            EventHandlers.io(VKeys.P);
-            EventHandlers.im(VKeys.P);
-            EventHandlers.im(VKeys.Control);
+            EventHandlers.OnKeyDown(VKeys.Control);
+            EventHandlers.OnKeyDown(VKeys.P);
+            EventHandlers.OnKeyDown(VKeys.P);
+            EventHandlers.OnKeyUp(VKeys.P);
+            EventHandlers.OnKeyUp(VKeys.Control);
             Assert.Equal(MediaKey.Skip, Assert.Single(raised));
             Assert.Equal("Control + P", Assert.Single(offered));
 
             EventHandlers.ClearShortcut(MediaKey.Skip);
             Assert.False(EventHandlers.IsShortcutInUse(new[] {VKeys.Control, VKeys.P}, out owner));
-            EventHandlers.io(VKeys.Control);
-            EventHandlers.io(VKeys.P);
-            EventHandlers.im(VKeys.P);
-            EventHandlers.im(VKeys.Control);
+            EventHandlers.OnKeyDown(VKeys.Control);
+            EventHandlers.OnKeyDown(VKeys.P);
+            EventHandlers.OnKeyUp(VKeys.P);
+            EventHandlers.OnKeyUp(VKeys.Control);
             Assert.Single(raised);
         }
         finally
