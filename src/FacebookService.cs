@@ -114,8 +114,8 @@ internal sealed class FacebookService {
         text.AppendLine();
         text.Append( message );
         // ExpandoObject lets the message be passed as a named parameter of the feed post.
-        dynamic fb = new System.Dynamic.ExpandoObject();
-        fb.message = text.ToString();
-        client.PostAsync( "me/feed", fb );
+        dynamic parameters = new System.Dynamic.ExpandoObject();
+        parameters.message = text.ToString();
+        client.PostAsync( "me/feed", parameters );
     }
 }

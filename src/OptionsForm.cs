@@ -949,8 +949,7 @@ public sealed partial class OptionsForm : XtraForm
             this.availableFreeSpace = driveInfo.AvailableFreeSpace;
             // Bytes are divided by 1048576 to get MB, with two decimals. For example, 2147483648
             // bytes shows as "2,048.00".
-            string text = (this.availableFreeSpace / 1048576.0).ToString("N2");
-            this.labelCacheInfo.Text = string.Format("Cache folder is using {0} MB", text);
+            this.labelCacheInfo.Text = string.Format("Cache folder is using {0} MB", (this.availableFreeSpace / 1048576.0).ToString("N2"));
             // The flag is raised while the saved capacity is loaded, so syncing the trackbar
             // cannot overwrite the text box.
             this.updatingCacheControls = true;
@@ -1001,12 +1000,12 @@ public sealed partial class OptionsForm : XtraForm
             // later step throws.
             Settings.Default.Save();
             this.listboxSkins.SelectedIndexChanged -= new EventHandler(this.listboxSkins_SelectedIndexChanged);
-            long num;
+            long megabytes;
             // Capacity is applied only when the text parses as a whole number. Otherwise the
             // previous capacity stays.
-            if (long.TryParse(this.textCacheMB.Text, out num))
+            if (long.TryParse(this.textCacheMB.Text, out megabytes))
             {
-                SongCache.SetCapacityMegabytes(num);
+                SongCache.SetCapacityMegabytes(megabytes);
             }
             // A new delegate instance still removes the one added on load, because delegate
             // equality compares target and method.
@@ -1044,19 +1043,19 @@ public sealed partial class OptionsForm : XtraForm
         bool result = false;
         try
         {
-            long num;
+            long megabytes;
             // Text that is not a whole number, is zero or negative, or is more MB than the disk
             // has free, fails validation. The trackbar is left unchanged.
-            if (long.TryParse(this.textCacheMB.Text, out num) && num <= this.availableFreeSpace / 1048576L && num > 0L)
+            if (long.TryParse(this.textCacheMB.Text, out megabytes) && megabytes <= this.availableFreeSpace / 1048576L && megabytes > 0L)
             {
                 // This is the inverse of the trackbar formula: MB converted to bytes, as a
                 // percentage of the free bytes, truncated to an int. For example, 5120 MB against
                 // 10737418240 free bytes gives 50.
-                int num2 = (int)(num * 1048576.0 / this.availableFreeSpace * 100.0);
+                int percentage = (int)(megabytes * 1048576.0 / this.availableFreeSpace * 100.0);
                 // The flag stops the trackbar's EditValueChanging handler from writing a rounded
                 // value back into the text box while the text is being mirrored.
                 this.updatingCacheControls = true;
-                this.trackbarCacheSize.EditValue = num2;
+                this.trackbarCacheSize.EditValue = percentage;
                 this.updatingCacheControls = false;
                 result = true;
             }
@@ -1099,7 +1098,7 @@ public sealed partial class OptionsForm : XtraForm
         if (this.coverTransparencyChanged != null)
         {
             // The trackbar maximum is 100, so subscribers receive a value from 0 to 100.
-            this.coverTransparencyChanged((int)this.trackbarTransparency.Value);
+            this.coverTransparencyChanged(this.trackbarTransparency.Value);
         }
     }
     private void trackbarSocialThreshold_EditValueChanged(object sender, EventArgs args)
@@ -1209,9 +1208,8 @@ public sealed partial class OptionsForm : XtraForm
             {
                 return;
             }
-            string text = shortcutText;
             // The same shortcut pressed again is a no-op, so the stored binding is not rewritten.
-            if (string.Compare(textEdit.Text, text) == 0)
+            if (string.Compare(textEdit.Text, shortcutText) == 0)
             {
                 return;
             }
@@ -1229,23 +1227,21 @@ public sealed partial class OptionsForm : XtraForm
             }
             else
             {
-                bool flag = false;
                 // In PlayPause mode, Play and Pause share one key. Setting either field writes the
                 // same text and binding to both, and clears both error marks.
                 if (KeyCaptureBox.GetPlayMode() == PlayMode.PlayPause && (textEdit == this.textPlay || textEdit == this.textPause))
                 {
                     this.textPlay.ErrorText = null;
                     this.textPause.ErrorText = null;
-                    this.textPlay.Text = text;
-                    this.textPause.Text = text;
+                    this.textPlay.Text = shortcutText;
+                    this.textPause.Text = shortcutText;
                     EventHandlers.SetShortcut(MediaKey.Play, keys);
                     EventHandlers.SetShortcut(MediaKey.Pause, keys);
-                    flag = true;
                 }
-                if (!flag)
+                else
                 {
                     textEdit.ErrorText = null;
-                    textEdit.Text = text;
+                    textEdit.Text = shortcutText;
                     EventHandlers.SetShortcut((MediaKey)textEdit.Tag, keys);
                 }
             }

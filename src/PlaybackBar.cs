@@ -273,7 +273,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 			this.volume = newVolume;
 		}
 		// The level is scaled to 0 to 1 for the output. For example, 750 becomes 0.75.
-		float level = (float)newVolume / 1000f;
+		float level = newVolume / 1000f;
 		if (this.IsRemoteMode())
 		{
 			AuthClient.SetRemoteGain(level);
@@ -333,11 +333,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 		// thread before the PictureBox is touched. A null image leaves the current cover in place.
 		if (base.InvokeRequired)
 		{
-			System.Action<Song, System.Drawing.Image> callback = new System.Action<Song, System.Drawing.Image>(this.SetCoverImage);
-			object[] arguments = new object[2];
-			arguments[0] = song;
-			arguments[1] = image;
-			this.Invoke(callback, arguments);
+			this.Invoke(new System.Action<Song, System.Drawing.Image>(this.SetCoverImage), song, image);
 			return;
 		}
 		if (image != null)
@@ -388,13 +384,13 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 					if (PlaybackBar.GetCurrentSong() != null && PlaybackBar.GetCurrentSong().duration > 0)
 					{
 						int seconds = this.remotePosition / 1000;
-						this.SetPlaybackSeconds((double)seconds);
+						this.SetPlaybackSeconds(seconds);
 						if (seconds <= PlaybackBar.GetCurrentSong().duration)
 						{
 							this.progressBar.EditValue = seconds;
-							this.elapsedLabel.Text = Un4seen.Bass.Utils.FixTimespan((double)seconds, StringTable.Get(-1274270000));
-							this.remainingLabel.Text = Un4seen.Bass.Utils.FixTimespan((double)(PlaybackBar.GetCurrentSong().duration - seconds), StringTable.Get(-1274270000));
-							this.TryShareSong((double)seconds);
+							this.elapsedLabel.Text = Un4seen.Bass.Utils.FixTimespan(seconds, StringTable.Get(-1274270000));
+							this.remainingLabel.Text = Un4seen.Bass.Utils.FixTimespan(PlaybackBar.GetCurrentSong().duration - seconds, StringTable.Get(-1274270000));
+							this.TryShareSong(seconds);
 						}
 						else
 						{
@@ -418,7 +414,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 			{
 				try
 				{
-					this.remotePosition = this.remotePosition + (int)System.Math.Truncate((double)(this.elapsedMilliseconds / 250f)) * 250;
+					this.remotePosition = this.remotePosition + (int)System.Math.Truncate(this.elapsedMilliseconds / 250f) * 250;
 				}
 				catch
 				{
@@ -459,7 +455,7 @@ public sealed class PlaybackBar : DevExpress.XtraEditors.XtraUserControl
 				this.elapsedLabel.Text = Un4seen.Bass.Utils.FixTimespan(this.GetPlaybackSeconds(), StringTable.Get(-1274270000));
 				if (PlaybackBar.GetCurrentSong() != null && PlaybackBar.GetCurrentSong().duration > 0)
 				{
-					this.remainingLabel.Text = Un4seen.Bass.Utils.FixTimespan((double)(PlaybackBar.GetCurrentSong().duration) - this.GetPlaybackSeconds(), StringTable.Get(-1274270000));
+					this.remainingLabel.Text = Un4seen.Bass.Utils.FixTimespan(PlaybackBar.GetCurrentSong().duration - this.GetPlaybackSeconds(), StringTable.Get(-1274270000));
 					this.TryShareSong(this.GetPlaybackSeconds());
 				}
 				else

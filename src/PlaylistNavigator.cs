@@ -29,14 +29,14 @@ public sealed class PlaylistNavigator : XtraUserControl
 
     #region Events
 
-    internal void AddPlaylistChangedHandler(PlaylistChangedHandler e)
+    internal void AddPlaylistChangedHandler(PlaylistChangedHandler handler)
     {
-        ActiveNavBarItemChangedEvent += e;
+        ActiveNavBarItemChangedEvent += handler;
     }
 
-    internal void RemovePlaylistChangedHandler(PlaylistChangedHandler e)
+    internal void RemovePlaylistChangedHandler(PlaylistChangedHandler handler)
     {
-        ActiveNavBarItemChangedEvent -= e;
+        ActiveNavBarItemChangedEvent -= handler;
     }
 
     public bool IsImportSelected()
@@ -133,8 +133,8 @@ public sealed class PlaylistNavigator : XtraUserControl
                         {
                             // First() cannot throw here, because DownloadStore.Contains(song.id) has
                             // just confirmed that a song with this id exists.
-                            var res = DownloadStore.GetSongs().Where(songLocal => songLocal.id == song.id).First();
-                            currPlaylist.Add(res);
+                            var librarySong = DownloadStore.GetSongs().Where(songLocal => songLocal.id == song.id).First();
+                            currPlaylist.Add(librarySong);
                         }
                         else
                             logger.Log(LogLevel.Info, string.Format("Couldn't find in library, song:{0} album:{1} title:{2}", song.artist, song.album, song.title));
@@ -381,8 +381,8 @@ public sealed class PlaylistNavigator : XtraUserControl
                 // GetId() descending. First() throws if the server call created none, and the exception is
                 // logged here.
                 string playlistId = PlaylistStore.GetAll(AlbumSelection.PlaylistKind.Share)
-                    .Where(pl => pl.GetName() == StringTable.Get(-1274281583))
-                    .OrderByDescending(pl => pl.GetId())
+                    .Where(playlist => playlist.GetName() == StringTable.Get(-1274281583))
+                    .OrderByDescending(playlist => playlist.GetId())
                     .First().GetId();
                 navBarItemLink = gNetwork.ItemLinks.Cast<NavBarItemLink>().Where(link => (string)link.Item.Tag == playlistId).First();
             }
@@ -414,16 +414,16 @@ public sealed class PlaylistNavigator : XtraUserControl
         return (ExplorerBarNavBarViewInfo)GetNavBarViewInfo(navControl);
     }
 
-    private void SelectPlaylistById(Guid gid, string caption, bool isSwitchView, bool isFirstPosition)
+    private void SelectPlaylistById(Guid id, string caption, bool isSwitchView, bool isFirstPosition)
     {
         try
         {
             if (isFirstPosition)
             {
                 //Make it sit where it should by adapting its position in relation to group caption
-                var nbvi = GetExplorerBarNavBarViewInfo(NavPlaylists);
-                if (nbvi != null)
-                    ((NavBarViewInfo)nbvi).TopY += (((NavBarViewInfo)nbvi).GetGroupInfo(gLocal).Bounds.Top - ((NavBarViewInfo)nbvi).UpButtonBounds.Bottom);
+                var viewInfo = GetExplorerBarNavBarViewInfo(NavPlaylists);
+                if (viewInfo != null)
+                    viewInfo.TopY += (viewInfo.GetGroupInfo(gLocal).Bounds.Top - viewInfo.UpButtonBounds.Bottom);
                 navBarItemLink = nbiLocalPlaylist.InsertItem(0);
             }
             else
@@ -437,7 +437,7 @@ public sealed class PlaylistNavigator : XtraUserControl
             navBarItemLink.Item.AppearanceHotTracked.ForeColor = Color.Red;
             navBarItemLink.Item.Caption = caption;
             navBarItemLink.Item.Enabled = true;
-            navBarItemLink.Item.Tag = gid.ToString();
+            navBarItemLink.Item.Tag = id.ToString();
             navBarItemLink.Item.LinkClicked += new NavBarLinkEventHandler(NavBar_NetworkPlaylist_LinkClicked);
         }
         catch (Exception ex)
@@ -680,13 +680,13 @@ public sealed class PlaylistNavigator : XtraUserControl
         try
         {
             NavBarControl navbar = navBarItemLink.NavBar;
-            var field = navbar.GetType().GetProperty(StringTable.Get(-1274279368), BindingFlags.NonPublic | BindingFlags.Instance);
+            var property = navbar.GetType().GetProperty(StringTable.Get(-1274279368), BindingFlags.NonPublic | BindingFlags.Instance);
 
-            var nbvi = field.GetValue(navbar, null) as NavBarViewInfo;
+            var viewInfo = property.GetValue(navbar, null) as NavBarViewInfo;
 
-            NavLinkInfoArgs vi = nbvi.GetLinkInfo(navBarItemLink);
+            NavLinkInfoArgs linkInfo = viewInfo.GetLinkInfo(navBarItemLink);
 
-            rect = vi.CaptionRectangle;
+            rect = linkInfo.CaptionRectangle;
         }
         catch (Exception ex)
         {

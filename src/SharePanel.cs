@@ -41,37 +41,37 @@ public sealed class SharePanel : XtraUserControl
 
     #region Public Methods
 
-    public void AddShareChangedHandler(ShareChangedHandler e)
+    public void AddShareChangedHandler(ShareChangedHandler handler)
     {
         ShareChangedHandler current = shareChanged;
         ShareChangedHandler previous;
         do
         {
             previous = current;
-            ShareChangedHandler combined = (ShareChangedHandler)Delegate.Combine(previous, e);
+            ShareChangedHandler combined = (ShareChangedHandler)Delegate.Combine(previous, handler);
             current = System.Threading.Interlocked.CompareExchange(ref shareChanged, combined, previous);
         }
         while (current != previous);
     }
 
-    public void RemoveShareChangedHandler(ShareChangedHandler e)
+    public void RemoveShareChangedHandler(ShareChangedHandler handler)
     {
         ShareChangedHandler current = shareChanged;
         ShareChangedHandler previous;
         do
         {
             previous = current;
-            ShareChangedHandler remaining = (ShareChangedHandler)Delegate.Remove(previous, e);
+            ShareChangedHandler remaining = (ShareChangedHandler)Delegate.Remove(previous, handler);
             current = System.Threading.Interlocked.CompareExchange(ref shareChanged, remaining, previous);
         }
         while (current != previous);
     }
 
-    internal void SetSelectionCallback(System.Action<OptionsForm.OptionsTab> e)
+    internal void SetSelectionCallback(System.Action<OptionsForm.OptionsTab> callback)
     {
         try
         {
-            selectionCallback = e;
+            selectionCallback = callback;
         }
         catch (Exception)
         {

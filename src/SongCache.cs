@@ -34,79 +34,79 @@ internal static partial class SongCache
 
     internal delegate void SongRemovedHandler(string songId);
 
-    internal static void AddSongAddedHandler(SongAddedHandler e)
+    internal static void AddSongAddedHandler(SongAddedHandler handler)
     {
         SongAddedHandler current = songAdded;
         SongAddedHandler previous;
         do
         {
             previous = current;
-            SongAddedHandler combined = (SongAddedHandler)Delegate.Combine(previous, e);
+            SongAddedHandler combined = (SongAddedHandler)Delegate.Combine(previous, handler);
             current = System.Threading.Interlocked.CompareExchange(ref songAdded, combined, previous);
         }
         while (current != previous);
     }
 
-    internal static void RemoveSongAddedHandler(SongAddedHandler e)
+    internal static void RemoveSongAddedHandler(SongAddedHandler handler)
     {
         SongAddedHandler current = songAdded;
         SongAddedHandler previous;
         do
         {
             previous = current;
-            SongAddedHandler remaining = (SongAddedHandler)Delegate.Remove(previous, e);
+            SongAddedHandler remaining = (SongAddedHandler)Delegate.Remove(previous, handler);
             current = System.Threading.Interlocked.CompareExchange(ref songAdded, remaining, previous);
         }
         while (current != previous);
     }
 
-    internal static void AddSongRemovedHandler(SongRemovedHandler e)
+    internal static void AddSongRemovedHandler(SongRemovedHandler handler)
     {
         SongRemovedHandler current = songRemoved;
         SongRemovedHandler previous;
         do
         {
             previous = current;
-            SongRemovedHandler combined = (SongRemovedHandler)Delegate.Combine(previous, e);
+            SongRemovedHandler combined = (SongRemovedHandler)Delegate.Combine(previous, handler);
             current = System.Threading.Interlocked.CompareExchange(ref songRemoved, combined, previous);
         }
         while (current != previous);
     }
 
-    internal static void RemoveSongRemovedHandler(SongRemovedHandler e)
+    internal static void RemoveSongRemovedHandler(SongRemovedHandler handler)
     {
         SongRemovedHandler current = songRemoved;
         SongRemovedHandler previous;
         do
         {
             previous = current;
-            SongRemovedHandler remaining = (SongRemovedHandler)Delegate.Remove(previous, e);
+            SongRemovedHandler remaining = (SongRemovedHandler)Delegate.Remove(previous, handler);
             current = System.Threading.Interlocked.CompareExchange(ref songRemoved, remaining, previous);
         }
         while (current != previous);
     }
 
-    internal static void AddCacheClearedHandler(CacheClearedHandler e)
+    internal static void AddCacheClearedHandler(CacheClearedHandler handler)
     {
         CacheClearedHandler current = cacheCleared;
         CacheClearedHandler previous;
         do
         {
             previous = current;
-            CacheClearedHandler combined = (CacheClearedHandler)Delegate.Combine(previous, e);
+            CacheClearedHandler combined = (CacheClearedHandler)Delegate.Combine(previous, handler);
             current = System.Threading.Interlocked.CompareExchange(ref cacheCleared, combined, previous);
         }
         while (current != previous);
     }
 
-    internal static void RemoveCacheClearedHandler(CacheClearedHandler e)
+    internal static void RemoveCacheClearedHandler(CacheClearedHandler handler)
     {
         CacheClearedHandler current = cacheCleared;
         CacheClearedHandler previous;
         do
         {
             previous = current;
-            CacheClearedHandler remaining = (CacheClearedHandler)Delegate.Remove(previous, e);
+            CacheClearedHandler remaining = (CacheClearedHandler)Delegate.Remove(previous, handler);
             current = System.Threading.Interlocked.CompareExchange(ref cacheCleared, remaining, previous);
         }
         while (current != previous);
@@ -121,9 +121,9 @@ internal static partial class SongCache
         return cleanupPolicy;
     }
 
-    public static void SetCleanupPolicy(CleanupPolicy e)
+    public static void SetCleanupPolicy(CleanupPolicy policy)
     {
-        cleanupPolicy = e;
+        cleanupPolicy = policy;
     }
 
     public static long GetCapacityMegabytes()
@@ -131,9 +131,9 @@ internal static partial class SongCache
         return capacityMegabytes;
     }
 
-    public static void SetCapacityMegabytes(long e)
+    public static void SetCapacityMegabytes(long megabytes)
     {
-        capacityMegabytes = e;
+        capacityMegabytes = megabytes;
     }
 
     public static bool IsEnabled()
@@ -141,9 +141,9 @@ internal static partial class SongCache
         return enabled;
     }
 
-    public static void SetEnabled(bool e)
+    public static void SetEnabled(bool value)
     {
-        enabled = e;
+        enabled = value;
     }
 
     #endregion Public Properties
@@ -168,15 +168,15 @@ internal static partial class SongCache
         WriteSongList();
     }
 
-    public static bool TryGetSongIds(out List<string> e)
+    public static bool TryGetSongIds(out List<string> ids)
     {
         bool result = false;
-        e = null;
+        ids = null;
 
         try
         {
             var query = from entry in songs select entry.Value.SongID;
-            e = query.ToList();
+            ids = query.ToList();
             result = true;
         }
         catch (Exception ex)
@@ -187,10 +187,10 @@ internal static partial class SongCache
         return result;
     }
 
-    public static bool TryClearAll(out string e)
+    public static bool TryClearAll(out string error)
     {
         bool result = false;
-        e = null;
+        error = null;
 
         try
         {
@@ -219,15 +219,15 @@ internal static partial class SongCache
         }
         catch (Exception ex)
         {
-            e = ex.Message;
+            error = ex.Message;
         }
 
         return result;
     }
 
-    public static bool IsSongAvailable(Song e, bool checkFile)
+    public static bool IsSongAvailable(Song song, bool checkFile)
     {
-        if ((e == null) || (songs == null) || (songs.Count == 0))
+        if ((song == null) || (songs == null) || (songs.Count == 0))
         {
             return false;
         }
@@ -235,12 +235,12 @@ internal static partial class SongCache
         bool available = false;
         try
         {
-            if (IsCached(e))
+            if (IsCached(song))
             {
                 if (checkFile)
                 {
                     string path;
-                    if (TryGetFilePath(e, out path))
+                    if (TryGetFilePath(song, out path))
                     {
                         if (File.Exists(path))
                         {
@@ -262,7 +262,7 @@ internal static partial class SongCache
         return available;
     }
 
-    public static bool IsCached(Song e)
+    public static bool IsCached(Song song)
     {
         if ((songs == null) || (songs.Count == 0))
         {
@@ -274,7 +274,7 @@ internal static partial class SongCache
         {
             int hash;
 
-            if (TryGetHash(e, out hash))
+            if (TryGetHash(song, out hash))
             {
                 cached = songs.ContainsKey(hash);
             }
@@ -287,23 +287,22 @@ internal static partial class SongCache
         return cached;
     }
 
-    public static void AddSong(Song e)
+    public static void AddSong(Song song)
     {
         if (!IsEnabled())
         {
             return;
         }
-        if (IsCached(e))
+        if (IsCached(song))
         {
             return;
         }
 
         int hash;
-        if (TryGetHash(e, out hash))
+        if (TryGetHash(song, out hash))
         {
-            var query = songs.Values.Select(item => item.Bytes);
-            double total = query.Sum();
-            if ((e.size + total) > (GetCapacityMegabytes() * 1024 * 1024))
+            double total = songs.Values.Select(item => item.Bytes).Sum();
+            if ((song.size + total) > (GetCapacityMegabytes() * 1024 * 1024))
             {
                 do
                 {
@@ -312,32 +311,31 @@ internal static partial class SongCache
                     {
                         break;
                     }
-                    var query1 = songs.Values.Select(item => item.Bytes);
-                    total = query1.Sum();
+                    total = songs.Values.Select(item => item.Bytes).Sum();
                 }
-                while ((e.size + total) > (GetCapacityMegabytes() * 1024 * 1024));
+                while ((song.size + total) > (GetCapacityMegabytes() * 1024 * 1024));
             }
             songs.Add(hash, new LocalSong
                         {
-                            Bytes = e.size,
+                            Bytes = song.size,
                             DateAdded = DateTime.Now,
                             HashedSongID = hash,
-                            SongID = e.id
+                            SongID = song.id
                             ,
                             LastPlayed = DateTime.Now
                         });
 
             if (songAdded != null)
             {
-                songAdded(e);
+                songAdded(song);
             }
         }
     }
 
-    public static void TouchSong(Song e)
+    public static void TouchSong(Song song)
     {
         int hash;
-        if (TryGetHash(e, out hash))
+        if (TryGetHash(song, out hash))
         {
             if (songs.ContainsKey(hash))
             {
@@ -347,7 +345,7 @@ internal static partial class SongCache
     }
     #endregion Public Methods
     #region Private Methods
-    private static void RemoveByPolicy(CleanupPolicy e)
+    private static void RemoveByPolicy(CleanupPolicy policy)
     {
         if (!IsEnabled())
         {
@@ -360,7 +358,7 @@ internal static partial class SongCache
                 return;
             }
             LocalSong song = null;
-            switch (e)
+            switch (policy)
             {
                 case CleanupPolicy.OldestAdded:
                     {
@@ -390,11 +388,11 @@ internal static partial class SongCache
         {
             return;
         }
-        string e = Path.Combine(AppPaths.GetDataFolder(), "cachesongs.xml");
+        string path = Path.Combine(AppPaths.GetDataFolder(), "cachesongs.xml");
 
         XmlSerializer serializer = new XmlSerializer(typeof(List<LocalSong>));
 
-        using (System.Xml.XmlWriter writer = System.Xml.XmlWriter.Create(e))
+        using (System.Xml.XmlWriter writer = System.Xml.XmlWriter.Create(path))
         {
             serializer.Serialize(writer, songs.Values.ToList());
         }
@@ -404,12 +402,12 @@ internal static partial class SongCache
     {
         try
         {
-            string e = Path.Combine(AppPaths.GetDataFolder(), "cachesongs.xml");
-            if (File.Exists(e))
+            string path = Path.Combine(AppPaths.GetDataFolder(), "cachesongs.xml");
+            if (File.Exists(path))
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(List<LocalSong>));
 
-                using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(e))
+                using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(path))
                 {
                     List<LocalSong> loaded = (List<LocalSong>)serializer.Deserialize(reader);
                     songs.Clear();
@@ -422,13 +420,13 @@ internal static partial class SongCache
                 }
             }
         }
-        catch (Exception e1)
+        catch (Exception ex)
         {
-            logger.Log(LogLevel.Error, e1);
+            logger.Log(LogLevel.Error, ex);
         }
     }
 
-    public static void RemoveSong(Song e)
+    public static void RemoveSong(Song song)
     {
         if (!IsEnabled())
         {
@@ -438,66 +436,66 @@ internal static partial class SongCache
         {
             int hash;
 
-            if (IsCached(e) && TryGetHash(e, out hash))
+            if (IsCached(song) && TryGetHash(song, out hash))
             {
                 RemoveByHash(hash);
             }
         }
-        catch (Exception e1)
+        catch (Exception ex)
         {
-            logger.Log(LogLevel.Error, e1);
+            logger.Log(LogLevel.Error, ex);
         }
     }
 
-    private static void RemoveByHash(int e)
+    private static void RemoveByHash(int hash)
     {
         try
         {
             string path;
 
-            if (TryGetFilePath(e, out path) && songs.ContainsKey(e))
+            if (TryGetFilePath(hash, out path) && songs.ContainsKey(hash))
             {
-                string songId = songs[e].SongID;
+                string songId = songs[hash].SongID;
                 if (File.Exists(path))
                 {
                     File.Delete(path);
                 }
-                songs.Remove(e);
+                songs.Remove(hash);
                 if (songRemoved != null)
                 {
                     songRemoved(songId);
                 }
             }
         }
-        catch (Exception ez1)
+        catch (Exception ex)
         {
-            logger.Log(LogLevel.Error, ez1);
+            logger.Log(LogLevel.Error, ex);
         }
     }
 
-    private static bool TryGetHash(Song e, out int hash)
+    private static bool TryGetHash(Song song, out int hash)
     {
         bool result = false;
         hash = 0;
-        if ((e == null) || (e.id == null))
+        if ((song == null) || (song.id == null))
         {
             return false;
         }
 
         try
         {
-            hash = Math.Abs(((e.id.GetHashCode())));
+            hash = Math.Abs(((song.id.GetHashCode())));
             result = true;
         }
-        catch (Exception e1)
+        catch (Exception ex)
         {
             result = false;
-            logger.Log(LogLevel.Error, e1);
+            logger.Log(LogLevel.Error, ex);
         }
         return result;
     }
 
-    public static bool TryGetFilePath(Song e, out string path)
+    public static bool TryGetFilePath(Song song, out string path)
     {
         bool result = false;
         path = null;
@@ -510,31 +508,31 @@ internal static partial class SongCache
         {
             int hash;
 
-            if (TryGetHash(e, out hash) && TryGetFilePath(hash, out path))
+            if (TryGetHash(song, out hash) && TryGetFilePath(hash, out path))
             {
                 result = true;
             }
         }
-        catch (Exception e1)
+        catch (Exception ex)
         {
             result = false;
-            logger.Log(LogLevel.Error, e1);
+            logger.Log(LogLevel.Error, ex);
         }
         return result;
     }
 
-    private static bool TryGetFilePath(int e, out string path)
+    private static bool TryGetFilePath(int hash, out string path)
     {
         bool result = false;
         path = null;
-        if (e < 100)
+        if (hash < 100)
         {
             return false;
         }
 
         try
         {
-            char[] digits = e.ToString().ToCharArray();
+            char[] digits = hash.ToString().ToCharArray();
             StringBuilder builder = new StringBuilder();
             builder.Append(digits[0]);
             builder.Append('\\');
@@ -545,10 +543,10 @@ internal static partial class SongCache
             path = Path.Combine(AppPaths.GetCacheFolder(), builder.ToString());
             result = true;
         }
-        catch (Exception e1)
+        catch (Exception ex)
         {
             result = false;
-            logger.Log(LogLevel.Error, e1);
+            logger.Log(LogLevel.Error, ex);
         }
         return result;
     }

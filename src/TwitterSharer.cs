@@ -63,27 +63,27 @@ public sealed partial class TwitterSharer
 
     #region Public Methods
 
-    public void AddTweetPostedHandler(TweetPostedHandler e)
+    public void AddTweetPostedHandler(TweetPostedHandler handler)
     {
         TweetPostedHandler current = tweetPosted;
         TweetPostedHandler previous;
         do
         {
             previous = current;
-            TweetPostedHandler combined = (TweetPostedHandler)Delegate.Combine(previous, e);
+            TweetPostedHandler combined = (TweetPostedHandler)Delegate.Combine(previous, handler);
             current = Interlocked.CompareExchange(ref tweetPosted, combined, previous);
         }
         while (current != previous);
     }
 
-    public void RemoveTweetPostedHandler(TweetPostedHandler e)
+    public void RemoveTweetPostedHandler(TweetPostedHandler handler)
     {
         TweetPostedHandler current = tweetPosted;
         TweetPostedHandler previous;
         do
         {
             previous = current;
-            TweetPostedHandler remaining = (TweetPostedHandler)Delegate.Remove(previous, e);
+            TweetPostedHandler remaining = (TweetPostedHandler)Delegate.Remove(previous, handler);
             current = Interlocked.CompareExchange(ref tweetPosted, remaining, previous);
         }
         while (current != previous);
@@ -93,8 +93,7 @@ public sealed partial class TwitterSharer
     {
         try
         {
-            ThreadStart start = new ThreadStart(RequestAuthorization);
-            Thread thread = new Thread(start);
+            Thread thread = new Thread(new ThreadStart(RequestAuthorization));
             thread.IsBackground = true;
             thread.Start();
         }
@@ -121,9 +120,9 @@ public sealed partial class TwitterSharer
         return result;
     }
     #region thirdparty integration methods
-    public void PostSongAsync(Song e)
+    public void PostSongAsync(Song song)
     {
-        if ((e == null) ||
+        if ((song == null) ||
             (string.IsNullOrEmpty(Periscope.Properties.Settings.Default.val1)) ||
             (string.IsNullOrEmpty(Periscope.Properties.Settings.Default.val2)))
         {
@@ -131,7 +130,7 @@ public sealed partial class TwitterSharer
         }
         Thread thread = new Thread(new ParameterizedThreadStart(PostSong));
         thread.IsBackground = true;
-        thread.Start(e);
+        thread.Start(song);
     }
 
     private void RequestAuthorization()
@@ -147,11 +146,11 @@ public sealed partial class TwitterSharer
         }
     }
 
-    private void PostSong(object e)
+    private void PostSong(object state)
     {
         try
         {
-            Song song = (Song)e;
+            Song song = (Song)state;
             OAuthTokens tokens = new OAuthTokens();
             tokens.AccessToken = TokenProtector.Decrypt(Periscope.Properties.Settings.Default.val1, key, iv);
             tokens.AccessTokenSecret = TokenProtector.Decrypt(Periscope.Properties.Settings.Default.val2, key, iv);

@@ -11,7 +11,7 @@ namespace Periscope
 {
     public sealed class BitRatePicker : XtraUserControl
     {
-        public delegate void BitRateChangedHandler(int p0);
+        public delegate void BitRateChangedHandler(int bitRate);
         private BitRatePicker.BitRateChangedHandler bitRateChanged;
         private IContainer components;
         private PopupContainerEdit bitRatePopupEdit;
@@ -64,8 +64,7 @@ namespace Periscope
             int bitRate = Periscope.Properties.Settings.Default.BitRate;
             // Only 64 to 10000 is accepted, the range of the preset items; an out-of-range saved
             // value leaves the display and listeners untouched.
-            bool flag = bitRate >= 64 && bitRate <= 10000;
-            if (flag)
+            if (bitRate >= 64 && bitRate <= 10000)
             {
                 // GetItemByValue assumes the saved rate matches a preset exactly, for example 128;
                 // an in-range value such as 100 has no item.
@@ -80,8 +79,7 @@ namespace Periscope
         /// </summary>
         private void OnQueryDisplayText(object sender, QueryDisplayTextEventArgs args)
         {
-            bool flag = this.bitRateRadioGroup.SelectedIndex < 0;
-            if (!flag)
+            if (this.bitRateRadioGroup.SelectedIndex >= 0)
             {
                 args.DisplayText = this.bitRateRadioGroup.Properties.Items[this.bitRateRadioGroup.SelectedIndex].Description;
                 this.SetBitRate((int)this.bitRateRadioGroup.EditValue);
@@ -98,16 +96,14 @@ namespace Periscope
         private void RaiseBitRateChanged()
         {
             // Reads the field once and tests for null, so a call with no subscribers does nothing.
-            bool flag = this.bitRateChanged != null;
-            if (flag)
+            if (this.bitRateChanged != null)
             {
                 this.bitRateChanged(this.GetBitRate());
             }
         }
         protected override void Dispose(bool disposing)
         {
-            bool flag = disposing && this.components != null;
-            if (flag)
+            if (disposing && this.components != null)
             {
                 this.components.Dispose();
             }

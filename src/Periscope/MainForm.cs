@@ -113,8 +113,8 @@ namespace Periscope {
         /// those sources stop calling into a disposed form. This only happens when disposing
         /// explicitly and the designer container exists.
         /// </summary>
-        protected override void Dispose(bool e) {
-            if (e && components != null) {
+        protected override void Dispose(bool disposing) {
+            if (disposing && components != null) {
                 AppEvents.Unsubscribe(new AppEvents.SongDownloadedHandler(OnSongDownloaded));
                 AppEvents.Unsubscribe(new AppEvents.LibraryLoadedHandler(OnLibraryLoaded));
                 AuthClient.LoginStarted -= ShowWaitForm;
@@ -123,7 +123,7 @@ namespace Periscope {
                 DownloadStore.SetBindingSource((BindingSource) null);
                 components.Dispose();
             }
-            base.Dispose(e);
+            base.Dispose(disposing);
         }
 
         private void OnModeChanged(PlaybackModes.PlaybackMode mode) {
@@ -566,8 +566,7 @@ namespace Periscope {
         /// The registration form opens only when the notice returns Yes.
         /// </summary>
         internal void ShowLinkNotice() {
-            LinkNoticeDialog notice = new LinkNoticeDialog();
-            using (notice)
+            using (LinkNoticeDialog notice = new LinkNoticeDialog())
                 if (notice.ShowDialog() == DialogResult.Yes) {
                     ShowRegistration();
                 }
@@ -624,13 +623,7 @@ namespace Periscope {
         /// </summary>
         private void ApplyCoverTransparency(int percent) {
             try {
-                int alpha = -1;
-                decimal fraction;
-                decimal scaled;
-                fraction = (decimal) percent/100;
-                scaled = fraction*255;
-                alpha = (int) scaled;
-                libraryView.SetCoverAlpha(alpha);
+                libraryView.SetCoverAlpha((int) ((decimal) percent/100*255));
             }
             catch (Exception ex) {
                 logger.Log(LogLevel.Error, ex);
@@ -654,8 +647,7 @@ namespace Periscope {
                 // While this flag is set, HandleMediaKey ignores keys. The finally block clears it
                 // even if the dialog throws.
                 isOptionsOpen = true;
-                OptionsForm options = new OptionsForm(isLicensed, tab);
-                using (options) {
+                using (OptionsForm options = new OptionsForm(isLicensed, tab)) {
                     // The handler lets the cover transparency change live while the dialog is
                     // open. It is removed before the form is disposed.
                     options.AddCoverTransparencyChanged(ApplyCoverTransparency);

@@ -68,10 +68,10 @@ namespace Periscope
         {
             try
             {
-                Song[] ss;
-                if (dragHitInfo != null && SelectionHelper.TryGetSelectedSongs(this.view, out ss))
+                Song[] songs;
+                if (dragHitInfo != null && SelectionHelper.TryGetSelectedSongs(this.view, out songs))
                 {
-                    dragHitInfo.SelectedSongs = ss;
+                    dragHitInfo.SelectedSongs = songs;
                 }
             }
             catch (Exception ex)
@@ -84,9 +84,9 @@ namespace Periscope
         {
             try
             {
-                GridView gv = sender as GridView;
-                GridHitInfo hi = gv.CalcHitInfo(new Point(args.X, args.Y));
-                if (hi.HitTest == GridHitTest.ColumnButton && hi.InColumn && hi.Column.Caption == StringTable.Get(-1274267684))
+                GridView gridView = sender as GridView;
+                GridHitInfo hitInfo = gridView.CalcHitInfo(new Point(args.X, args.Y));
+                if (hitInfo.HitTest == GridHitTest.ColumnButton && hitInfo.InColumn && hitInfo.Column.Caption == StringTable.Get(-1274267684))
                 {
                     // Clicking the order column's header button flips its direction and makes it
                     // the only sort column. The event is then marked handled, so the grid's own
@@ -94,31 +94,31 @@ namespace Periscope
                     ColumnSortOrder columnSortOrder = orderColumn.SortOrder == ColumnSortOrder.Ascending
                                                           ? ColumnSortOrder.Descending
                                                           : ColumnSortOrder.Ascending;
-                    gv.BeginSort();
-                    gv.ClearSorting();
-                    gv.SortInfo.Add(orderColumn, columnSortOrder);
-                    gv.EndSort();
+                    gridView.BeginSort();
+                    gridView.ClearSorting();
+                    gridView.SortInfo.Add(orderColumn, columnSortOrder);
+                    gridView.EndSort();
                     DXMouseEventArgs.GetMouseArgs(args).Handled = true;
                 }
 
                 // Reordering by dragging works only while the grid is sorted by the order column.
                 // Otherwise the drag state is left as it is.
-                if (!gv.SortedColumns.Contains(orderColumn))
+                if (!gridView.SortedColumns.Contains(orderColumn))
                 {
                     return;
                 }
                 
                 // The handle check rules out the new-item row. Only a left press on a data row
                 // starts a drag candidate, and any other press clears it.
-                if (args.Button == MouseButtons.Left && hi.InRow && hi.RowHandle != Int32.MinValue + 1)
+                if (args.Button == MouseButtons.Left && hitInfo.InRow && hitInfo.RowHandle != Int32.MinValue + 1)
                 {
                     if (dragHitInfo == null)
                     {
-                        dragHitInfo = new CustomHitInfo(hi);
+                        dragHitInfo = new CustomHitInfo(hitInfo);
                     }
                     else
                     {
-                        dragHitInfo.HitInfo = hi;
+                        dragHitInfo.HitInfo = hitInfo;
                     }
                 }
                 else
@@ -126,10 +126,10 @@ namespace Periscope
                     dragHitInfo = null;
                 }
 
-                Song[] ss;
-                if (dragHitInfo != null && SelectionHelper.TryGetSelectedSongs(this.view, out ss))
+                Song[] songs;
+                if (dragHitInfo != null && SelectionHelper.TryGetSelectedSongs(this.view, out songs))
                 {
-                    dragHitInfo.SelectedSongs = ss;
+                    dragHitInfo.SelectedSongs = songs;
                 }
             }
             catch (Exception ex)
@@ -148,7 +148,7 @@ namespace Periscope
                     return;
                 }
 
-                var gv = sender as GridView;
+                var gridView = sender as GridView;
 
                 if (args.Button == MouseButtons.Left && dragHitInfo != null)
                 {
@@ -164,7 +164,7 @@ namespace Periscope
 
                     if (!dragRectangle.Contains(new Point(args.X, args.Y)))
                     {
-                        gv.GridControl.DoDragDrop(dragHitInfo, DragDropEffects.All);
+                        gridView.GridControl.DoDragDrop(dragHitInfo, DragDropEffects.All);
                         // DoDragDrop returns only when the drag ends, so clearing the state here
                         // prevents a stale drag on the next move.
                         dragHitInfo = null;
@@ -242,7 +242,7 @@ namespace Periscope
                 var gridControl = sender as GridControl;
                 var gridView = (gridControl.MainView) as GridView;
                 var hitInfo = args.Data.GetData(typeof(CustomHitInfo)) as CustomHitInfo;
-                var view2 = hitInfo.HitInfo.View as GridView;
+                var sourceView = hitInfo.HitInfo.View as GridView;
                 GridHitInfo info = gridView.CalcHitInfo(gridControl.PointToClient(new Point(args.X, args.Y)));
                 // Over empty space below the rows, the songs go below the last row, where the
                 // indicator line is drawn.
@@ -257,7 +257,7 @@ namespace Periscope
 
                 // Songs dragged in from another view go through PlaylistStore first, and only then
                 // is their index looked up in the shared list.
-                if (view2 != view)
+                if (sourceView != view)
                 {
                     foreach (Song song in songs)
                     {
@@ -302,26 +302,23 @@ namespace Periscope
                     return;
                 }
 
-                object row0 = view.GetRow(targetRowHandle);
-                var row1 = view.GetRow(targetRowHandle + 1) as Song;
-                object row2 = view.GetRow(sourceRowHandle);
-                decimal value = (decimal)view.GetRowCellValue(targetRowHandle, orderColumn);
+                var nextRow = view.GetRow(targetRowHandle + 1) as Song;
+                decimal targetValue = (decimal)view.GetRowCellValue(targetRowHandle, orderColumn);
 
-                if (row1 == null)
+                if (nextRow == null)
                 {
                     // With nothing below the target, the row goes one past the target's value in
                     // the sort direction. For example, a last value of 7 gives 8, or 6 when the
                     // order is descending.
-                    view.SetRowCellValue(sourceRowHandle, orderColumn, orderColumn.SortOrder == ColumnSortOrder.Descending ? value - 1 : value + 1);
+                    view.SetRowCellValue(sourceRowHandle, orderColumn, orderColumn.SortOrder == ColumnSortOrder.Descending ? targetValue - 1 : targetValue + 1);
                 }
                 else
                 {
-                    var value2 = (decimal)view.GetRowCellValue(targetRowHandle + 1, orderColumn);
+                    var nextValue = (decimal)view.GetRowCellValue(targetRowHandle + 1, orderColumn);
                     // The moved row takes the midpoint of its two new neighbours, so no other row
                     // is renumbered. For example, neighbours 3 and 4 give 3.5, and a second drop
                     // between 3 and 3.5 gives 3.25.
-                    var decimalValue = (value + value2) / 2;
-                    view.SetRowCellValue(sourceRowHandle, orderColumn, decimalValue);
+                    view.SetRowCellValue(sourceRowHandle, orderColumn, (targetValue + nextValue) / 2);
                 }
 
                 // An empty begin/end pair makes the view re-sort on the new order values.
@@ -406,27 +403,27 @@ namespace Periscope
                 var gridView = (GridView)gridControl.MainView;
                 // When the target is past the last row, the line is drawn under the last row.
                 // Otherwise it is drawn along the top of the target row.
-                bool flag = GetDropTargetRowHandle() == gridView.DataRowCount;
+                bool afterLastRow = GetDropTargetRowHandle() == gridView.DataRowCount;
                 var info = gridView.GetViewInfo() as GridViewInfo;
-                GridRowInfo rowInfo = info.GetGridRowInfo(flag ? GetDropTargetRowHandle() - 1 : GetDropTargetRowHandle());
+                GridRowInfo rowInfo = info.GetGridRowInfo(afterLastRow ? GetDropTargetRowHandle() - 1 : GetDropTargetRowHandle());
                 if (rowInfo == null)
                 {
                     return;
                 }
 
-                Point p1, p2;
-                if (flag)
+                Point start, end;
+                if (afterLastRow)
                 {
-                    p1 = new Point(rowInfo.Bounds.Left, rowInfo.Bounds.Bottom - 1);
-                    p2 = new Point(rowInfo.Bounds.Right, rowInfo.Bounds.Bottom - 1);
+                    start = new Point(rowInfo.Bounds.Left, rowInfo.Bounds.Bottom - 1);
+                    end = new Point(rowInfo.Bounds.Right, rowInfo.Bounds.Bottom - 1);
                 }
                 else
                 {
-                    p1 = new Point(rowInfo.Bounds.Left, rowInfo.Bounds.Top - 1);
-                    p2 = new Point(rowInfo.Bounds.Right, rowInfo.Bounds.Top - 1);
+                    start = new Point(rowInfo.Bounds.Left, rowInfo.Bounds.Top - 1);
+                    end = new Point(rowInfo.Bounds.Right, rowInfo.Bounds.Top - 1);
                 }
 
-                args.Graphics.DrawLine(Pens.Blue, p1, p2);
+                args.Graphics.DrawLine(Pens.Blue, start, end);
             }
             catch (Exception ex)
             {
@@ -444,9 +441,8 @@ namespace Periscope
                     return null;
                 }
 
-                int num = selectedRows.Length;
-                var values = new string[num];
-                for (int i = 0; i < num; i++)
+                var values = new string[selectedRows.Length];
+                for (int i = 0; i < selectedRows.Length; i++)
                 {
                     // Reads the second column's display text for every selected row.
                     values[i] = gridView.GetRowCellDisplayText(selectedRows[i], gridView.Columns[1]);
