@@ -39,12 +39,12 @@ public sealed class PlaylistNavigator : XtraUserControl
         ActiveNavBarItemChangedEvent -= handler;
     }
 
-    public bool IsImportSelected()
+    public bool IsCurrentlyPlayingSelected()
     {
         return nbiActiveNavigationBarItem == nbiCurrentlyPlaying;
     }
 
-    public bool IsShuffleSelected()
+    public bool IsNetworkPlaylistSelected()
     {
         return nbiActiveNavigationBarItem == nbiNetworkPlaylist;
     }
@@ -99,8 +99,8 @@ public sealed class PlaylistNavigator : XtraUserControl
         {
             // Not signed in: the selection falls back to the first link of the Music group, which
             // is the Library item, and no network playlist is shown.
-            gLocal.SelectedLinkIndex = 0;
-            gLocal.SelectedLink.PerformClick();
+            gMusic.SelectedLinkIndex = 0;
+            gMusic.SelectedLink.PerformClick();
             return;
         }
         else
@@ -153,7 +153,7 @@ public sealed class PlaylistNavigator : XtraUserControl
                 currNavBarItemLink.Item.Caption = playlistWithSongs.name;
                 currNavBarItemLink.Item.Hint = string.Format("Id: {0}, By {1}", currPlaylist.GetId(), currPlaylist.GetOwner());
                 currNavBarItemLink.Item.Tag = playlistWithSongs.id;
-                currNavBarItemLink.Item.LinkClicked += new NavBarLinkEventHandler(NavBar_NetworkPlaylist_LinkClicked);
+                currNavBarItemLink.Item.LinkClicked += new NavBarLinkEventHandler(NavBar_Playlist_LinkClicked);
                 // Clears the network group's selection, so the newly added link is not shown as
                 // selected.
                 gNetwork.SelectedLink = null;
@@ -172,7 +172,7 @@ public sealed class PlaylistNavigator : XtraUserControl
         }
     }
 
-    private void NavBar_NetworkPlaylist_LinkClicked(object sender, NavBarLinkEventArgs e)
+    private void NavBar_Playlist_LinkClicked(object sender, NavBarLinkEventArgs e)
     {
         try
         {
@@ -184,12 +184,12 @@ public sealed class PlaylistNavigator : XtraUserControl
         }
     }
 
-    public void SelectPlaylistByName(string id)
+    public void SelectPlaylistById(string id)
     {
         NavBarItemLink foundLink = null;
         // The lookup checks local links first and then network links. On a match it clicks the
         // link, which raises the change event, and then marks it selected in its own group.
-        foundLink = nbiLocalPlaylist.ItemLinks.Cast<NavBarItemLink>().Where(i => (string)i.Item.Tag == id).FirstOrDefault();
+        foundLink = gLocalPlaylists.ItemLinks.Cast<NavBarItemLink>().Where(i => (string)i.Item.Tag == id).FirstOrDefault();
         if (foundLink == null)
             foundLink = gNetwork.ItemLinks.Cast<NavBarItemLink>().Where(i => (string)i.Item.Tag == id).FirstOrDefault();
         if (foundLink == null)
@@ -219,7 +219,7 @@ public sealed class PlaylistNavigator : XtraUserControl
         }
     }
 
-    private void CreatePlaylistItems(NavBarItem navBarItem, List<String> ids, bool shouldSwitchView)
+    private void CreatePlaylistItems(NavBarItem navBarItem, List<String> ids, bool readOnly)
     {
         try
         {
@@ -229,7 +229,7 @@ public sealed class PlaylistNavigator : XtraUserControl
             if (ActiveNavBarItemChangedEvent != null)
             {
                 AlbumSelection playlist = new AlbumSelection(songsToAdd);
-                playlist.SetReadOnly(shouldSwitchView);
+                playlist.SetReadOnly(readOnly);
                 ActiveNavBarItemChangedEvent(ref playlist);
             }
         }
@@ -304,7 +304,7 @@ public sealed class PlaylistNavigator : XtraUserControl
         {
             if (!this.InvokeRequired)
             {
-                this.SelectPlaylistById(Guid.Parse(id), caption, false, false);
+                this.AddLocalPlaylistLink(Guid.Parse(id), caption, false, false);
             }
             else
             {
@@ -371,7 +371,7 @@ public sealed class PlaylistNavigator : XtraUserControl
             if (playlistKind == AlbumSelection.PlaylistKind.Local)
             {
                 PlaylistStore.Put(playlist.GetId(), playlist);
-                SelectPlaylistById(Guid.Parse(playlist.GetId()), StringTable.Get(-1274281583), true, true);
+                AddLocalPlaylistLink(Guid.Parse(playlist.GetId()), StringTable.Get(-1274281583), true, true);
             }
             else
             {
@@ -398,7 +398,7 @@ public sealed class PlaylistNavigator : XtraUserControl
 
     private void AddNavigationBarLink(Guid id, string caption)
     {
-        this.SelectPlaylistById(id, caption, true, true);
+        this.AddLocalPlaylistLink(id, caption, true, true);
     }
 
     private NavBarViewInfo GetNavBarViewInfo(NavBarControl navControl)
@@ -414,7 +414,7 @@ public sealed class PlaylistNavigator : XtraUserControl
         return (ExplorerBarNavBarViewInfo)GetNavBarViewInfo(navControl);
     }
 
-    private void SelectPlaylistById(Guid id, string caption, bool isSwitchView, bool isFirstPosition)
+    private void AddLocalPlaylistLink(Guid id, string caption, bool isSwitchView, bool isFirstPosition)
     {
         try
         {
@@ -423,22 +423,22 @@ public sealed class PlaylistNavigator : XtraUserControl
                 //Make it sit where it should by adapting its position in relation to group caption
                 var viewInfo = GetExplorerBarNavBarViewInfo(NavPlaylists);
                 if (viewInfo != null)
-                    viewInfo.TopY += (viewInfo.GetGroupInfo(gLocal).Bounds.Top - viewInfo.UpButtonBounds.Bottom);
-                navBarItemLink = nbiLocalPlaylist.InsertItem(0);
+                    viewInfo.TopY += (viewInfo.GetGroupInfo(gMusic).Bounds.Top - viewInfo.UpButtonBounds.Bottom);
+                navBarItemLink = gLocalPlaylists.InsertItem(0);
             }
             else
             {
-                navBarItemLink = nbiLocalPlaylist.AddItem();
+                navBarItemLink = gLocalPlaylists.AddItem();
             }
             if (!isSwitchView)
             {
-                nbiLocalPlaylist.SelectedLink = null;
+                gLocalPlaylists.SelectedLink = null;
             }
             navBarItemLink.Item.AppearanceHotTracked.ForeColor = Color.Red;
             navBarItemLink.Item.Caption = caption;
             navBarItemLink.Item.Enabled = true;
             navBarItemLink.Item.Tag = id.ToString();
-            navBarItemLink.Item.LinkClicked += new NavBarLinkEventHandler(NavBar_NetworkPlaylist_LinkClicked);
+            navBarItemLink.Item.LinkClicked += new NavBarLinkEventHandler(NavBar_Playlist_LinkClicked);
         }
         catch (Exception ex)
         {
@@ -450,7 +450,7 @@ public sealed class PlaylistNavigator : XtraUserControl
     {
         try
         {
-            AlbumSelection.PlaylistKind playlistLocation = (NavPlaylists.ActiveGroup == nbiLocalPlaylist) ? AlbumSelection.PlaylistKind.Local : AlbumSelection.PlaylistKind.Share;
+            AlbumSelection.PlaylistKind playlistLocation = (NavPlaylists.ActiveGroup == gLocalPlaylists) ? AlbumSelection.PlaylistKind.Local : AlbumSelection.PlaylistKind.Share;
             // Only network playlists need sign-in, so creating a local one works signed out.
             if (playlistLocation == AlbumSelection.PlaylistKind.Share && isUserSignedIn() == false)
                     return;
@@ -577,7 +577,7 @@ public sealed class PlaylistNavigator : XtraUserControl
                     }
                     else if (contentPlaylist.GetKind() == AlbumSelection.PlaylistKind.Local)
                     {
-                        nbiLocalPlaylist.ItemLinks.Remove(navBarItemLink);
+                        gLocalPlaylists.ItemLinks.Remove(navBarItemLink);
                     }
                 }
             }
@@ -631,7 +631,7 @@ public sealed class PlaylistNavigator : XtraUserControl
                 // A right click inside the Music group shows no menu. Only the playlist groups, or
                 // hits outside any group, go on.
                 if (hitInfo.InGroup
-                    && hitInfo.Group != nbiLocalPlaylist
+                    && hitInfo.Group != gLocalPlaylists
                     && hitInfo.Group != gNetwork)
                     return;
 
@@ -770,11 +770,11 @@ public sealed class PlaylistNavigator : XtraUserControl
     {
         this.components = new System.ComponentModel.Container();
         this.NavPlaylists = new ExplorerNavBar();
-        this.gLocal = new DevExpress.XtraNavBar.NavBarGroup();
+        this.gMusic = new DevExpress.XtraNavBar.NavBarGroup();
         this.nbiLibrary = new DevExpress.XtraNavBar.NavBarItem();
         this.nbiCurrentlyPlaying = new DevExpress.XtraNavBar.NavBarItem();
         this.nbiNetworkPlaylist = new DevExpress.XtraNavBar.NavBarItem();
-        this.nbiLocalPlaylist = new DevExpress.XtraNavBar.NavBarGroup();
+        this.gLocalPlaylists = new DevExpress.XtraNavBar.NavBarGroup();
         this.gNetwork = new DevExpress.XtraNavBar.NavBarGroup();
         this.popupMenu1 = new DevExpress.XtraBars.PopupMenu(this.components);
         this.newSongsMenuItem = new DevExpress.XtraBars.BarButtonItem();
@@ -795,7 +795,7 @@ public sealed class PlaylistNavigator : XtraUserControl
         // 
         // NavPlaylists
         // 
-        this.NavPlaylists.ActiveGroup = this.gLocal;
+        this.NavPlaylists.ActiveGroup = this.gMusic;
         this.NavPlaylists.AllowSelectedLink = true;
         this.NavPlaylists.Appearance.ItemPressed.Font = new System.Drawing.Font("Segoe UI", 8.25F, ((System.Drawing.FontStyle)((System.Drawing.FontStyle.Bold | System.Drawing.FontStyle.Underline))));
         this.NavPlaylists.Appearance.ItemPressed.Options.UseFont = true;
@@ -803,8 +803,8 @@ public sealed class PlaylistNavigator : XtraUserControl
         this.NavPlaylists.DragDropFlags = DevExpress.XtraNavBar.NavBarDragDrop.Default;
         this.NavPlaylists.ExplorerBarShowGroupButtons = false;
         this.NavPlaylists.Groups.AddRange(new DevExpress.XtraNavBar.NavBarGroup[] {
-        this.gLocal,
-        this.nbiLocalPlaylist,
+        this.gMusic,
+        this.gLocalPlaylists,
         this.gNetwork});
         this.NavPlaylists.Items.AddRange(new DevExpress.XtraNavBar.NavBarItem[] {
         this.nbiLibrary,
@@ -821,18 +821,18 @@ public sealed class PlaylistNavigator : XtraUserControl
         this.NavPlaylists.DragDrop += new System.Windows.Forms.DragEventHandler(this.NavPlaylists_DragDrop);
         this.NavPlaylists.MouseUp += new System.Windows.Forms.MouseEventHandler(this.GroupSelectionMouseDown);
         // 
-        // gLocal
+        // gMusic
         // 
-        this.gLocal.Caption = "Music";
-        this.gLocal.Expanded = true;
-        this.gLocal.GroupStyle = DevExpress.XtraNavBar.NavBarGroupStyle.LargeIconsList;
-        this.gLocal.ItemLinks.AddRange(new DevExpress.XtraNavBar.NavBarItemLink[] {
+        this.gMusic.Caption = "Music";
+        this.gMusic.Expanded = true;
+        this.gMusic.GroupStyle = DevExpress.XtraNavBar.NavBarGroupStyle.LargeIconsList;
+        this.gMusic.ItemLinks.AddRange(new DevExpress.XtraNavBar.NavBarItemLink[] {
         new DevExpress.XtraNavBar.NavBarItemLink(this.nbiLibrary),
         new DevExpress.XtraNavBar.NavBarItemLink(this.nbiCurrentlyPlaying),
         new DevExpress.XtraNavBar.NavBarItemLink(this.nbiNetworkPlaylist)});
-        this.gLocal.LargeImage = IconResources.xx();
-        this.gLocal.Name = "gLocal";
-        this.gLocal.SelectedLinkIndex = 2;
+        this.gMusic.LargeImage = IconResources.xx();
+        this.gMusic.Name = "gMusic";
+        this.gMusic.SelectedLinkIndex = 2;
         // 
         // nbiLibrary
         // 
@@ -855,14 +855,14 @@ public sealed class PlaylistNavigator : XtraUserControl
         this.nbiNetworkPlaylist.Name = "nbiNetworkPlaylist";
         this.nbiNetworkPlaylist.LinkClicked += new DevExpress.XtraNavBar.NavBarLinkEventHandler(this.NavBar_NetworkPlaylist_LinkPressed);
         // 
-        // nbiLocalPlaylist
+        // gLocalPlaylists
         // 
-        this.nbiLocalPlaylist.Caption = "Playlist";
-        this.nbiLocalPlaylist.DragDropFlags = DevExpress.XtraNavBar.NavBarDragDrop.AllowOuterDrop;
-        this.nbiLocalPlaylist.Expanded = true;
-        this.nbiLocalPlaylist.GroupCaptionUseImage = DevExpress.XtraNavBar.NavBarImage.Small;
-        this.nbiLocalPlaylist.GroupStyle = DevExpress.XtraNavBar.NavBarGroupStyle.SmallIconsList;
-        this.nbiLocalPlaylist.Name = "nbiLocalPlaylist";
+        this.gLocalPlaylists.Caption = "Playlist";
+        this.gLocalPlaylists.DragDropFlags = DevExpress.XtraNavBar.NavBarDragDrop.AllowOuterDrop;
+        this.gLocalPlaylists.Expanded = true;
+        this.gLocalPlaylists.GroupCaptionUseImage = DevExpress.XtraNavBar.NavBarImage.Small;
+        this.gLocalPlaylists.GroupStyle = DevExpress.XtraNavBar.NavBarGroupStyle.SmallIconsList;
+        this.gLocalPlaylists.Name = "gLocalPlaylists";
         // 
         // gNetwork
         // 
@@ -993,7 +993,7 @@ public sealed class PlaylistNavigator : XtraUserControl
     private ExplorerNavBar NavPlaylists;
     private DevExpress.XtraNavBar.NavBarItem nbiLibrary;
     private DevExpress.XtraNavBar.NavBarItem nbiCurrentlyPlaying;
-    private DevExpress.XtraNavBar.NavBarGroup nbiLocalPlaylist;
+    private DevExpress.XtraNavBar.NavBarGroup gLocalPlaylists;
     private DevExpress.XtraBars.PopupMenu popupMenu1;
     private DevExpress.XtraBars.BarManager barManager1;
     private DevExpress.XtraBars.BarDockControl barDockControl1;
@@ -1001,7 +1001,7 @@ public sealed class PlaylistNavigator : XtraUserControl
     private DevExpress.XtraBars.BarDockControl barDockControl3;
     private DevExpress.XtraBars.BarDockControl barDockControl4;
     private DevExpress.XtraBars.BarButtonItem newSongsMenuItem;
-    private DevExpress.XtraNavBar.NavBarGroup gLocal;
+    private DevExpress.XtraNavBar.NavBarGroup gMusic;
     private DevExpress.XtraNavBar.NavBarGroup gNetwork;
     private DevExpress.XtraBars.BarButtonItem delete;
     private DevExpress.XtraBars.BarButtonItem rename;

@@ -39,7 +39,7 @@ public sealed class ShareControl : XtraUserControl {
             if ( this.sharePanel.IsTwitterSelected() ) {
                 TwitterSharer.GetInstance().PostSongAsync( song );
             }
-            if ( this.sharePanel.IsPlainSelected() ) {
+            if ( this.sharePanel.IsScrobbleSelected() ) {
                 AppEvents.Scrobble( song );
             }
         } catch ( Exception ) {} finally {

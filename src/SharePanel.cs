@@ -15,12 +15,12 @@ public sealed class SharePanel : XtraUserControl
     private IContainer components;
     private TableLayoutPanel tableLayoutPanel1;
     private ImageList imageList1;
-    private CheckButton checkButton1;
-    private CheckButton checkButton2;
-    private CheckButton checkButton3;
-    private Panel checkButton3Underline;
-    private Panel checkButton2Underline;
-    private Panel checkButton1Underline;
+    private CheckButton scrobbleButton;
+    private CheckButton tweetButton;
+    private CheckButton statusButton;
+    private Panel scrobbleUnderline;
+    private Panel tweetUnderline;
+    private Panel statusUnderline;
 
     #endregion Private Fields
 
@@ -80,54 +80,54 @@ public sealed class SharePanel : XtraUserControl
 
     public bool AnyShareSelected()
     {
-        return (checkButton1.Checked ||
-            checkButton3.Checked ||
-            checkButton2.Checked);
+        return (scrobbleButton.Checked ||
+            statusButton.Checked ||
+            tweetButton.Checked);
     }
 
     public bool IsFacebookSelected()
     {
-        return checkButton3.Checked;
+        return statusButton.Checked;
     }
 
-    public bool IsPlainSelected()
+    public bool IsScrobbleSelected()
     {
-        return checkButton1.Checked;
+        return scrobbleButton.Checked;
     }
 
     public bool IsTwitterSelected()
     {
-        return checkButton2.Checked;
+        return tweetButton.Checked;
     }
 
     #endregion Public Methods
 
     #region Private Methods
 
-    private void ShareButtonCheckedChanged(object e, EventArgs f)
+    private void ShareButtonCheckedChanged(object sender, EventArgs e)
     {
         try
         {
-            CheckButton button = e as CheckButton;
+            CheckButton button = sender as CheckButton;
 
             switch (button.Name)
             {
                 case "checkButton3":
-                    UiChange(button.Checked, checkButton3Underline);
+                    UiChange(button.Checked, scrobbleUnderline);
                     break;
                 case "checkButton2":
                     if (button.Checked)
                     {
                         PromptConnect(Periscope.Properties.Settings.Default.val1, "Twitter");
                     }
-                    UiChange(button.Checked, checkButton2Underline);
+                    UiChange(button.Checked, tweetUnderline);
                     break;
                 case "checkButton1":
                     if (button.Checked)
                     {
                         PromptConnect(Periscope.Properties.Settings.Default.fbtoken, "Facebook");
                     }
-                    UiChange(button.Checked, checkButton1Underline);
+                    UiChange(button.Checked, statusUnderline);
                     break;
             }
 
@@ -191,13 +191,13 @@ public sealed class SharePanel : XtraUserControl
         this.components = new System.ComponentModel.Container();
         System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(SharePanel));
         this.tableLayoutPanel1 = new System.Windows.Forms.TableLayoutPanel();
-        this.checkButton3Underline = new System.Windows.Forms.Panel();
-        this.checkButton2Underline = new System.Windows.Forms.Panel();
-        this.checkButton1 = new DevExpress.XtraEditors.CheckButton();
+        this.scrobbleUnderline = new System.Windows.Forms.Panel();
+        this.tweetUnderline = new System.Windows.Forms.Panel();
+        this.scrobbleButton = new DevExpress.XtraEditors.CheckButton();
         this.imageList1 = new System.Windows.Forms.ImageList(this.components);
-        this.checkButton2 = new DevExpress.XtraEditors.CheckButton();
-        this.checkButton3 = new DevExpress.XtraEditors.CheckButton();
-        this.checkButton1Underline = new System.Windows.Forms.Panel();
+        this.tweetButton = new DevExpress.XtraEditors.CheckButton();
+        this.statusButton = new DevExpress.XtraEditors.CheckButton();
+        this.statusUnderline = new System.Windows.Forms.Panel();
         this.tableLayoutPanel1.SuspendLayout();
         this.SuspendLayout();
         // 
@@ -207,12 +207,12 @@ public sealed class SharePanel : XtraUserControl
         this.tableLayoutPanel1.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Percent, 33.33332F));
         this.tableLayoutPanel1.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Percent, 33.33334F));
         this.tableLayoutPanel1.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Percent, 33.33334F));
-        this.tableLayoutPanel1.Controls.Add(this.checkButton3Underline, 2, 1);
-        this.tableLayoutPanel1.Controls.Add(this.checkButton2Underline, 1, 1);
-        this.tableLayoutPanel1.Controls.Add(this.checkButton1, 2, 0);
-        this.tableLayoutPanel1.Controls.Add(this.checkButton2, 1, 0);
-        this.tableLayoutPanel1.Controls.Add(this.checkButton3, 0, 0);
-        this.tableLayoutPanel1.Controls.Add(this.checkButton1Underline, 0, 1);
+        this.tableLayoutPanel1.Controls.Add(this.scrobbleUnderline, 2, 1);
+        this.tableLayoutPanel1.Controls.Add(this.tweetUnderline, 1, 1);
+        this.tableLayoutPanel1.Controls.Add(this.scrobbleButton, 2, 0);
+        this.tableLayoutPanel1.Controls.Add(this.tweetButton, 1, 0);
+        this.tableLayoutPanel1.Controls.Add(this.statusButton, 0, 0);
+        this.tableLayoutPanel1.Controls.Add(this.statusUnderline, 0, 1);
         this.tableLayoutPanel1.Dock = System.Windows.Forms.DockStyle.Fill;
         this.tableLayoutPanel1.Location = new System.Drawing.Point(0, 0);
         this.tableLayoutPanel1.Name = "tableLayoutPanel1";
@@ -222,37 +222,37 @@ public sealed class SharePanel : XtraUserControl
         this.tableLayoutPanel1.Size = new System.Drawing.Size(215, 70);
         this.tableLayoutPanel1.TabIndex = 0;
         // 
-        // checkButton3Underline
+        // scrobbleUnderline
         // 
-        this.checkButton3Underline.Dock = System.Windows.Forms.DockStyle.Fill;
-        this.checkButton3Underline.Location = new System.Drawing.Point(153, 63);
-        this.checkButton3Underline.Margin = new System.Windows.Forms.Padding(11, 3, 10, 3);
-        this.checkButton3Underline.Name = "checkButton3Underline";
-        this.checkButton3Underline.Size = new System.Drawing.Size(52, 4);
-        this.checkButton3Underline.TabIndex = 5;
+        this.scrobbleUnderline.Dock = System.Windows.Forms.DockStyle.Fill;
+        this.scrobbleUnderline.Location = new System.Drawing.Point(153, 63);
+        this.scrobbleUnderline.Margin = new System.Windows.Forms.Padding(11, 3, 10, 3);
+        this.scrobbleUnderline.Name = "checkButton3Underline";
+        this.scrobbleUnderline.Size = new System.Drawing.Size(52, 4);
+        this.scrobbleUnderline.TabIndex = 5;
         // 
-        // checkButton2Underline
+        // tweetUnderline
         // 
-        this.checkButton2Underline.Dock = System.Windows.Forms.DockStyle.Fill;
-        this.checkButton2Underline.Location = new System.Drawing.Point(82, 63);
-        this.checkButton2Underline.Margin = new System.Windows.Forms.Padding(11, 3, 10, 3);
-        this.checkButton2Underline.Name = "checkButton2Underline";
-        this.checkButton2Underline.Size = new System.Drawing.Size(50, 4);
-        this.checkButton2Underline.TabIndex = 4;
+        this.tweetUnderline.Dock = System.Windows.Forms.DockStyle.Fill;
+        this.tweetUnderline.Location = new System.Drawing.Point(82, 63);
+        this.tweetUnderline.Margin = new System.Windows.Forms.Padding(11, 3, 10, 3);
+        this.tweetUnderline.Name = "checkButton2Underline";
+        this.tweetUnderline.Size = new System.Drawing.Size(50, 4);
+        this.tweetUnderline.TabIndex = 4;
         // 
-        // checkButton1
+        // scrobbleButton
         // 
-        this.checkButton1.AllowFocus = false;
-        this.checkButton1.Dock = System.Windows.Forms.DockStyle.Fill;
-        this.checkButton1.ImageIndex = 1;
-        this.checkButton1.ImageList = this.imageList1;
-        this.checkButton1.ImageLocation = DevExpress.XtraEditors.ImageLocation.TopCenter;
-        this.checkButton1.Location = new System.Drawing.Point(145, 3);
-        this.checkButton1.Name = "checkButton3";
-        this.checkButton1.Size = new System.Drawing.Size(67, 54);
-        this.checkButton1.TabIndex = 2;
-        this.checkButton1.Text = "Scrobble";
-        this.checkButton1.CheckedChanged += new System.EventHandler(this.ShareButtonCheckedChanged);
+        this.scrobbleButton.AllowFocus = false;
+        this.scrobbleButton.Dock = System.Windows.Forms.DockStyle.Fill;
+        this.scrobbleButton.ImageIndex = 1;
+        this.scrobbleButton.ImageList = this.imageList1;
+        this.scrobbleButton.ImageLocation = DevExpress.XtraEditors.ImageLocation.TopCenter;
+        this.scrobbleButton.Location = new System.Drawing.Point(145, 3);
+        this.scrobbleButton.Name = "checkButton3";
+        this.scrobbleButton.Size = new System.Drawing.Size(67, 54);
+        this.scrobbleButton.TabIndex = 2;
+        this.scrobbleButton.Text = "Scrobble";
+        this.scrobbleButton.CheckedChanged += new System.EventHandler(this.ShareButtonCheckedChanged);
         // 
         // imageList1
         // 
@@ -263,42 +263,42 @@ public sealed class SharePanel : XtraUserControl
         this.imageList1.Images.SetKeyName(2, "iconmonstr-twitter-icon-16.ico");
         this.imageList1.Images.SetKeyName(3, "iconmonstr-chat-icon-16.ico");
         // 
-        // checkButton2
+        // tweetButton
         // 
-        this.checkButton2.AllowFocus = false;
-        this.checkButton2.Dock = System.Windows.Forms.DockStyle.Fill;
-        this.checkButton2.ImageIndex = 2;
-        this.checkButton2.ImageList = this.imageList1;
-        this.checkButton2.ImageLocation = DevExpress.XtraEditors.ImageLocation.TopCenter;
-        this.checkButton2.Location = new System.Drawing.Point(74, 3);
-        this.checkButton2.Name = "checkButton2";
-        this.checkButton2.Size = new System.Drawing.Size(65, 54);
-        this.checkButton2.TabIndex = 1;
-        this.checkButton2.Text = "Tweet";
-        this.checkButton2.CheckedChanged += new System.EventHandler(this.ShareButtonCheckedChanged);
+        this.tweetButton.AllowFocus = false;
+        this.tweetButton.Dock = System.Windows.Forms.DockStyle.Fill;
+        this.tweetButton.ImageIndex = 2;
+        this.tweetButton.ImageList = this.imageList1;
+        this.tweetButton.ImageLocation = DevExpress.XtraEditors.ImageLocation.TopCenter;
+        this.tweetButton.Location = new System.Drawing.Point(74, 3);
+        this.tweetButton.Name = "checkButton2";
+        this.tweetButton.Size = new System.Drawing.Size(65, 54);
+        this.tweetButton.TabIndex = 1;
+        this.tweetButton.Text = "Tweet";
+        this.tweetButton.CheckedChanged += new System.EventHandler(this.ShareButtonCheckedChanged);
         // 
-        // checkButton3
+        // statusButton
         // 
-        this.checkButton3.AllowFocus = false;
-        this.checkButton3.Dock = System.Windows.Forms.DockStyle.Fill;
-        this.checkButton3.ImageIndex = 3;
-        this.checkButton3.ImageList = this.imageList1;
-        this.checkButton3.ImageLocation = DevExpress.XtraEditors.ImageLocation.TopCenter;
-        this.checkButton3.Location = new System.Drawing.Point(3, 3);
-        this.checkButton3.Name = "checkButton1";
-        this.checkButton3.Size = new System.Drawing.Size(65, 54);
-        this.checkButton3.TabIndex = 0;
-        this.checkButton3.Text = "Status";
-        this.checkButton3.CheckedChanged += new System.EventHandler(this.ShareButtonCheckedChanged);
+        this.statusButton.AllowFocus = false;
+        this.statusButton.Dock = System.Windows.Forms.DockStyle.Fill;
+        this.statusButton.ImageIndex = 3;
+        this.statusButton.ImageList = this.imageList1;
+        this.statusButton.ImageLocation = DevExpress.XtraEditors.ImageLocation.TopCenter;
+        this.statusButton.Location = new System.Drawing.Point(3, 3);
+        this.statusButton.Name = "checkButton1";
+        this.statusButton.Size = new System.Drawing.Size(65, 54);
+        this.statusButton.TabIndex = 0;
+        this.statusButton.Text = "Status";
+        this.statusButton.CheckedChanged += new System.EventHandler(this.ShareButtonCheckedChanged);
         // 
-        // checkButton1Underline
+        // statusUnderline
         // 
-        this.checkButton1Underline.Dock = System.Windows.Forms.DockStyle.Fill;
-        this.checkButton1Underline.Location = new System.Drawing.Point(11, 63);
-        this.checkButton1Underline.Margin = new System.Windows.Forms.Padding(11, 3, 10, 3);
-        this.checkButton1Underline.Name = "checkButton3Underline";
-        this.checkButton1Underline.Size = new System.Drawing.Size(50, 4);
-        this.checkButton1Underline.TabIndex = 3;
+        this.statusUnderline.Dock = System.Windows.Forms.DockStyle.Fill;
+        this.statusUnderline.Location = new System.Drawing.Point(11, 63);
+        this.statusUnderline.Margin = new System.Windows.Forms.Padding(11, 3, 10, 3);
+        this.statusUnderline.Name = "checkButton3Underline";
+        this.statusUnderline.Size = new System.Drawing.Size(50, 4);
+        this.statusUnderline.TabIndex = 3;
         // 
         // SharePanel
         // 

@@ -12,13 +12,13 @@ namespace Periscope
 
         private System.ComponentModel.IContainer components;
         private HyperLinkEdit linkEdit;
-        private LabelControl messageLabel2;
+        private LabelControl messageLabel;
         private SimpleButton okButton;
 
         private void InitializeComponent()
         {
             this.linkEdit = new DevExpress.XtraEditors.HyperLinkEdit();
-            this.messageLabel2 = new DevExpress.XtraEditors.LabelControl();
+            this.messageLabel = new DevExpress.XtraEditors.LabelControl();
             this.okButton = new DevExpress.XtraEditors.SimpleButton();
             ((System.ComponentModel.ISupportInitialize)(this.linkEdit.Properties)).BeginInit();
             base.SuspendLayout();
@@ -40,17 +40,17 @@ namespace Periscope
             this.linkEdit.TabIndex = 1;
             this.linkEdit.TabStop = false;
             // 
-            // messageLabel2
+            // messageLabel
             // 
-            this.messageLabel2.Appearance.Font = new System.Drawing.Font("Segoe UI", 14.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.messageLabel2.Appearance.TextOptions.HAlignment = DevExpress.Utils.HorzAlignment.Center;
-            this.messageLabel2.Appearance.TextOptions.WordWrap = DevExpress.Utils.WordWrap.Wrap;
-            this.messageLabel2.AutoSizeMode = DevExpress.XtraEditors.LabelAutoSizeMode.Vertical;
-            this.messageLabel2.Location = new System.Drawing.Point(12, 5);
-            this.messageLabel2.Name = "messageLabel2";
-            this.messageLabel2.Size = new System.Drawing.Size(268, 167);
-            this.messageLabel2.TabIndex = 2;
-            this.messageLabel2.Text = "Periscope is a small application that helps to download and manage your music lib" +
+            this.messageLabel.Appearance.Font = new System.Drawing.Font("Segoe UI", 14.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.messageLabel.Appearance.TextOptions.HAlignment = DevExpress.Utils.HorzAlignment.Center;
+            this.messageLabel.Appearance.TextOptions.WordWrap = DevExpress.Utils.WordWrap.Wrap;
+            this.messageLabel.AutoSizeMode = DevExpress.XtraEditors.LabelAutoSizeMode.Vertical;
+            this.messageLabel.Location = new System.Drawing.Point(12, 5);
+            this.messageLabel.Name = "messageLabel";
+            this.messageLabel.Size = new System.Drawing.Size(268, 167);
+            this.messageLabel.TabIndex = 2;
+            this.messageLabel.Text = "Periscope is a small application that helps to download and manage your music lib" +
     "rary on a local machine.\r\n\r\nPlease check our website for updates and discussions" +
     ".";
             // 
@@ -71,7 +71,7 @@ namespace Periscope
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(292, 245);
             this.Controls.Add(this.okButton);
-            this.Controls.Add(this.messageLabel2);
+            this.Controls.Add(this.messageLabel);
             this.Controls.Add(this.linkEdit);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedToolWindow;
             this.Name = "About";
