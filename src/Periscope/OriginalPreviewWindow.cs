@@ -176,9 +176,9 @@ namespace Periscope
         {
             // Matches the bottom panel height so the search bar sits just above the button strip,
             // with a 6 pixel gap. The bar is never placed higher than 8 pixels from the top.
-            int top = 52;
+            int bottomBarHeight = 52;
             _search.Left = 8;
-            _search.Top = Math.Max(8, ClientSize.Height - top - _search.Height - 6);
+            _search.Top = Math.Max(8, ClientSize.Height - bottomBarHeight - _search.Height - 6);
         }
         private static void PositionLoadingControls(Panel panel, Label title, Label note, ProgressBar bar)
         {
@@ -343,10 +343,10 @@ namespace Periscope
             {
                 // Shows the nickname only when it adds information beyond the name. Falls back to
                 // the CLR type name when Name is null.
-                string typeName = string.IsNullOrWhiteSpace(obj.NickName) || string.Equals(obj.NickName, obj.Name, StringComparison.Ordinal)
+                string displayName = string.IsNullOrWhiteSpace(obj.NickName) || string.Equals(obj.NickName, obj.Name, StringComparison.Ordinal)
                     ? obj.Name ?? obj.GetType().Name
                     : obj.Name + " (" + obj.NickName + ")";
-                using (var code = new ScriptCodeWindow(obj, typeName)) code.ShowDialog(this);
+                using (var codeWindow = new ScriptCodeWindow(obj, displayName)) codeWindow.ShowDialog(this);
             }
         }
         private void PreviewCluster(GH_Cluster cluster)
