@@ -93,8 +93,8 @@ namespace Periscope
             string type = GetComponentType(obj);
             // An empty component id contributes an empty segment rather than the all-zero text.
             string guid = obj.ComponentGuid != Guid.Empty ? obj.ComponentGuid.ToString("D") : "";
-            string cs = obj.GetType().FullName ?? obj.GetType().Name;
-            return type + "|" + guid + "|" + cs + "|" + name;
+            string runtimeType = obj.GetType().FullName ?? obj.GetType().Name;
+            return type + "|" + guid + "|" + runtimeType + "|" + name;
         }
 
         private static string GetComponentType(IGH_DocumentObject obj)
@@ -117,10 +117,10 @@ namespace Periscope
             // just "Cluster".
             if (obj is GH_Cluster)
             {
-                string instance = (obj as IGH_InstanceDescription)?.NickName?.Trim();
-                if (!string.IsNullOrWhiteSpace(instance) &&
-                    !string.Equals(instance, "Cluster", StringComparison.OrdinalIgnoreCase))
-                    return instance;
+                string nickName = obj.NickName?.Trim();
+                if (!string.IsNullOrWhiteSpace(nickName) &&
+                    !string.Equals(nickName, "Cluster", StringComparison.OrdinalIgnoreCase))
+                    return nickName;
             }
 
             if (obj is IGH_InstanceDescription d)
