@@ -353,8 +353,7 @@ namespace Periscope
             }
             // Duplicate paths are dropped case-insensitively, and the result is sorted so the
             // order does not depend on the order the stack visits directories.
-            var list = found.Distinct(StringComparer.OrdinalIgnoreCase).OrderBy(x => x, StringComparer.OrdinalIgnoreCase).ToList();
-            return list;
+            return found.Distinct(StringComparer.OrdinalIgnoreCase).OrderBy(x => x, StringComparer.OrdinalIgnoreCase).ToList();
         }
 
         private void OpenPreview(DefinitionSearchRow row)
