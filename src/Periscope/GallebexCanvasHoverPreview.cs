@@ -450,7 +450,7 @@ namespace Periscope
             hit = null;
             IGH_DocumentObject obj;
             if (!TryGetObject(location, out obj)) return false;
-            // Only groups and script objects are handed on by double-click; other objects are
+            // Only clusters and script objects are handed on by double-click; other objects are
             // ignored.
             if (obj is GH_Cluster || ScriptInspector.IsScript(obj))
             {
