@@ -54,7 +54,7 @@ namespace Periscope
             ShowInTaskbar = false;
             KeyPreview = true;
 
-            // Doc to fill the lower row of previewPanel.
+            // Docked to fill the lower row of previewPanel.
             _preview = new LightweightPreviewControl(document, true) { Dock = DockStyle.Fill };
             var menu = new ContextMenuStrip();
             menu.Items.Add("Zoom Extents", null, (s, e) => _preview.FitAll());
@@ -89,14 +89,14 @@ namespace Periscope
             previewPanel.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
             previewPanel.RowStyles.Add(new RowStyle(SizeType.Absolute, 34));
             previewPanel.RowStyles.Add(new RowStyle(SizeType.Percent, 100));
-            var fileBar = new Label
+            var hintBar = new Label
             {
                 Dock = DockStyle.Fill,
                 Padding = new Padding(10, 9, 0, 0),
                 BackColor = SystemColors.Control,
                 Text = "Click components to disable them on open."
             };
-            previewPanel.Controls.Add(fileBar, 0, 0);
+            previewPanel.Controls.Add(hintBar, 0, 0);
             previewPanel.Controls.Add(_preview, 0, 1);
             split.Panel1.Controls.Add(previewPanel);
 
