@@ -190,7 +190,7 @@ internal sealed class ReportWindow : Form
     /// Grid for ReportRow lists. The three headers are given by the caller, but the bound
     /// properties are always Name, Count and Detail.
     /// </summary>
-    private static TabPage MakeGridTab(string title, string c1, string c2, string c3, List<ReportRow> rows)
+    private static TabPage MakeGridTab(string title, string nameHeader, string countHeader, string detailHeader, List<ReportRow> rows)
     {
         DataGridView grid = new DataGridView
         {
@@ -204,9 +204,9 @@ internal sealed class ReportWindow : Form
             AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill
         };
 
-        grid.Columns.Add(new DataGridViewTextBoxColumn { HeaderText = c1, DataPropertyName = "Name", FillWeight = 45 });
-        grid.Columns.Add(new DataGridViewTextBoxColumn { HeaderText = c2, DataPropertyName = "Count", FillWeight = 15 });
-        grid.Columns.Add(new DataGridViewTextBoxColumn { HeaderText = c3, DataPropertyName = "Detail", FillWeight = 40 });
+        grid.Columns.Add(new DataGridViewTextBoxColumn { HeaderText = nameHeader, DataPropertyName = "Name", FillWeight = 45 });
+        grid.Columns.Add(new DataGridViewTextBoxColumn { HeaderText = countHeader, DataPropertyName = "Count", FillWeight = 15 });
+        grid.Columns.Add(new DataGridViewTextBoxColumn { HeaderText = detailHeader, DataPropertyName = "Detail", FillWeight = 40 });
         grid.DataSource = rows;
 
         TabPage page = new TabPage(title);
