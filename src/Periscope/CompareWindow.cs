@@ -106,7 +106,7 @@ namespace Periscope
         /// </summary>
         private static Dictionary<Guid, ObjectSnapshot> Snapshot(GH_Document doc)
         {
-            var d = new Dictionary<Guid, ObjectSnapshot>();
+            var snapshots = new Dictionary<Guid, ObjectSnapshot>();
             foreach (var obj in doc.Objects.Where(x => x != null))
             {
                 var sources = new List<string>();
@@ -128,7 +128,7 @@ namespace Periscope
                 // Objects without attributes get pivot (0,0), so they compare as if they sat at
                 // the canvas origin.
                 var pivot = obj.Attributes?.Pivot ?? PointF.Empty;
-                d[obj.InstanceGuid] = new ObjectSnapshot
+                snapshots[obj.InstanceGuid] = new ObjectSnapshot
                 {
                     Name = obj.Name ?? obj.GetType().Name,
                     Nick = obj.NickName ?? "",
@@ -138,7 +138,7 @@ namespace Periscope
                     Sources = string.Join("|", sources.OrderBy(x => x)),
                 };
             }
-            return d;
+            return snapshots;
         }
 
         /// <summary>
@@ -147,16 +147,16 @@ namespace Periscope
         /// </summary>
         private static string GetDifferences(ObjectSnapshot a, ObjectSnapshot b)
         {
-            var d = new List<string>();
-            if (a.Type != b.Type) d.Add("type");
-            if (a.Name != b.Name) d.Add("name");
-            if (a.Nick != b.Nick) d.Add("nickname");
+            var changed = new List<string>();
+            if (a.Type != b.Type) changed.Add("type");
+            if (a.Name != b.Name) changed.Add("name");
+            if (a.Nick != b.Nick) changed.Add("nickname");
             // Position counts as changed only when X or Y moves by more than 0.1 canvas units; a
             // pivot at (10.00, 5.00) against (10.05, 5.00) is not reported.
-            if (Math.Abs(a.X - b.X) > 0.1f || Math.Abs(a.Y - b.Y) > 0.1f) d.Add("position");
-            if (a.Disabled != b.Disabled) d.Add("disabled");
-            if (a.Sources != b.Sources) d.Add("connections");
-            return string.Join(", ", d);
+            if (Math.Abs(a.X - b.X) > 0.1f || Math.Abs(a.Y - b.Y) > 0.1f) changed.Add("position");
+            if (a.Disabled != b.Disabled) changed.Add("disabled");
+            if (a.Sources != b.Sources) changed.Add("connections");
+            return string.Join(", ", changed);
         }
     }
 }
