@@ -11,7 +11,7 @@ namespace Periscope
         /// <summary>The connection leads forwards toward a consuming object.</summary>
         Downstream,
 
-        /// <summary>The relationship is an internal connection rather than directional data flow.</summary>
+        /// <summary>The connection leads either way, upstream or downstream.</summary>
         Connected
     }
 
