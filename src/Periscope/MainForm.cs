@@ -149,15 +149,15 @@ namespace Periscope {
 
             libraryView.GetNavigator().AddPlaylistChangedHandler(OnPlaylistChanged);
 
-            libraryView.Subscribe(new LibraryView.OffsetRequestedHandler(ForwardToPlaybackBar));
+            libraryView.Subscribe(new LibraryView.OffsetRequestedHandler(OnOffsetRequested));
 
-            libraryView.Subscribe(new LibraryView.VolumeRequestedHandler(ConfigurePlaybackBar));
+            libraryView.Subscribe(new LibraryView.VolumeRequestedHandler(OnVolumeRequested));
 
-            libraryView.Subscribe(new LibraryView.RemoteRequestedHandler(ConfigurePlaybackBar));
+            libraryView.Subscribe(new LibraryView.RemoteRequestedHandler(OnRemoteRequested));
 
-            libraryView.Subscribe(new LibraryView.MuteRequestedHandler(ForwardToPlaybackBar));
+            libraryView.Subscribe(new LibraryView.MuteRequestedHandler(OnMuteRequested));
 
-            libraryView.Subscribe(new LibraryView.PlayRequestedHandler(ForwardToPlaybackBar));
+            libraryView.Subscribe(new LibraryView.PlayRequestedHandler(OnPlayRequested));
 
             AuthClient.ErrorReceived += ShowAuthError;
 
@@ -230,23 +230,23 @@ namespace Periscope {
             BeginInvoke(new Action<Starred>(AddStarred), new object[] {starred});
         }
 
-        private void ForwardToPlaybackBar(int offset) {
+        private void OnOffsetRequested(int offset) {
             playbackBar.SetStartOffset(offset);
         }
 
-        private void ForwardToPlaybackBar(bool mute) {
+        private void OnMuteRequested(bool mute) {
             playbackBar.ToggleMute(mute);
         }
 
-        private void ConfigurePlaybackBar(int volume) {
+        private void OnVolumeRequested(int volume) {
             playbackBar.SetVolume(volume);
         }
 
-        private void ConfigurePlaybackBar(bool remote) {
+        private void OnRemoteRequested(bool remote) {
             playbackBar.SetRemoteModeAndStop(remote);
         }
 
-        private void ForwardToPlaybackBar(Song song) {
+        private void OnPlayRequested(Song song) {
             if (song == null) {
                 return;
             }
