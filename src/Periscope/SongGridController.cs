@@ -255,29 +255,20 @@ namespace Periscope
                 // selection keeps its order. A drop outside any row keeps the original sequence.
                 IEnumerable<Song> songs = newIndex == Int32.MinValue ? hitInfo.SelectedSongs : hitInfo.SelectedSongs.Reverse();
 
-                // Songs dragged in from another view go through PlaylistStore first, and only then
-                // is their index looked up in the shared list.
-                if (sourceView != view)
+                foreach (Song song in songs)
                 {
-                    foreach (Song song in songs)
+                    // Songs dragged in from another view go through PlaylistStore first, and only
+                    // then is their index looked up in the shared list.
+                    if (sourceView != view)
                     {
                         PlaylistStore.AddToCurrent(song);
+                    }
 
-                        int index = SharedState.GetCurrent().GetBoundSongs().IndexOf(song);
-                        // IndexOf gives a list index. MoveRow works in row handles, so the index
-                        // is converted here.
-                        index = view.GetRowHandle(index);
-                        MoveRow(index, view.GetRowHandle(SharedState.GetCurrent().GetBoundSongs().IndexOf(target)));
-                    }
-                }
-                else
-                {
-                    foreach (Song song in songs)
-                    {
-                        int index = SharedState.GetCurrent().GetBoundSongs().IndexOf(song);
-                        index = view.GetRowHandle(index);
-                        MoveRow(index, view.GetRowHandle(SharedState.GetCurrent().GetBoundSongs().IndexOf(target)));
-                    }
+                    int index = SharedState.GetCurrent().GetBoundSongs().IndexOf(song);
+                    // IndexOf gives a list index. MoveRow works in row handles, so the index
+                    // is converted here.
+                    index = view.GetRowHandle(index);
+                    MoveRow(index, view.GetRowHandle(SharedState.GetCurrent().GetBoundSongs().IndexOf(target)));
                 }
             }
             catch (Exception ex)
